@@ -12,7 +12,7 @@ using Coroutine = System.Collections.IEnumerator;
 public class NetCar : Photon.MonoBehaviour {
 
 	private GameObject  photon;
-	private ChatBraretia     chat;
+	private ChatVik          chat;
 	private Car         car;
 	private mgGun       gun;
 	private Game        g;
@@ -54,7 +54,7 @@ public class NetCar : Photon.MonoBehaviour {
 		}
 		
 		photon      = GameObject.Find("Photon");
-		chat        = photon.GetComponent<ChatBraretia>();
+		chat        = photon.GetComponent<ChatVik>();
 		gameManager = photon.GetComponent<GameManager>();
 		
 		car = GetComponent<Car>(); 

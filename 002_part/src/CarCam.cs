@@ -460,4 +460,17 @@ private Quaternion waterRotOrig;
 		// Stored last so the next step can detect a mode change.
 		prevMode = g.mode;
 	}
+
+	/// <summary>
+	/// A second camera looking at the winning team's base from its side and above, as the
+	/// resetBattle view does.
+	/// </summary>
+	void createEventCam ()
+	{
+		Transform baseTf = GameObject.Find("BaseTeam-" + g.winningTeam).transform;
+		GameObject camObj = new GameObject("EventCam");
+		eventCam = camObj.AddComponent<Camera>();
+		camObj.transform.position = baseTf.position - baseTf.right * 120 + Vector3.up * 30;
+		camObj.transform.LookAt(baseTf.position);
+	}
 }

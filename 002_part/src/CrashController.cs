@@ -26,8 +26,7 @@ public class CrashController : MonoBehaviour
         }
     }
     /// <summary>
-    /// Main is not a Unity message name, so these references stay null unless Main is called
-    /// elsewhere.
+    /// Main is UnityScript's script body: it runs after Awake, just before Start.
     /// </summary>
     public virtual void Main() {
         this.soundController = (SoundController)this.transform.root.GetComponent(typeof(SoundController));

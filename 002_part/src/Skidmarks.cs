@@ -2,7 +2,7 @@ using UnityEngine;
 
 [RequireComponent(typeof(MeshFilter))]
 [RequireComponent(typeof(MeshRenderer))]
-public class Meshtrail : MonoBehaviour
+public class Skidmarks : MonoBehaviour
 {
     /// <summary>
     /// Marks live in a ring buffer of maxMarks entries; numMarks only grows and the slot is
@@ -17,7 +17,7 @@ public class Meshtrail : MonoBehaviour
     private int cframe;
     private markSection[] skidmarks;
     private bool updated;
-    public Meshtrail() {
+    public Skidmarks() {
         maxMarks = 1024;
         groundOffset = 0.02f;
         minDistance = 0.1f;

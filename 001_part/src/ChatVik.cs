@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// The room chat on the "Photon" object.
+/// </summary>
+public class ChatVik : MonoBehaviour {
+}

@@ -1,0 +1,362 @@
+// Stand-in for Unity's engine (UnityEngine), not Unity: Object, GameObject, Component, Behaviour,
+// MonoBehaviour, the script attributes and the yield instructions. Objects compare equal to null
+// once destroyed, as in Unity.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class Object
+    {
+        static int nextId = 1;
+        internal int id = nextId++;
+        internal bool destroyed;
+        string _name = "";
+
+        public virtual string name { get { return _name; } set { _name = value ?? ""; } }
+        public int GetInstanceID() { return id; }
+        public HideFlags hideFlags { get; set; }
+
+        static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.destroyed; }
+        public static bool operator ==(Object a, Object b)
+        {
+            bool an = IsNull(a), bn = IsNull(b);
+            if (an || bn) return an && bn;
+            return ReferenceEquals(a, b);
+        }
+        public static bool operator !=(Object a, Object b) { return !(a == b); }
+        public static implicit operator bool(Object o) { return !IsNull(o); }
+        public override bool Equals(object o) { return ReferenceEquals(this, o) || (o == null && destroyed); }
+        public override int GetHashCode() { return id; }
+        public override string ToString() { return destroyed ? "null" : name + " (" + GetType().FullName + ")"; }
+
+        public static void Destroy(Object obj) { Destroy(obj, 0f); }
+        public static void Destroy(Object obj, float t) { if (!IsNull(obj)) World.QueueDestroy(obj, t); }
+        public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) World.DestroyNow(obj); }
+        public static void DestroyObject(Object obj) { Destroy(obj, 0f); }
+        public static void DestroyObject(Object obj, float t) { Destroy(obj, t); }
+        public static void DontDestroyOnLoad(Object obj)
+        {
+            GameObject go = obj as GameObject;
+            if (go == null && obj is Component) go = ((Component)obj).gameObject;
+            if (go != null) go.transform.root.gameObject.keepOnLoad = true;
+        }
+        public static Object Instantiate(Object original) { return World.Instantiate(original, null, null, null); }
+        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
+        {
+            return World.Instantiate(original, position, rotation, null);
+        }
+        public static T Instantiate<T>(T original) where T : Object { return (T)World.Instantiate(original, null, null, null); }
+        public static Object FindObjectOfType(Type type)
+        {
+            Object[] all = World.FindObjects(type, true);
+            return all.Length > 0 ? all[0] : null;
+        }
+        public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
+        public static Object[] FindObjectsOfType(Type type) { return World.FindObjects(type, false); }
+        public static T[] FindObjectsOfType<T>() where T : Object { return (T[])World.FindObjects(typeof(T), false); }
+    }
+
+    [Flags]
+    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSave = 4, NotEditable = 8, HideAndDontSave = 13 }
+
+    public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
+    public enum PrimitiveType { Sphere = 0, Capsule = 1, Cylinder = 2, Cube = 3, Plane = 4, Quad = 5 }
+
+    public sealed class GameObject : Object
+    {
+        internal readonly List<Component> components = new List<Component>();
+        internal bool activeSelfFlag = true;
+        internal bool keepOnLoad;
+        internal bool isPrefab;
+        internal bool inScene;
+        Transform _transform;
+        string _tag = "Untagged";
+
+        public GameObject() : this("New Game Object") { }
+        public GameObject(string name) : this(name, new Type[0]) { }
+        public GameObject(string name, params Type[] comps)
+        {
+            this.name = name;
+            _transform = new Transform();
+            _transform.gameObjectRef = this;
+            components.Add(_transform);
+            World.Register(this);
+            foreach (Type t in comps) AddComponent(t);
+        }
+        internal GameObject(string name, bool bare)
+        {
+            this.name = name;
+        }
+        internal void SetTransform(Transform t) { _transform = t; }
+
+        public Transform transform { get { return _transform; } }
+        public GameObject gameObject { get { return this; } }
+        public string tag { get { return _tag; } set { _tag = value ?? "Untagged"; } }
+        public bool CompareTag(string t) { return _tag == t; }
+        public int layer { get; set; }
+        public bool activeSelf { get { return activeSelfFlag; } }
+        public bool activeInHierarchy
+        {
+            get
+            {
+                for (Transform t = _transform; t != null; t = t.parentRef)
+                    if (!t.gameObjectRef.activeSelfFlag) return false;
+                return true;
+            }
+        }
+        public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
+        public void SetActive(bool value)
+        {
+            if (activeSelfFlag == value) return;
+            World.SetActive(this, value);
+        }
+        public void SetActiveRecursively(bool value)
+        {
+            foreach (Transform t in _transform.AllInHierarchy()) t.gameObjectRef.SetActive(value);
+        }
+        public bool isStatic { get; set; }
+
+        public Component AddComponent(Type type) { return World.AddComponent(this, type); }
+        public T AddComponent<T>() where T : Component { return (T)World.AddComponent(this, typeof(T)); }
+        public Component AddComponent(string className)
+        {
+            Type t = World.FindType(className);
+            if (t == null) { Debug.LogError("AddComponent: script '" + className + "' not found"); return null; }
+            return AddComponent(t);
+        }
+
+        public Component GetComponent(Type type)
+        {
+            foreach (Component c in components) if (!c.destroyed && type.IsInstanceOfType(c)) return c;
+            return null;
+        }
+        public T GetComponent<T>() where T : class
+        {
+            foreach (Component c in components) if (!c.destroyed && c is T) return c as T;
+            return null;
+        }
+        public Component GetComponent(string type)
+        {
+            foreach (Component c in components)
+                if (!c.destroyed && World.TypeNamed(c.GetType(), type)) return c;
+            return null;
+        }
+        public Component[] GetComponents(Type type) { return World.Collect(this, type, false, true); }
+        public T[] GetComponents<T>() where T : Component { return (T[])World.Collect(this, typeof(T), false, true); }
+        public Component GetComponentInChildren(Type type)
+        {
+            Component[] a = World.Collect(this, type, true, false);
+            return a.Length > 0 ? a[0] : null;
+        }
+        public T GetComponentInChildren<T>() where T : Component { return (T)GetComponentInChildren(typeof(T)); }
+        public Component[] GetComponentsInChildren(Type type) { return World.Collect(this, type, true, false); }
+        public Component[] GetComponentsInChildren(Type type, bool includeInactive) { return World.Collect(this, type, true, includeInactive); }
+        public T[] GetComponentsInChildren<T>() where T : Component { return (T[])World.Collect(this, typeof(T), true, false); }
+        public T[] GetComponentsInChildren<T>(bool includeInactive) where T : Component { return (T[])World.Collect(this, typeof(T), true, includeInactive); }
+
+        public void SendMessage(string methodName) { World.SendMessage(this, methodName, false, null, SendMessageOptions.RequireReceiver); }
+        public void SendMessage(string methodName, object value) { World.SendMessage(this, methodName, true, value, SendMessageOptions.RequireReceiver); }
+        public void SendMessage(string methodName, SendMessageOptions options) { World.SendMessage(this, methodName, false, null, options); }
+        public void SendMessage(string methodName, object value, SendMessageOptions options) { World.SendMessage(this, methodName, true, value, options); }
+        public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
+        public void BroadcastMessage(string methodName, object value) { BroadcastMessage(methodName, value, SendMessageOptions.RequireReceiver); }
+        public void BroadcastMessage(string methodName, object value, SendMessageOptions options)
+        {
+            bool any = false;
+            foreach (Transform t in _transform.AllInHierarchy())
+                if (t.gameObjectRef.activeInHierarchy) any |= World.SendMessage(t.gameObjectRef, methodName, value != null, value, SendMessageOptions.DontRequireReceiver);
+            if (!any && options == SendMessageOptions.RequireReceiver)
+                Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
+        }
+        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        {
+            bool any = false;
+            for (Transform t = _transform; t != null; t = t.parentRef)
+                any |= World.SendMessage(t.gameObjectRef, methodName, value != null, value, SendMessageOptions.DontRequireReceiver);
+            if (!any && options == SendMessageOptions.RequireReceiver)
+                Debug.LogError("SendMessage " + methodName + " has no receiver!");
+        }
+
+        public static GameObject Find(string name) { return World.FindByName(name); }
+        public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
+        public static GameObject FindGameObjectWithTag(string tag)
+        {
+            foreach (GameObject go in World.objects)
+                if (!go.destroyed && go.tag == tag && go.activeInHierarchy) return go;
+            return null;
+        }
+        public static GameObject[] FindGameObjectsWithTag(string tag)
+        {
+            List<GameObject> r = new List<GameObject>();
+            foreach (GameObject go in World.objects)
+                if (!go.destroyed && go.tag == tag && go.activeInHierarchy) r.Add(go);
+            return r.ToArray();
+        }
+        public static GameObject CreatePrimitive(PrimitiveType type)
+        {
+            GameObject go = new GameObject(type.ToString());
+            World.Hold();
+            try
+            {
+                go.AddComponent<MeshFilter>().mesh = new Mesh() { name = type.ToString() };
+                go.AddComponent<MeshRenderer>();
+                if (type == PrimitiveType.Sphere) go.AddComponent<SphereCollider>();
+                else if (type == PrimitiveType.Plane) go.AddComponent<BoxCollider>().size = new Vector3(10, 0, 10);
+                else go.AddComponent<BoxCollider>();
+            }
+            finally { World.Release(); }
+            return go;
+        }
+
+        public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }
+        public Collider collider { get { return GetComponent<Collider>(); } }
+        public Renderer renderer { get { return GetComponent<Renderer>(); } }
+        public Light light { get { return GetComponent<Light>(); } }
+        public Camera camera { get { return GetComponent<Camera>(); } }
+        public AudioSource audio { get { return GetComponent<AudioSource>(); } }
+        public ParticleSystem particleSystem { get { return GetComponent<ParticleSystem>(); } }
+        public ParticleEmitter particleEmitter { get { return GetComponent<ParticleEmitter>(); } }
+        public GUIText guiText { get { return GetComponent<GUIText>(); } }
+        public GUITexture guiTexture { get { return GetComponent<GUITexture>(); } }
+    }
+
+    public class Component : Object
+    {
+        internal GameObject gameObjectRef;
+
+        public GameObject gameObject { get { return gameObjectRef; } }
+        public Transform transform { get { return gameObjectRef == null ? null : gameObjectRef.transform; } }
+        public override string name { get { return gameObjectRef == null ? base.name : gameObjectRef.name; } set { if (gameObjectRef != null) gameObjectRef.name = value; else base.name = value; } }
+        public string tag { get { return gameObjectRef.tag; } set { gameObjectRef.tag = value; } }
+        public bool CompareTag(string t) { return gameObjectRef.tag == t; }
+
+        public Component GetComponent(Type type) { return gameObjectRef.GetComponent(type); }
+        public T GetComponent<T>() where T : class { return gameObjectRef.GetComponent<T>(); }
+        public Component GetComponent(string type) { return gameObjectRef.GetComponent(type); }
+        public Component[] GetComponents(Type type) { return gameObjectRef.GetComponents(type); }
+        public T[] GetComponents<T>() where T : Component { return gameObjectRef.GetComponents<T>(); }
+        public Component GetComponentInChildren(Type type) { return gameObjectRef.GetComponentInChildren(type); }
+        public T GetComponentInChildren<T>() where T : Component { return gameObjectRef.GetComponentInChildren<T>(); }
+        public Component[] GetComponentsInChildren(Type type) { return gameObjectRef.GetComponentsInChildren(type); }
+        public Component[] GetComponentsInChildren(Type type, bool includeInactive) { return gameObjectRef.GetComponentsInChildren(type, includeInactive); }
+        public T[] GetComponentsInChildren<T>() where T : Component { return gameObjectRef.GetComponentsInChildren<T>(); }
+        public T[] GetComponentsInChildren<T>(bool includeInactive) where T : Component { return gameObjectRef.GetComponentsInChildren<T>(includeInactive); }
+
+        public void SendMessage(string methodName) { gameObjectRef.SendMessage(methodName); }
+        public void SendMessage(string methodName, object value) { gameObjectRef.SendMessage(methodName, value); }
+        public void SendMessage(string methodName, SendMessageOptions options) { gameObjectRef.SendMessage(methodName, options); }
+        public void SendMessage(string methodName, object value, SendMessageOptions options) { gameObjectRef.SendMessage(methodName, value, options); }
+        public void BroadcastMessage(string methodName) { gameObjectRef.BroadcastMessage(methodName); }
+        public void BroadcastMessage(string methodName, object value) { gameObjectRef.BroadcastMessage(methodName, value); }
+        public void SendMessageUpwards(string methodName, object value = null) { gameObjectRef.SendMessageUpwards(methodName, value); }
+
+        public Rigidbody rigidbody { get { return gameObjectRef.rigidbody; } }
+        public Collider collider { get { return gameObjectRef.collider; } }
+        public Renderer renderer { get { return gameObjectRef.renderer; } }
+        public Light light { get { return gameObjectRef.light; } }
+        public Camera camera { get { return gameObjectRef.camera; } }
+        public AudioSource audio { get { return gameObjectRef.audio; } }
+        public ParticleSystem particleSystem { get { return gameObjectRef.particleSystem; } }
+        public ParticleEmitter particleEmitter { get { return gameObjectRef.particleEmitter; } }
+        public GUIText guiText { get { return gameObjectRef.guiText; } }
+        public GUITexture guiTexture { get { return gameObjectRef.guiTexture; } }
+    }
+
+    public class Behaviour : Component
+    {
+        internal bool enabledFlag = true;
+        public bool enabled
+        {
+            get { return enabledFlag; }
+            set
+            {
+                if (enabledFlag == value) return;
+                enabledFlag = value;
+                World.EnabledChanged(this);
+            }
+        }
+    }
+
+    public class MonoBehaviour : Behaviour
+    {
+        internal bool awoken, started;
+        public bool useGUILayout = true;
+
+        public static void print(object message) { Debug.Log(message); }
+
+        public Coroutine StartCoroutine(IEnumerator routine) { return World.StartCoroutine(this, routine); }
+        public Coroutine StartCoroutine_Auto(IEnumerator routine) { return World.StartCoroutine(this, routine); }
+        public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
+        public Coroutine StartCoroutine(string methodName, object value)
+        {
+            object r = World.CallMethod(this, methodName, value != null, value);
+            IEnumerator e = r as IEnumerator;
+            if (e == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
+            Coroutine c = World.StartCoroutine(this, e);
+            if (c != null) c.methodName = methodName;
+            return c;
+        }
+        public void StopCoroutine(string methodName) { World.StopCoroutines(this, methodName, null); }
+        public void StopCoroutine(IEnumerator routine) { World.StopCoroutines(this, null, routine); }
+        public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
+        public void StopAllCoroutines() { World.StopCoroutines(this, null, null); }
+
+        public void Invoke(string methodName, float time) { World.StartInvoke(this, methodName, time, -1f); }
+        public void InvokeRepeating(string methodName, float time, float repeatRate) { World.StartInvoke(this, methodName, time, repeatRate); }
+        public void CancelInvoke() { World.StopCoroutines(this, "\u0001invoke", null); }
+        public void CancelInvoke(string methodName) { World.StopCoroutines(this, "\u0001invoke" + methodName, null); }
+        public bool IsInvoking(string methodName) { return World.HasCoroutine(this, "\u0001invoke" + methodName); }
+    }
+
+    public class ScriptableObject : Object
+    {
+        public static T CreateInstance<T>() where T : ScriptableObject, new() { return new T(); }
+    }
+
+    // Attributes the scripts carry.
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed class RPC : Attribute { }
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class ExecuteInEditMode : Attribute { }
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public sealed class RequireComponent : Attribute
+    {
+        public Type m_Type0, m_Type1, m_Type2;
+        public RequireComponent(Type t) { m_Type0 = t; }
+        public RequireComponent(Type t, Type t1) { m_Type0 = t; m_Type1 = t1; }
+        public RequireComponent(Type t, Type t1, Type t2) { m_Type0 = t; m_Type1 = t1; m_Type2 = t2; }
+    }
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class HideInInspector : Attribute { }
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class SerializeField : Attribute { }
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string menuName) { } }
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string t) { } }
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
+
+    // Yield instructions for coroutines.
+    public class YieldInstruction { }
+    public sealed class WaitForSeconds : YieldInstruction
+    {
+        internal float seconds;
+        public WaitForSeconds(float seconds) { this.seconds = seconds; }
+    }
+    public sealed class WaitForFixedUpdate : YieldInstruction { }
+    public sealed class WaitForEndOfFrame : YieldInstruction { }
+    public sealed class Coroutine : YieldInstruction
+    {
+        internal MonoBehaviour owner;
+        internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
+        internal IEnumerator root;
+        internal string methodName;
+        internal bool done;
+        internal int resumeFrame;
+        internal double resumeTime;
+        internal Coroutine waitingFor;
+    }
+}

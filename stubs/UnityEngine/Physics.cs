@@ -1,0 +1,702 @@
+// Stand-in for Unity's engine (UnityEngine), not Unity: plain physics. Rigidbodies integrate forces,
+// gravity and drag; colliders are axis-aligned boxes; raycasts, trigger and collision messages,
+// static push-out and ray-based wheel colliders.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
+    public enum CollisionDetectionMode { Discrete = 0, Continuous = 1, ContinuousDynamic = 2 }
+    public enum RigidbodyInterpolation { None = 0, Interpolate = 1, Extrapolate = 2 }
+    [Flags]
+    public enum RigidbodyConstraints { None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64, FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126 }
+
+    public struct Bounds
+    {
+        public Vector3 center, extents;
+        public Bounds(Vector3 center, Vector3 size) { this.center = center; extents = size * 0.5f; }
+        public Vector3 size { get { return extents * 2f; } set { extents = value * 0.5f; } }
+        public Vector3 min { get { return center - extents; } }
+        public Vector3 max { get { return center + extents; } }
+        public bool Contains(Vector3 p)
+        {
+            Vector3 a = min, b = max;
+            return p.x >= a.x && p.x <= b.x && p.y >= a.y && p.y <= b.y && p.z >= a.z && p.z <= b.z;
+        }
+        public bool Intersects(Bounds o)
+        {
+            Vector3 a = min, b = max, c = o.min, d = o.max;
+            return a.x <= d.x && b.x >= c.x && a.y <= d.y && b.y >= c.y && a.z <= d.z && b.z >= c.z;
+        }
+        public void Encapsulate(Vector3 p) { Vector3 a = Vector3.Min(min, p), b = Vector3.Max(max, p); center = (a + b) * 0.5f; extents = (b - a) * 0.5f; }
+        public override string ToString() { return "Center: " + center + ", Extents: " + extents; }
+    }
+
+    public class PhysicMaterial : Object
+    {
+        public float dynamicFriction = 0.6f, staticFriction = 0.6f, bounciness;
+    }
+
+    public struct RaycastHit
+    {
+        Vector3 _point, _normal;
+        float _distance;
+        Collider _collider;
+        internal RaycastHit(Vector3 p, Vector3 n, float d, Collider c) { _point = p; _normal = n; _distance = d; _collider = c; }
+        public Vector3 point { get { return _point; } set { _point = value; } }
+        public Vector3 normal { get { return _normal; } set { _normal = value; } }
+        public float distance { get { return _distance; } set { _distance = value; } }
+        public Collider collider { get { return _collider; } }
+        public Rigidbody rigidbody { get { return _collider != null ? _collider.attachedRigidbody : null; } }
+        public Transform transform
+        {
+            get
+            {
+                if (_collider == null) return null;
+                Rigidbody rb = _collider.attachedRigidbody;
+                return rb != null ? rb.transform : _collider.transform;
+            }
+        }
+    }
+
+    public struct ContactPoint
+    {
+        internal Vector3 p, n;
+        internal Collider a, b;
+        public Vector3 point { get { return p; } }
+        public Vector3 normal { get { return n; } }
+        public Collider thisCollider { get { return a; } }
+        public Collider otherCollider { get { return b; } }
+    }
+
+    public class Collision
+    {
+        internal Collider other;
+        internal Vector3 relVel;
+        internal ContactPoint[] contactList;
+        public Vector3 relativeVelocity { get { return relVel; } }
+        public Collider collider { get { return other; } }
+        public Rigidbody rigidbody { get { return other.attachedRigidbody; } }
+        public Transform transform { get { Rigidbody rb = rigidbody; return rb != null ? rb.transform : other.transform; } }
+        public GameObject gameObject { get { Rigidbody rb = rigidbody; return rb != null ? rb.gameObject : other.gameObject; } }
+        public ContactPoint[] contacts { get { return contactList; } }
+    }
+
+    public class Collider : Component
+    {
+        internal bool enabledFlag = true;
+        public bool enabled { get { return enabledFlag; } set { enabledFlag = value; } }
+        public bool isTrigger;
+        public PhysicMaterial material, sharedMaterial;
+        public Rigidbody attachedRigidbody
+        {
+            get
+            {
+                for (Transform t = transform; t != null; t = t.parentRef)
+                {
+                    Rigidbody rb = t.gameObjectRef.GetComponent<Rigidbody>();
+                    if (rb != null) return rb;
+                }
+                return null;
+            }
+        }
+        internal virtual Vector3 LocalCenter { get { return Vector3.zero; } }
+        internal virtual Vector3 LocalSize { get { return Vector3.one; } }
+        public Bounds bounds
+        {
+            get
+            {
+                // The axis-aligned box around the (scaled, rotated) collider box.
+                Transform t = transform;
+                Vector3 s = Vector3.Scale(LocalSize, t.lossyScale);
+                Quaternion q = t.rotation;
+                Vector3 ax = q * new Vector3(s.x, 0, 0), ay = q * new Vector3(0, s.y, 0), az = q * new Vector3(0, 0, s.z);
+                Vector3 size = new Vector3(Math.Abs(ax.x) + Math.Abs(ay.x) + Math.Abs(az.x), Math.Abs(ax.y) + Math.Abs(ay.y) + Math.Abs(az.y), Math.Abs(ax.z) + Math.Abs(ay.z) + Math.Abs(az.z));
+                return new Bounds(t.TransformPoint(LocalCenter), size);
+            }
+        }
+        public Vector3 ClosestPointOnBounds(Vector3 p)
+        {
+            Bounds b = bounds; Vector3 a = b.min, c = b.max;
+            return new Vector3(Mathf.Clamp(p.x, a.x, c.x), Mathf.Clamp(p.y, a.y, c.y), Mathf.Clamp(p.z, a.z, c.z));
+        }
+        public bool Raycast(Ray ray, out RaycastHit hit, float maxDistance)
+        {
+            float d; Vector3 n;
+            Bounds b = bounds;
+            if (Physics.RayBox(ray.origin, ray.direction, b.min, b.max, out d, out n) && d <= maxDistance)
+            {
+                hit = new RaycastHit(ray.GetPoint(d), n, d, this);
+                return true;
+            }
+            hit = new RaycastHit();
+            return false;
+        }
+    }
+
+    public class BoxCollider : Collider
+    {
+        public Vector3 center = Vector3.zero;
+        public Vector3 size = Vector3.one;
+        internal override Vector3 LocalCenter { get { return center; } }
+        internal override Vector3 LocalSize { get { return size; } }
+    }
+
+    public class SphereCollider : Collider
+    {
+        public Vector3 center = Vector3.zero;
+        public float radius = 0.5f;
+        internal override Vector3 LocalCenter { get { return center; } }
+        internal override Vector3 LocalSize { get { return Vector3.one * radius * 2f; } }
+    }
+
+    public class CapsuleCollider : Collider
+    {
+        public Vector3 center = Vector3.zero;
+        public float radius = 0.5f, height = 2f;
+        public int direction = 1;
+        internal override Vector3 LocalCenter { get { return center; } }
+        internal override Vector3 LocalSize
+        {
+            get
+            {
+                Vector3 s = Vector3.one * radius * 2f;
+                s[direction] = Math.Max(height, radius * 2f);
+                return s;
+            }
+        }
+    }
+
+    public class MeshCollider : Collider
+    {
+        public Mesh sharedMesh;
+        public bool convex, smoothSphereCollisions;
+        internal override Vector3 LocalCenter { get { return sharedMesh != null ? sharedMesh.bounds.center : Vector3.zero; } }
+        internal override Vector3 LocalSize { get { return sharedMesh != null ? sharedMesh.bounds.size : Vector3.one; } }
+    }
+
+    public struct JointSpring
+    {
+        public float spring, damper, targetPosition;
+    }
+
+    public struct WheelFrictionCurve
+    {
+        public float extremumSlip, extremumValue, asymptoteSlip, asymptoteValue, stiffness;
+    }
+
+    public struct WheelHit
+    {
+        public Vector3 point, normal, forwardDir, sidewaysDir;
+        public float force, forwardSlip, sidewaysSlip;
+        public Collider collider;
+    }
+
+    /// <summary>A wheel: grounded by a downward ray of suspensionDistance + radius; takes no part in overlaps.</summary>
+    public class WheelCollider : Collider
+    {
+        public Vector3 center = Vector3.zero;
+        public float radius = 0.5f;
+        public float suspensionDistance = 0.3f;
+        public JointSpring suspensionSpring = new JointSpring { spring = 35000f, damper = 4500f, targetPosition = 0f };
+        public WheelFrictionCurve forwardFriction = new WheelFrictionCurve { extremumSlip = 1f, extremumValue = 20000f, asymptoteSlip = 2f, asymptoteValue = 10000f, stiffness = 1f };
+        public WheelFrictionCurve sidewaysFriction = new WheelFrictionCurve { extremumSlip = 1f, extremumValue = 20000f, asymptoteSlip = 2f, asymptoteValue = 10000f, stiffness = 1f };
+        public float mass = 1f, motorTorque, brakeTorque, steerAngle;
+        internal override Vector3 LocalCenter { get { return center; } }
+        internal override Vector3 LocalSize { get { return new Vector3(0.2f, radius * 2f, radius * 2f); } }
+
+        public bool isGrounded { get { WheelHit h; return GetGroundHit(out h); } }
+        public float rpm
+        {
+            get
+            {
+                WheelHit h;
+                Rigidbody rb = attachedRigidbody;
+                if (rb == null || !GetGroundHit(out h) || radius <= 0f) return 0f;
+                float v = Vector3.Dot(rb.GetPointVelocity(h.point), transform.forward);
+                return v / (2f * Mathf.PI * radius) * 60f;
+            }
+        }
+        public bool GetGroundHit(out WheelHit hit)
+        {
+            hit = new WheelHit();
+            if (!enabledFlag || gameObject == null || !gameObject.activeInHierarchy) return false;
+            Vector3 origin = transform.TransformPoint(center);
+            Vector3 down = -transform.up;
+            float reach = suspensionDistance + radius;
+            Rigidbody own = attachedRigidbody;
+            RaycastHit best = new RaycastHit();
+            bool found = false;
+            foreach (RaycastHit h in Physics.Cast(origin, down, reach, Physics.DefaultRaycastLayers, true))
+            {
+                if (h.collider.isTrigger) continue;
+                if (own != null && h.collider.attachedRigidbody == own) continue;
+                if (!found || h.distance < best.distance) { best = h; found = true; }
+            }
+            if (!found) return false;
+            hit.point = best.point;
+            hit.normal = best.normal;
+            hit.collider = best.collider;
+            hit.force = Math.Max(0f, reach - best.distance) * suspensionSpring.spring;
+            hit.forwardDir = transform.forward;
+            hit.sidewaysDir = transform.right;
+            if (own != null)
+            {
+                Vector3 pv = own.GetPointVelocity(best.point);
+                hit.sidewaysSlip = Vector3.Dot(pv, hit.sidewaysDir);
+                hit.forwardSlip = 0f;
+            }
+            return true;
+        }
+    }
+
+    public class Rigidbody : Component
+    {
+        public Vector3 velocity = Vector3.zero;
+        public Vector3 angularVelocity = Vector3.zero;
+        public float mass = 1f;
+        public float drag = 0f;
+        public float angularDrag = 0.05f;
+        public bool useGravity = true;
+        public bool isKinematic;
+        public bool detectCollisions = true;
+        public bool freezeRotation;
+        public float maxAngularVelocity = 7f;
+        public CollisionDetectionMode collisionDetectionMode;
+        public RigidbodyInterpolation interpolation;
+        public RigidbodyConstraints constraints;
+        public float sleepVelocity = 0.14f, sleepAngularVelocity = 0.14f;
+        public int solverIterationCount = 6;
+        internal Vector3 com = Vector3.zero;
+        internal bool customTensor;
+        internal Vector3 tensor = Vector3.one;
+        internal Vector3 forceAcc, dvAcc, torqueAcc, dwAcc;
+        internal Vector3 lastMove;
+        internal bool sleeping;
+
+        public Vector3 centerOfMass { get { return com; } set { com = value; } }
+        public Vector3 worldCenterOfMass { get { return transform.TransformPoint(com); } }
+        public Vector3 inertiaTensor { get { return customTensor ? tensor : ComputeTensor(); } set { tensor = value; customTensor = true; } }
+        public Quaternion inertiaTensorRotation { get { return Quaternion.identity; } set { } }
+        public Vector3 position { get { return transform.position; } set { transform.position = value; } }
+        public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
+
+        public void AddForce(Vector3 f) { AddForce(f, ForceMode.Force); }
+        public void AddForce(float x, float y, float z) { AddForce(new Vector3(x, y, z), ForceMode.Force); }
+        public void AddForce(float x, float y, float z, ForceMode mode) { AddForce(new Vector3(x, y, z), mode); }
+        public void AddForce(Vector3 f, ForceMode mode)
+        {
+            sleeping = false;
+            switch (mode)
+            {
+                case ForceMode.Force: forceAcc += f / SafeMass; break;
+                case ForceMode.Acceleration: forceAcc += f; break;
+                case ForceMode.Impulse: dvAcc += f / SafeMass; break;
+                default: dvAcc += f; break;
+            }
+        }
+        public void AddRelativeForce(Vector3 f) { AddForce(transform.TransformDirection(f), ForceMode.Force); }
+        public void AddRelativeForce(Vector3 f, ForceMode mode) { AddForce(transform.TransformDirection(f), mode); }
+        public void AddRelativeForce(float x, float y, float z) { AddRelativeForce(new Vector3(x, y, z)); }
+        public void AddTorque(Vector3 t) { AddTorque(t, ForceMode.Force); }
+        public void AddTorque(float x, float y, float z) { AddTorque(new Vector3(x, y, z), ForceMode.Force); }
+        public void AddTorque(Vector3 t, ForceMode mode)
+        {
+            sleeping = false;
+            // Torque in world space; the inertia tensor is diagonal in local space.
+            Vector3 local = transform.InverseTransformDirection(t);
+            Vector3 I = inertiaTensor;
+            Vector3 acc = new Vector3(local.x / Safe(I.x), local.y / Safe(I.y), local.z / Safe(I.z));
+            Vector3 w = transform.TransformDirection(acc);
+            switch (mode)
+            {
+                case ForceMode.Force: torqueAcc += w; break;
+                case ForceMode.Acceleration: torqueAcc += t; break;
+                case ForceMode.Impulse: dwAcc += w; break;
+                default: dwAcc += t; break;
+            }
+        }
+        public void AddRelativeTorque(Vector3 t) { AddTorque(transform.TransformDirection(t), ForceMode.Force); }
+        public void AddRelativeTorque(Vector3 t, ForceMode mode) { AddTorque(transform.TransformDirection(t), mode); }
+        public void AddRelativeTorque(float x, float y, float z) { AddRelativeTorque(new Vector3(x, y, z)); }
+        public void AddForceAtPosition(Vector3 f, Vector3 pos) { AddForceAtPosition(f, pos, ForceMode.Force); }
+        public void AddForceAtPosition(Vector3 f, Vector3 pos, ForceMode mode)
+        {
+            AddForce(f, mode);
+            AddTorque(Vector3.Cross(pos - worldCenterOfMass, f), mode);
+        }
+        public void AddExplosionForce(float force, Vector3 pos, float radius) { AddExplosionForce(force, pos, radius, 0f, ForceMode.Force); }
+        public void AddExplosionForce(float force, Vector3 pos, float radius, float upwards, ForceMode mode = ForceMode.Force)
+        {
+            Vector3 d = worldCenterOfMass - pos;
+            float dist = d.magnitude;
+            if (radius > 0f && dist > radius) return;
+            float k = radius > 0f ? 1f - dist / radius : 1f;
+            Vector3 dir = (d + Vector3.up * upwards).normalized;
+            AddForce(dir * force * k, mode);
+        }
+        public Vector3 GetPointVelocity(Vector3 worldPoint) { return velocity + Vector3.Cross(angularVelocity, worldPoint - worldCenterOfMass); }
+        public Vector3 GetRelativePointVelocity(Vector3 localPoint) { return GetPointVelocity(transform.TransformPoint(localPoint)); }
+        public void SetMaxAngularVelocity(float a) { maxAngularVelocity = a; }
+        public void MovePosition(Vector3 p) { transform.position = p; }
+        public void MoveRotation(Quaternion r) { transform.rotation = r; }
+        public void Sleep() { sleeping = true; velocity = Vector3.zero; angularVelocity = Vector3.zero; }
+        public void WakeUp() { sleeping = false; }
+        public bool IsSleeping() { return sleeping; }
+
+        float SafeMass { get { return mass > 1e-7f ? mass : 1e-7f; } }
+        static float Safe(float f) { return Math.Abs(f) > 1e-7f ? f : 1e-7f; }
+        Vector3 ComputeTensor()
+        {
+            Vector3 size = Vector3.zero;
+            bool any = false;
+            foreach (Component c in gameObject.GetComponentsInChildren(typeof(Collider)))
+            {
+                Collider col = (Collider)c;
+                if (col is WheelCollider || col.isTrigger) continue;
+                Bounds b = col.bounds;
+                size = any ? Vector3.Max(size, b.size) : b.size;
+                any = true;
+            }
+            if (!any) return Vector3.one * mass;
+            float m = mass / 12f;
+            return new Vector3(m * (size.y * size.y + size.z * size.z), m * (size.x * size.x + size.z * size.z), m * (size.x * size.x + size.y * size.y));
+        }
+
+        internal void Integrate(float dt)
+        {
+            lastMove = Vector3.zero;
+            if (isKinematic) { ClearAcc(); return; }
+            Vector3 v = velocity + forceAcc * dt + dvAcc;
+            if (useGravity) v += Physics.gravity * dt;
+            v *= Mathf.Clamp01(1f - drag * dt);
+            Vector3 w = angularVelocity + torqueAcc * dt + dwAcc;
+            w *= Mathf.Clamp01(1f - angularDrag * dt);
+            if (freezeRotation || (constraints & RigidbodyConstraints.FreezeRotation) == RigidbodyConstraints.FreezeRotation) w = Vector3.zero;
+            if (w.magnitude > maxAngularVelocity) w = w.normalized * maxAngularVelocity;
+            if ((constraints & RigidbodyConstraints.FreezePositionX) != 0) v.x = 0;
+            if ((constraints & RigidbodyConstraints.FreezePositionY) != 0) v.y = 0;
+            if ((constraints & RigidbodyConstraints.FreezePositionZ) != 0) v.z = 0;
+            velocity = v; angularVelocity = w;
+            ClearAcc();
+            Transform t = transform;
+            t.position = t.position + v * dt;
+            lastMove = v * dt;
+            float ang = w.magnitude * dt * Mathf.Rad2Deg;
+            if (ang > 1e-6f)
+            {
+                // Rotate about the centre of mass.
+                Vector3 c = worldCenterOfMass;
+                Quaternion q = Quaternion.AngleAxis(ang, w);
+                t.rotation = q * t.rotation;
+                t.position = t.position + (c - worldCenterOfMass);
+            }
+        }
+        void ClearAcc() { forceAcc = Vector3.zero; dvAcc = Vector3.zero; torqueAcc = Vector3.zero; dwAcc = Vector3.zero; }
+    }
+
+    public static class Physics
+    {
+        public const int DefaultRaycastLayers = ~(1 << 2);
+        public const int AllLayers = -1;
+        public const int IgnoreRaycastLayer = 1 << 2;
+        public static Vector3 gravity = new Vector3(0, -9.81f, 0);
+        static readonly HashSet<long> ignored = new HashSet<long>();
+        static Dictionary<long, Pair> contacts = new Dictionary<long, Pair>();
+        const float Skin = 0.02f;
+
+        sealed class Pair { internal Collider a, b; internal bool trigger; }
+        // min/max: the box now; smin/smax: swept over the last step's move, so fast bodies do not tunnel.
+        sealed class Entry { internal Collider c; internal Rigidbody rb; internal Vector3 min, max, smin, smax; }
+
+        internal static void Reset() { ignored.Clear(); contacts.Clear(); gravity = new Vector3(0, -9.81f, 0); }
+        static long Key(Collider a, Collider b)
+        {
+            int x = Math.Min(a.id, b.id), y = Math.Max(a.id, b.id);
+            return ((long)x << 32) | (uint)y;
+        }
+        public static void IgnoreCollision(Collider a, Collider b) { IgnoreCollision(a, b, true); }
+        public static void IgnoreCollision(Collider a, Collider b, bool ignore)
+        {
+            if (a == null || b == null) { Debug.LogError("IgnoreCollision: collider is null"); return; }
+            if (ignore) ignored.Add(Key(a, b)); else ignored.Remove(Key(a, b));
+        }
+        public static bool GetIgnoreCollision(Collider a, Collider b) { return ignored.Contains(Key(a, b)); }
+        public static void IgnoreLayerCollision(int a, int b, bool ignore = true) { }
+
+        static List<Entry> Gather(bool forOverlap)
+        {
+            List<Entry> r = new List<Entry>();
+            foreach (GameObject go in World.objects)
+            {
+                if (go.destroyed || !go.activeInHierarchy) continue;
+                foreach (Component c in go.components)
+                {
+                    Collider col = c as Collider;
+                    if (col == null || col.destroyed || !col.enabledFlag || col is WheelCollider) continue;
+                    Entry e = new Entry { c = col, rb = col.attachedRigidbody };
+                    if (forOverlap && e.rb != null && !e.rb.detectCollisions) continue;
+                    Bounds b = col.bounds;
+                    e.min = b.min; e.max = b.max;
+                    e.smin = e.min; e.smax = e.max;
+                    if (forOverlap && e.rb != null)
+                    {
+                        e.smin = Vector3.Min(e.min, e.min - e.rb.lastMove);
+                        e.smax = Vector3.Max(e.max, e.max - e.rb.lastMove);
+                    }
+                    r.Add(e);
+                }
+            }
+            return r;
+        }
+
+        internal static bool RayBox(Vector3 o, Vector3 d, Vector3 min, Vector3 max, out float dist, out Vector3 normal)
+        {
+            dist = 0f; normal = Vector3.zero;
+            if (o.x > min.x && o.x < max.x && o.y > min.y && o.y < max.y && o.z > min.z && o.z < max.z) return false;
+            float tmin = float.NegativeInfinity, tmax = float.PositiveInfinity;
+            int axis = -1; float sign = 0;
+            for (int i = 0; i < 3; i++)
+            {
+                float oi = o[i], di = d[i], lo = min[i], hi = max[i];
+                if (Math.Abs(di) < 1e-9f)
+                {
+                    if (oi < lo || oi > hi) return false;
+                    continue;
+                }
+                float t1 = (lo - oi) / di, t2 = (hi - oi) / di;
+                float s = -1f;
+                if (t1 > t2) { float tt = t1; t1 = t2; t2 = tt; s = 1f; }
+                if (t1 > tmin) { tmin = t1; axis = i; sign = s; }
+                if (t2 < tmax) tmax = t2;
+                if (tmin > tmax) return false;
+            }
+            if (axis < 0 || tmax < 0f || tmin < 0f) return false;
+            dist = tmin;
+            normal = Vector3.zero; normal[axis] = sign;
+            return true;
+        }
+
+        internal static List<RaycastHit> Cast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask)
+        {
+            return Cast(origin, direction, maxDistance, layerMask, false);
+        }
+        /// <summary>Hits sorted by distance; with insideHits a ray starting inside a box hits it at distance 0
+        /// (used by wheels: a wheel centre sunk into the ground is fully compressed).</summary>
+        internal static List<RaycastHit> Cast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask, bool insideHits)
+        {
+            List<RaycastHit> hits = new List<RaycastHit>();
+            Vector3 d = direction.normalized;
+            if (d.sqrMagnitude < 1e-12f) return hits;
+            foreach (Entry e in Gather(false))
+            {
+                if ((layerMask & (1 << (e.c.gameObject.layer & 31))) == 0) continue;
+                float dist; Vector3 n;
+                if (RayBox(origin, d, e.min, e.max, out dist, out n) && dist <= maxDistance)
+                    hits.Add(new RaycastHit(origin + d * dist, n, dist, e.c));
+                else if (insideHits && origin.x > e.min.x && origin.x < e.max.x && origin.y > e.min.y && origin.y < e.max.y && origin.z > e.min.z && origin.z < e.max.z)
+                {
+                    // The exit face against the ray is the surface the wheel sinks into.
+                    Vector3 face = origin; int axis = 0; float best = float.MaxValue;
+                    for (int i = 0; i < 3; i++)
+                    {
+                        if (Math.Abs(d[i]) < 1e-6f) continue;
+                        float t = d[i] < 0 ? (e.max[i] - origin[i]) / -d[i] : (origin[i] - e.min[i]) / d[i];
+                        if (t < best) { best = t; axis = i; }
+                    }
+                    face[axis] = d[axis] < 0 ? e.max[axis] : e.min[axis];
+                    Vector3 fn = Vector3.zero; fn[axis] = d[axis] < 0 ? 1f : -1f;
+                    hits.Add(new RaycastHit(face, fn, 0f, e.c));
+                }
+            }
+            hits.Sort((a, b) => a.distance.CompareTo(b.distance));
+            return hits;
+        }
+
+        public static bool Raycast(Vector3 origin, Vector3 direction) { RaycastHit h; return Raycast(origin, direction, out h, Mathf.Infinity, DefaultRaycastLayers); }
+        public static bool Raycast(Vector3 origin, Vector3 direction, float distance) { RaycastHit h; return Raycast(origin, direction, out h, distance, DefaultRaycastLayers); }
+        public static bool Raycast(Vector3 origin, Vector3 direction, float distance, int layerMask) { RaycastHit h; return Raycast(origin, direction, out h, distance, layerMask); }
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit) { return Raycast(origin, direction, out hit, Mathf.Infinity, DefaultRaycastLayers); }
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float distance) { return Raycast(origin, direction, out hit, distance, DefaultRaycastLayers); }
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float distance, int layerMask)
+        {
+            List<RaycastHit> l = Cast(origin, direction, distance, layerMask);
+            hit = l.Count > 0 ? l[0] : new RaycastHit();
+            return l.Count > 0;
+        }
+        public static bool Raycast(Ray ray) { return Raycast(ray.origin, ray.direction); }
+        public static bool Raycast(Ray ray, float distance) { return Raycast(ray.origin, ray.direction, distance); }
+        public static bool Raycast(Ray ray, float distance, int layerMask) { return Raycast(ray.origin, ray.direction, distance, layerMask); }
+        public static bool Raycast(Ray ray, out RaycastHit hit) { return Raycast(ray.origin, ray.direction, out hit); }
+        public static bool Raycast(Ray ray, out RaycastHit hit, float distance) { return Raycast(ray.origin, ray.direction, out hit, distance); }
+        public static bool Raycast(Ray ray, out RaycastHit hit, float distance, int layerMask) { return Raycast(ray.origin, ray.direction, out hit, distance, layerMask); }
+        public static RaycastHit[] RaycastAll(Ray ray) { return Cast(ray.origin, ray.direction, Mathf.Infinity, DefaultRaycastLayers).ToArray(); }
+        public static RaycastHit[] RaycastAll(Ray ray, float distance) { return Cast(ray.origin, ray.direction, distance, DefaultRaycastLayers).ToArray(); }
+        public static RaycastHit[] RaycastAll(Ray ray, float distance, int layerMask) { return Cast(ray.origin, ray.direction, distance, layerMask).ToArray(); }
+        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction) { return Cast(origin, direction, Mathf.Infinity, DefaultRaycastLayers).ToArray(); }
+        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float distance) { return Cast(origin, direction, distance, DefaultRaycastLayers).ToArray(); }
+        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float distance, int layerMask) { return Cast(origin, direction, distance, layerMask).ToArray(); }
+        public static bool Linecast(Vector3 start, Vector3 end) { RaycastHit h; return Linecast(start, end, out h, DefaultRaycastLayers); }
+        public static bool Linecast(Vector3 start, Vector3 end, int layerMask) { RaycastHit h; return Linecast(start, end, out h, layerMask); }
+        public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hit) { return Linecast(start, end, out hit, DefaultRaycastLayers); }
+        public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hit, int layerMask)
+        {
+            return Raycast(start, end - start, out hit, (end - start).magnitude, layerMask);
+        }
+        public static Collider[] OverlapSphere(Vector3 position, float radius) { return OverlapSphere(position, radius, AllLayers); }
+        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask)
+        {
+            List<Collider> r = new List<Collider>();
+            foreach (Entry e in Gather(false))
+            {
+                if ((layerMask & (1 << (e.c.gameObject.layer & 31))) == 0) continue;
+                Vector3 p = new Vector3(Mathf.Clamp(position.x, e.min.x, e.max.x), Mathf.Clamp(position.y, e.min.y, e.max.y), Mathf.Clamp(position.z, e.min.z, e.max.z));
+                if ((p - position).sqrMagnitude <= radius * radius) r.Add(e.c);
+            }
+            return r.ToArray();
+        }
+
+        sealed class Event { internal GameObject[] to; internal string msg; internal object arg; }
+
+        /// <summary>One physics step: integrate bodies, then overlaps, push-out and contact messages.</summary>
+        internal static void Step(float dt)
+        {
+            List<Rigidbody> bodies = new List<Rigidbody>();
+            foreach (GameObject go in World.objects)
+            {
+                if (go.destroyed || !go.activeInHierarchy) continue;
+                foreach (Component c in go.components)
+                    if (c is Rigidbody && !c.destroyed) bodies.Add((Rigidbody)c);
+            }
+            foreach (Rigidbody rb in bodies) rb.Integrate(dt);
+
+            List<Entry> es = Gather(true);
+            Dictionary<long, Pair> now = new Dictionary<long, Pair>();
+            List<Event> events = new List<Event>();
+            for (int i = 0; i < es.Count; i++)
+            {
+                for (int j = i + 1; j < es.Count; j++)
+                {
+                    Entry a = es[i], b = es[j];
+                    if (a.rb == null && b.rb == null) continue;
+                    if (a.rb != null && a.rb == b.rb) continue;
+                    if (a.smax.x < b.smin.x - Skin || b.smax.x < a.smin.x - Skin || a.smax.y < b.smin.y - Skin || b.smax.y < a.smin.y - Skin || a.smax.z < b.smin.z - Skin || b.smax.z < a.smin.z - Skin) continue;
+                    long key = Key(a.c, b.c);
+                    if (ignored.Contains(key)) continue;
+                    bool trigger = a.c.isTrigger || b.c.isTrigger;
+                    if (trigger && (a.smax.x < b.smin.x || b.smax.x < a.smin.x || a.smax.y < b.smin.y || b.smax.y < a.smin.y || a.smax.z < b.smin.z || b.smax.z < a.smin.z)) continue;
+                    bool aDyn = a.rb != null && !a.rb.isKinematic, bDyn = b.rb != null && !b.rb.isKinematic;
+                    if (!trigger && !aDyn && !bDyn) continue;
+                    Pair p = new Pair { a = a.c, b = b.c, trigger = trigger };
+                    now[key] = p;
+                    bool isNew = !contacts.ContainsKey(key);
+                    if (trigger)
+                    {
+                        if (isNew)
+                        {
+                            events.Add(new Event { to = Receivers(a), msg = "OnTriggerEnter", arg = b.c });
+                            events.Add(new Event { to = Receivers(b), msg = "OnTriggerEnter", arg = a.c });
+                        }
+                        continue;
+                    }
+                    // Contact normal along the axis of least overlap, pointing from b to a.
+                    Vector3 n; float depth;
+                    LeastOverlap(a, b, out n, out depth);
+                    Vector3 va = a.rb != null ? a.rb.velocity : Vector3.zero, vb = b.rb != null ? b.rb.velocity : Vector3.zero;
+                    Vector3 cmin = Vector3.Max(a.min, b.min), cmax = Vector3.Min(a.max, b.max);
+                    Vector3 point = (cmin + cmax) * 0.5f;
+                    if (aDyn && !bDyn) PushOut(a, n, depth, es);
+                    else if (bDyn && !aDyn) PushOut(b, -n, depth, es);
+                    if (isNew)
+                    {
+                        events.Add(new Event { to = Receivers(a), msg = "OnCollisionEnter", arg = MakeCollision(a.c, b.c, vb - va, point, n) });
+                        events.Add(new Event { to = Receivers(b), msg = "OnCollisionEnter", arg = MakeCollision(b.c, a.c, va - vb, point, -n) });
+                    }
+                }
+            }
+            foreach (KeyValuePair<long, Pair> kv in contacts)
+            {
+                if (now.ContainsKey(kv.Key)) continue;
+                Pair p = kv.Value;
+                if (p.a.destroyed || p.b.destroyed || !p.a.enabledFlag || !p.b.enabledFlag) continue;
+                if (!p.a.gameObject.activeInHierarchy || !p.b.gameObject.activeInHierarchy) continue;
+                string msg = p.trigger ? "OnTriggerExit" : "OnCollisionExit";
+                Entry ea = new Entry { c = p.a, rb = p.a.attachedRigidbody }, eb = new Entry { c = p.b, rb = p.b.attachedRigidbody };
+                if (p.trigger)
+                {
+                    events.Add(new Event { to = Receivers(ea), msg = msg, arg = p.b });
+                    events.Add(new Event { to = Receivers(eb), msg = msg, arg = p.a });
+                }
+                else
+                {
+                    events.Add(new Event { to = Receivers(ea), msg = msg, arg = MakeCollision(p.a, p.b, Vector3.zero, p.a.transform.position, Vector3.up) });
+                    events.Add(new Event { to = Receivers(eb), msg = msg, arg = MakeCollision(p.b, p.a, Vector3.zero, p.b.transform.position, Vector3.up) });
+                }
+            }
+            contacts = now;
+            foreach (Event e in events)
+                foreach (GameObject go in e.to)
+                    if (!go.destroyed && go.activeInHierarchy)
+                        World.SendMessage(go, e.msg, true, e.arg, SendMessageOptions.DontRequireReceiver);
+        }
+        static GameObject[] Receivers(Entry e)
+        {
+            GameObject g = e.c.gameObject;
+            if (e.rb != null && e.rb.gameObject != g) return new[] { g, e.rb.gameObject };
+            return new[] { g };
+        }
+        static Collision MakeCollision(Collider self, Collider other, Vector3 relVel, Vector3 point, Vector3 normal)
+        {
+            return new Collision
+            {
+                other = other,
+                relVel = relVel,
+                contactList = new[] { new ContactPoint { p = point, n = normal, a = self, b = other } }
+            };
+        }
+        static void LeastOverlap(Entry a, Entry b, out Vector3 normal, out float depth)
+        {
+            depth = float.MaxValue; normal = Vector3.up;
+            Vector3 ca = (a.min + a.max) * 0.5f, cb = (b.min + b.max) * 0.5f;
+            for (int i = 0; i < 3; i++)
+            {
+                float o = Math.Min(a.max[i] - b.min[i], b.max[i] - a.min[i]);
+                if (o < depth)
+                {
+                    depth = o;
+                    normal = Vector3.zero;
+                    normal[i] = ca[i] >= cb[i] ? 1f : -1f;
+                }
+            }
+        }
+        static void PushOut(Entry e, Vector3 n, float depth, List<Entry> all)
+        {
+            if (depth > 0f)
+            {
+                Vector3 delta = n * depth;
+                Transform t = e.rb.transform;
+                t.position = t.position + delta;
+                foreach (Entry o in all) if (o.rb == e.rb) { o.min += delta; o.max += delta; o.smin += delta; o.smax += delta; }
+            }
+            float vn = Vector3.Dot(e.rb.velocity, n);
+            if (vn < 0f) e.rb.velocity = e.rb.velocity - n * vn;
+        }
+    }
+
+    public struct LayerMask
+    {
+        int mask;
+        public int value { get { return mask; } set { mask = value; } }
+        public static implicit operator int(LayerMask m) { return m.mask; }
+        public static implicit operator LayerMask(int i) { LayerMask m = new LayerMask(); m.mask = i; return m; }
+        static readonly string[] builtIn = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
+        public static int NameToLayer(string name)
+        {
+            if (string.IsNullOrEmpty(name)) return -1;
+            for (int i = 0; i < builtIn.Length; i++) if (builtIn[i] == name) return i;
+            return -1;
+        }
+        public static string LayerToName(int layer) { return layer >= 0 && layer < builtIn.Length ? builtIn[layer] : ""; }
+    }
+}
