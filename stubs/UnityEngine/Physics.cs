@@ -655,18 +655,32 @@ namespace UnityEngine
                 contactList = new[] { new ContactPoint { p = point, n = normal, a = self, b = other } }
             };
         }
+        // The contact normal (from b to a) along the axis of least overlap, preferring the axes on
+        // which the boxes were still apart before this step's move (where they first touched).
         static void LeastOverlap(Entry a, Entry b, out Vector3 normal, out float depth)
         {
             depth = float.MaxValue; normal = Vector3.up;
             Vector3 ca = (a.min + a.max) * 0.5f, cb = (b.min + b.max) * 0.5f;
+            Vector3 rel = (a.rb != null ? a.rb.lastMove : Vector3.zero) - (b.rb != null ? b.rb.lastMove : Vector3.zero);
+            bool anyApart = false;
+            bool[] apart = new bool[3];
             for (int i = 0; i < 3; i++)
             {
+                float pmin = a.min[i] - rel[i], pmax = a.max[i] - rel[i];
+                apart[i] = pmax <= b.min[i] || pmin >= b.max[i];
+                anyApart |= apart[i];
+            }
+            for (int i = 0; i < 3; i++)
+            {
+                if (anyApart && !apart[i]) continue;
                 float o = Math.Min(a.max[i] - b.min[i], b.max[i] - a.min[i]);
                 if (o < depth)
                 {
                     depth = o;
                     normal = Vector3.zero;
-                    normal[i] = ca[i] >= cb[i] ? 1f : -1f;
+                    // Pointing the way a came from when it moved in along this axis, else away from b's centre.
+                    float side = anyApart && Math.Abs(rel[i]) > 1e-6f ? -Math.Sign(rel[i]) : (ca[i] >= cb[i] ? 1f : -1f);
+                    normal[i] = side;
                 }
             }
         }
