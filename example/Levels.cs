@@ -112,7 +112,7 @@ public static class Levels
         GameObject healthBar = Child(car, "HealthBar", new Vector3(0f, 2.5f, 0f));
         Child(healthBar, "HealthGreen", Vector3.zero).AddComponent<MeshRenderer>();
 
-        GameObject gun = Child(car, "gun", new Vector3(0f, 1.5f, 0f));
+        GameObject gun = Child(car, "gun", new Vector3(0f, 1.5f, 2.5f));
         mgGun mg = gun.AddComponent<mgGun>();
         WeaponLauncher launcher = gun.AddComponent<WeaponLauncher>();
         launcher.Missile = projectile;

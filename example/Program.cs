@@ -35,6 +35,14 @@ public static class Program
         }
         while (g.mode != "race" && Time.time < 30f) Host.Frame();
         Show("race on, mode " + g.mode);
+        Input.mousePosition = new Vector3(Screen.width / 2, Screen.height * 0.7f, 0f);
+        Input.SetMouseButton(0, true);
+        Host.Frame();
+        Input.SetMouseButton(0, false);
+        Vector3 gunPos = g.player.tf.Find("gun").position;
+        Host.Run(0.1f);
+        foreach (mgProjectile shot in UnityEngine.Object.FindObjectsOfType<mgProjectile>())
+            Console.WriteLine("mouse click: shot fired from the gun at " + gunPos + ", now at " + shot.transform.position);
         Input.SetAxis("Vertical", 1f);
         for (int i = 0; i < 4; i++)
         {
@@ -42,7 +50,10 @@ public static class Program
             Console.WriteLine("speed " + g.player.rb.velocity.magnitude.ToString("0.0") + ", clock " + g.clockTxt.text);
         }
         Input.SetAxis("Vertical", 0f);
-        Show("end");
+        Input.SetKey("r", true);
+        Host.Frame();
+        Input.SetKey("r", false);
+        Show("end, R pressed");
         return g.mode == "race" ? 0 : 1;
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for Unity's engine (UnityEngine), not Unity: input (set by the caller playing the user),
-// screen, time, application and level loading, debug output, render settings, resources and
-// player prefs. Nothing reaches a real device, browser or file.
+// screen, time, application and level loading, debug output, render settings and resources.
+// Nothing reaches a real device or browser.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -37,13 +37,12 @@ namespace UnityEngine
         static readonly bool[] mouseDown = new bool[7];
         static readonly bool[] mouseUp = new bool[7];
         public static Vector3 mousePosition = Vector3.zero;
-        public static string inputString = "";
 
         internal static void Reset()
         {
             held.Clear(); down.Clear(); up.Clear(); axes.Clear();
             for (int i = 0; i < 7; i++) { mouse[i] = false; mouseDown[i] = false; mouseUp[i] = false; }
-            mousePosition = Vector3.zero; inputString = "";
+            mousePosition = Vector3.zero;
         }
         internal static void EndFrame()
         {
@@ -119,9 +118,6 @@ namespace UnityEngine
         public static bool GetKeyUp(string name) { return up.Contains(Norm(name)); }
         public static float GetAxis(string name) { float v; return axes.TryGetValue(name, out v) ? v : 0f; }
         public static float GetAxisRaw(string name) { return GetAxis(name); }
-        public static bool GetButton(string name) { return GetAxis(name) != 0f; }
-        public static bool GetButtonDown(string name) { return false; }
-        public static bool GetButtonUp(string name) { return false; }
         public static bool GetMouseButton(int b) { return b >= 0 && b < mouse.Length && mouse[b]; }
         public static bool GetMouseButtonDown(int b) { return b >= 0 && b < mouse.Length && mouseDown[b]; }
         public static bool GetMouseButtonUp(int b) { return b >= 0 && b < mouse.Length && mouseUp[b]; }
@@ -129,11 +125,6 @@ namespace UnityEngine
         {
             get { if (held.Count > 0) return true; foreach (bool m in mouse) if (m) return true; return false; }
         }
-        public static bool anyKeyDown
-        {
-            get { if (down.Count > 0) return true; foreach (bool m in mouseDown) if (m) return true; return false; }
-        }
-        public static void ResetInputAxes() { axes.Clear(); }
     }
 
     public static class Screen
@@ -142,48 +133,27 @@ namespace UnityEngine
         public static int height = 768;
         public static bool lockCursor;
         public static bool showCursor = true;
-        public static bool fullScreen;
-        public static float dpi = 96f;
-        internal static void Reset() { width = 1024; height = 768; lockCursor = false; showCursor = true; fullScreen = false; }
-        public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
+        internal static void Reset() { width = 1024; height = 768; lockCursor = false; showCursor = true; }
     }
 
     public static class Time
     {
         public static float time { get { return (float)World.time; } }
         public static float deltaTime { get { return World.deltaTime; } }
-        public static float smoothDeltaTime { get { return World.deltaTime; } }
-        public static float fixedDeltaTime { get { return World.fixedStep; } set { if (value > 0f) World.fixedStep = value; } }
-        public static float fixedTime { get { return (float)World.fixedTime; } }
+        public static float fixedDeltaTime { get { return World.fixedStep; } }
         public static int frameCount { get { return World.frameCount; } }
-        public static float realtimeSinceStartup { get { return (float)World.time; } }
-        public static float timeSinceLevelLoad { get { return (float)(World.time - World.levelLoadTime); } }
-        public static float timeScale = 1f;
-        public static float maximumDeltaTime = 0.333f;
     }
-
-    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, OSXWebPlayer = 3, WindowsWebPlayer = 5, WindowsEditor = 7, LinuxPlayer = 13 }
 
     public static class Application
     {
         public static bool isPlaying = true;
         public static bool isEditor { get { return false; } }
-        public static bool isWebPlayer { get { return false; } }
-        public static bool runInBackground;
-        public static int targetFrameRate = -1;
-        public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
-        public static string absoluteURL { get { return ""; } }
-        public static string dataPath { get { return ""; } }
         public static int loadedLevel { get { return World.loadedLevel; } }
         public static string loadedLevelName { get { return World.loadedLevelName; } }
-        public static int levelCount { get { return World.levels.Count; } }
-        public static bool isLoadingLevel { get { return World.pendingLoad >= 0; } }
         public static void LoadLevel(int index) { World.LoadLevel(index); }
         public static void LoadLevel(string name) { World.LoadLevel(name); }
         public static void OpenURL(string url) { Console.WriteLine("OpenURL: " + url); }
         public static void ExternalEval(string script) { Console.WriteLine("ExternalEval: " + script); }
-        public static void ExternalCall(string function, params object[] args) { Console.WriteLine("ExternalCall: " + function); }
-        public static void Quit() { Console.WriteLine("Application.Quit"); }
     }
 
     /// <summary>A line drawn by Debug.DrawLine/DrawRay in the current frame.</summary>
@@ -199,7 +169,6 @@ namespace UnityEngine
     {
         /// <summary>Lines drawn in the current (or last) frame.</summary>
         public static List<DebugLine> lines = new List<DebugLine>();
-        public static bool isDebugBuild { get { return true; } }
         static string Text(object m)
         {
             if (m == null) return "Null";
@@ -207,46 +176,26 @@ namespace UnityEngine
             return m.ToString();
         }
         public static void Log(object message) { Console.WriteLine(Text(message)); }
-        public static void Log(object message, Object context) { Log(message); }
         public static void LogWarning(object message) { Console.WriteLine(Text(message)); }
-        public static void LogWarning(object message, Object context) { LogWarning(message); }
         public static void LogError(object message)
         {
             string t = Text(message);
             Host.errors.Add(t);
             Console.WriteLine("Error: " + t);
         }
-        public static void LogError(object message, Object context) { LogError(message); }
-        public static void LogException(Exception e) { World.LogException(e, null, ""); }
         public static void DrawLine(Vector3 start, Vector3 end) { DrawLine(start, end, Color.white, 0f); }
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { DrawLine(start, end, color, 0f); }
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration)
         {
             lines.Add(new DebugLine { start = start, end = end, color = color, duration = duration });
         }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration, bool depthTest) { DrawLine(start, end, color, duration); }
-        public static void DrawRay(Vector3 start, Vector3 dir) { DrawLine(start, start + dir, Color.white, 0f); }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { DrawLine(start, start + dir, color, 0f); }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { DrawLine(start, start + dir, color, duration); }
-        public static void Break() { }
     }
 
-    public enum FogMode { Linear = 1, Exponential = 2, ExponentialSquared = 3 }
     public static class RenderSettings
     {
-        public static bool fog;
-        public static Color fogColor = Color.gray;
-        public static float fogDensity = 0.01f;
-        public static float fogStartDistance = 0f;
+        public static Color fogColor = new Color(0.5f, 0.5f, 0.5f, 1f);
         public static float fogEndDistance = 300f;
-        public static FogMode fogMode = FogMode.ExponentialSquared;
-        public static Color ambientLight = new Color(0.2f, 0.2f, 0.2f, 1f);
-        public static Material skybox;
-        internal static void Reset()
-        {
-            fog = false; fogColor = Color.gray; fogDensity = 0.01f; fogStartDistance = 0f; fogEndDistance = 300f;
-            fogMode = FogMode.ExponentialSquared; ambientLight = new Color(0.2f, 0.2f, 0.2f, 1f); skybox = null;
-        }
+        internal static void Reset() { fogColor = new Color(0.5f, 0.5f, 0.5f, 1f); fogEndDistance = 300f; }
     }
 
     public static class Resources
@@ -256,30 +205,5 @@ namespace UnityEngine
             Object o;
             return World.assets.TryGetValue(path, out o) && o ? o : null;
         }
-        public static Object Load(string path, Type type)
-        {
-            Object o = Load(path);
-            if (o == null) return null;
-            if (type.IsInstanceOfType(o)) return o;
-            GameObject go = o as GameObject;
-            return go != null && typeof(Component).IsAssignableFrom(type) ? go.GetComponent(type) : null;
-        }
-        public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
-        public static void UnloadUnusedAssets() { }
-    }
-
-    public static class PlayerPrefs
-    {
-        static readonly Dictionary<string, object> store = new Dictionary<string, object>();
-        public static void SetInt(string k, int v) { store[k] = v; }
-        public static void SetFloat(string k, float v) { store[k] = v; }
-        public static void SetString(string k, string v) { store[k] = v; }
-        public static int GetInt(string k, int d = 0) { object v; return store.TryGetValue(k, out v) && v is int ? (int)v : d; }
-        public static float GetFloat(string k, float d = 0f) { object v; return store.TryGetValue(k, out v) && v is float ? (float)v : d; }
-        public static string GetString(string k, string d = "") { object v; return store.TryGetValue(k, out v) && v is string ? (string)v : d; }
-        public static bool HasKey(string k) { return store.ContainsKey(k); }
-        public static void DeleteKey(string k) { store.Remove(k); }
-        public static void DeleteAll() { store.Clear(); }
-        public static void Save() { }
     }
 }

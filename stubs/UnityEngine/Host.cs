@@ -78,10 +78,10 @@ namespace UnityEngine
         internal static int holdCount;
         internal static bool inFrame;
         internal static int pendingLoad = -1;
-        internal static double time, fixedTime, levelLoadTime;
+        internal static double time, fixedTime;
         internal static float deltaTime = 0.02f;
         internal const float frameStep = 0.02f;
-        internal static float fixedStep = 0.02f;
+        internal const float fixedStep = 0.02f;
         internal static int frameCount;
         internal static int loadedLevel;
         internal static string loadedLevelName = "";
@@ -93,13 +93,12 @@ namespace UnityEngine
             foreach (GameObject go in objects.ToArray()) { go.destroyed = true; foreach (Component c in go.components) c.destroyed = true; }
             objects.Clear(); levels.Clear(); assets.Clear(); later.Clear(); coroutines.Clear(); destroys.Clear();
             holdCount = 0; inFrame = false; pendingLoad = -1;
-            time = 0; fixedTime = 0; levelLoadTime = 0; deltaTime = frameStep; fixedStep = 0.02f; frameCount = 0;
+            time = 0; fixedTime = 0; deltaTime = frameStep; frameCount = 0;
             loadedLevel = 0; loadedLevelName = ""; firstLoadDone = false;
             Host.screenLines = new List<string>();
             Host.errors.Clear();
             Input.Reset(); GUI.Reset(); Screen.Reset(); Physics.Reset(); Debug.lines.Clear();
             Application.isPlaying = true;
-            Time.timeScale = 1f;
             Random.Reset();
             RenderSettings.Reset();
         }
@@ -319,15 +318,6 @@ namespace UnityEngine
             Call(m, best, fit);
             return true;
         }
-        internal static object CallMethod(MonoBehaviour m, string name, bool hasArg, object arg)
-        {
-            foreach (MethodInfo mi in Methods(Info(m.GetType()), name))
-            {
-                object[] fit = hasArg ? Fit(mi, new[] { arg }) : (mi.GetParameters().Length == 0 ? new object[0] : null);
-                if (fit != null) return CallRaw(m, mi, fit);
-            }
-            return null;
-        }
         static object CallRaw(MonoBehaviour m, MethodInfo mi, object[] args)
         {
             try { return mi.Invoke(m, args); }
@@ -409,7 +399,7 @@ namespace UnityEngine
                     }
                     else
                     {
-                        StopCoroutines(m, null, null, true);
+                        StopCoroutines(m);
                         if (m.awoken && m.enabledFlag) { MethodInfo mi = Info(m.GetType()).onDisable; if (mi != null) Call(m, mi, new object[0]); }
                     }
                 }
@@ -463,7 +453,7 @@ namespace UnityEngine
             MonoBehaviour m = c as MonoBehaviour;
             if (m != null)
             {
-                StopCoroutines(m, null, null, true);
+                StopCoroutines(m);
                 ScriptType s = Info(m.GetType());
                 if (m.awoken && m.enabledFlag && m.gameObjectRef.activeInHierarchy && s.onDisable != null) Call(m, s.onDisable, new object[0]);
                 if (m.awoken && s.onDestroy != null) Call(m, s.onDestroy, new object[0]);
@@ -523,7 +513,7 @@ namespace UnityEngine
         {
             GameObject s = st.gameObjectRef;
             GameObject g = new GameObject(s.name, true);
-            g.tag = s.tag; g.layer = s.layer; g.activeSelfFlag = s.activeSelfFlag; g.isStatic = s.isStatic;
+            g.tag = s.tag; g.layer = s.layer; g.activeSelfFlag = s.activeSelfFlag;
             map[s] = g;
             foreach (Component c in s.components)
             {
@@ -679,7 +669,7 @@ namespace UnityEngine
                 return null;
             }
             Coroutine c = new Coroutine();
-            c.owner = owner; c.root = routine;
+            c.owner = owner;
             c.stack.Push(routine);
             Step(c);
             if (!c.done) coroutines.Add(c);
@@ -721,36 +711,9 @@ namespace UnityEngine
             }
             coroutines.RemoveAll(x => x.done);
         }
-        internal static void StopCoroutines(MonoBehaviour m, string name, IEnumerator routine, bool includeInvokes = false)
+        internal static void StopCoroutines(MonoBehaviour m)
         {
-            foreach (Coroutine c in coroutines)
-            {
-                if (c.owner != m) continue;
-                bool isInvoke = c.methodName != null && c.methodName.StartsWith("\u0001invoke");
-                if (routine != null) { if (c.root == routine) c.done = true; continue; }
-                if (name == null) { if (!isInvoke || includeInvokes) c.done = true; continue; }
-                if (name == "\u0001invoke" ? isInvoke : c.methodName == name) c.done = true;
-            }
-        }
-        internal static bool HasCoroutine(MonoBehaviour m, string name)
-        {
-            foreach (Coroutine c in coroutines) if (c.owner == m && !c.done && c.methodName == name) return true;
-            return false;
-        }
-        internal static void StartInvoke(MonoBehaviour m, string name, float delay, float repeat)
-        {
-            Coroutine c = StartCoroutine(m, InvokeRoutine(m, name, delay, repeat));
-            if (c != null) c.methodName = "\u0001invoke" + name;
-        }
-        static IEnumerator InvokeRoutine(MonoBehaviour m, string name, float delay, float repeat)
-        {
-            yield return new WaitForSeconds(delay);
-            while (true)
-            {
-                if (!Invoke(m, name, new object[0])) Debug.LogError("Trying to Invoke method: " + m.GetType().Name + "." + name + " couldn't be called.");
-                if (repeat < 0f) yield break;
-                yield return new WaitForSeconds(repeat);
-            }
+            foreach (Coroutine c in coroutines) if (c.owner == m) c.done = true;
         }
 
         // ---- frames ----
@@ -860,7 +823,6 @@ namespace UnityEngine
             destroys.RemoveAll(d => d.Key.destroyed);
             loadedLevel = index;
             loadedLevelName = levels[index].Key;
-            levelLoadTime = time;
             Hold();
             try { levels[index].Value(); }
             catch (Exception e) { LogException(e, null, "level builder " + levels[index].Key); }

@@ -16,7 +16,6 @@ namespace UnityEngine
 
         public virtual string name { get { return _name; } set { _name = value ?? ""; } }
         public int GetInstanceID() { return id; }
-        public HideFlags hideFlags { get; set; }
 
         static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.destroyed; }
         public static bool operator ==(Object a, Object b)
@@ -33,9 +32,6 @@ namespace UnityEngine
 
         public static void Destroy(Object obj) { Destroy(obj, 0f); }
         public static void Destroy(Object obj, float t) { if (!IsNull(obj)) World.QueueDestroy(obj, t); }
-        public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) World.DestroyNow(obj); }
-        public static void DestroyObject(Object obj) { Destroy(obj, 0f); }
-        public static void DestroyObject(Object obj, float t) { Destroy(obj, t); }
         public static void DontDestroyOnLoad(Object obj)
         {
             GameObject go = obj as GameObject;
@@ -57,9 +53,6 @@ namespace UnityEngine
         public static Object[] FindObjectsOfType(Type type) { return World.FindObjects(type, false); }
         public static T[] FindObjectsOfType<T>() where T : Object { return (T[])World.FindObjects(typeof(T), false); }
     }
-
-    [Flags]
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSave = 4, NotEditable = 8, HideAndDontSave = 13 }
 
     public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
     public enum PrimitiveType { Sphere = 0, Capsule = 1, Cylinder = 2, Cube = 3, Plane = 4, Quad = 5 }
@@ -94,7 +87,6 @@ namespace UnityEngine
         public Transform transform { get { return _transform; } }
         public GameObject gameObject { get { return this; } }
         public string tag { get { return _tag; } set { _tag = value ?? "Untagged"; } }
-        public bool CompareTag(string t) { return _tag == t; }
         public int layer { get; set; }
         public bool activeSelf { get { return activeSelfFlag; } }
         public bool activeInHierarchy
@@ -112,11 +104,6 @@ namespace UnityEngine
             if (activeSelfFlag == value) return;
             World.SetActive(this, value);
         }
-        public void SetActiveRecursively(bool value)
-        {
-            foreach (Transform t in _transform.AllInHierarchy()) t.gameObjectRef.SetActive(value);
-        }
-        public bool isStatic { get; set; }
 
         public Component AddComponent(Type type) { return World.AddComponent(this, type); }
         public T AddComponent<T>() where T : Component { return (T)World.AddComponent(this, typeof(T)); }
@@ -160,27 +147,8 @@ namespace UnityEngine
         public void SendMessage(string methodName, object value) { World.SendMessage(this, methodName, true, value, SendMessageOptions.RequireReceiver); }
         public void SendMessage(string methodName, SendMessageOptions options) { World.SendMessage(this, methodName, false, null, options); }
         public void SendMessage(string methodName, object value, SendMessageOptions options) { World.SendMessage(this, methodName, true, value, options); }
-        public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-        public void BroadcastMessage(string methodName, object value) { BroadcastMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-        public void BroadcastMessage(string methodName, object value, SendMessageOptions options)
-        {
-            bool any = false;
-            foreach (Transform t in _transform.AllInHierarchy())
-                if (t.gameObjectRef.activeInHierarchy) any |= World.SendMessage(t.gameObjectRef, methodName, value != null, value, SendMessageOptions.DontRequireReceiver);
-            if (!any && options == SendMessageOptions.RequireReceiver)
-                Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
-        }
-        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            bool any = false;
-            for (Transform t = _transform; t != null; t = t.parentRef)
-                any |= World.SendMessage(t.gameObjectRef, methodName, value != null, value, SendMessageOptions.DontRequireReceiver);
-            if (!any && options == SendMessageOptions.RequireReceiver)
-                Debug.LogError("SendMessage " + methodName + " has no receiver!");
-        }
 
         public static GameObject Find(string name) { return World.FindByName(name); }
-        public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
         public static GameObject FindGameObjectWithTag(string tag)
         {
             foreach (GameObject go in World.objects)
@@ -218,8 +186,6 @@ namespace UnityEngine
         public AudioSource audio { get { return GetComponent<AudioSource>(); } }
         public ParticleSystem particleSystem { get { return GetComponent<ParticleSystem>(); } }
         public ParticleEmitter particleEmitter { get { return GetComponent<ParticleEmitter>(); } }
-        public GUIText guiText { get { return GetComponent<GUIText>(); } }
-        public GUITexture guiTexture { get { return GetComponent<GUITexture>(); } }
     }
 
     public class Component : Object
@@ -230,7 +196,6 @@ namespace UnityEngine
         public Transform transform { get { return gameObjectRef == null ? null : gameObjectRef.transform; } }
         public override string name { get { return gameObjectRef == null ? base.name : gameObjectRef.name; } set { if (gameObjectRef != null) gameObjectRef.name = value; else base.name = value; } }
         public string tag { get { return gameObjectRef.tag; } set { gameObjectRef.tag = value; } }
-        public bool CompareTag(string t) { return gameObjectRef.tag == t; }
 
         public Component GetComponent(Type type) { return gameObjectRef.GetComponent(type); }
         public T GetComponent<T>() where T : class { return gameObjectRef.GetComponent<T>(); }
@@ -248,9 +213,6 @@ namespace UnityEngine
         public void SendMessage(string methodName, object value) { gameObjectRef.SendMessage(methodName, value); }
         public void SendMessage(string methodName, SendMessageOptions options) { gameObjectRef.SendMessage(methodName, options); }
         public void SendMessage(string methodName, object value, SendMessageOptions options) { gameObjectRef.SendMessage(methodName, value, options); }
-        public void BroadcastMessage(string methodName) { gameObjectRef.BroadcastMessage(methodName); }
-        public void BroadcastMessage(string methodName, object value) { gameObjectRef.BroadcastMessage(methodName, value); }
-        public void SendMessageUpwards(string methodName, object value = null) { gameObjectRef.SendMessageUpwards(methodName, value); }
 
         public Rigidbody rigidbody { get { return gameObjectRef.rigidbody; } }
         public Collider collider { get { return gameObjectRef.collider; } }
@@ -260,8 +222,6 @@ namespace UnityEngine
         public AudioSource audio { get { return gameObjectRef.audio; } }
         public ParticleSystem particleSystem { get { return gameObjectRef.particleSystem; } }
         public ParticleEmitter particleEmitter { get { return gameObjectRef.particleEmitter; } }
-        public GUIText guiText { get { return gameObjectRef.guiText; } }
-        public GUITexture guiTexture { get { return gameObjectRef.guiTexture; } }
     }
 
     public class Behaviour : Component
@@ -288,31 +248,6 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(IEnumerator routine) { return World.StartCoroutine(this, routine); }
         public Coroutine StartCoroutine_Auto(IEnumerator routine) { return World.StartCoroutine(this, routine); }
-        public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
-        public Coroutine StartCoroutine(string methodName, object value)
-        {
-            object r = World.CallMethod(this, methodName, value != null, value);
-            IEnumerator e = r as IEnumerator;
-            if (e == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
-            Coroutine c = World.StartCoroutine(this, e);
-            if (c != null) c.methodName = methodName;
-            return c;
-        }
-        public void StopCoroutine(string methodName) { World.StopCoroutines(this, methodName, null); }
-        public void StopCoroutine(IEnumerator routine) { World.StopCoroutines(this, null, routine); }
-        public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
-        public void StopAllCoroutines() { World.StopCoroutines(this, null, null); }
-
-        public void Invoke(string methodName, float time) { World.StartInvoke(this, methodName, time, -1f); }
-        public void InvokeRepeating(string methodName, float time, float repeatRate) { World.StartInvoke(this, methodName, time, repeatRate); }
-        public void CancelInvoke() { World.StopCoroutines(this, "\u0001invoke", null); }
-        public void CancelInvoke(string methodName) { World.StopCoroutines(this, "\u0001invoke" + methodName, null); }
-        public bool IsInvoking(string methodName) { return World.HasCoroutine(this, "\u0001invoke" + methodName); }
-    }
-
-    public class ScriptableObject : Object
-    {
-        public static T CreateInstance<T>() where T : ScriptableObject, new() { return new T(); }
     }
 
     // Attributes the scripts carry.
@@ -332,12 +267,6 @@ namespace UnityEngine
     public sealed class HideInInspector : Attribute { }
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class SerializeField : Attribute { }
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string menuName) { } }
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string t) { } }
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
 
     // Yield instructions for coroutines.
     public class YieldInstruction { }
@@ -346,14 +275,10 @@ namespace UnityEngine
         internal float seconds;
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour owner;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
-        internal IEnumerator root;
-        internal string methodName;
         internal bool done;
         internal int resumeFrame;
         internal double resumeTime;

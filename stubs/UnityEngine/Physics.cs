@@ -8,9 +8,6 @@ namespace UnityEngine
 {
     public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
     public enum CollisionDetectionMode { Discrete = 0, Continuous = 1, ContinuousDynamic = 2 }
-    public enum RigidbodyInterpolation { None = 0, Interpolate = 1, Extrapolate = 2 }
-    [Flags]
-    public enum RigidbodyConstraints { None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64, FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126 }
 
     public struct Bounds
     {
@@ -19,23 +16,7 @@ namespace UnityEngine
         public Vector3 size { get { return extents * 2f; } set { extents = value * 0.5f; } }
         public Vector3 min { get { return center - extents; } }
         public Vector3 max { get { return center + extents; } }
-        public bool Contains(Vector3 p)
-        {
-            Vector3 a = min, b = max;
-            return p.x >= a.x && p.x <= b.x && p.y >= a.y && p.y <= b.y && p.z >= a.z && p.z <= b.z;
-        }
-        public bool Intersects(Bounds o)
-        {
-            Vector3 a = min, b = max, c = o.min, d = o.max;
-            return a.x <= d.x && b.x >= c.x && a.y <= d.y && b.y >= c.y && a.z <= d.z && b.z >= c.z;
-        }
-        public void Encapsulate(Vector3 p) { Vector3 a = Vector3.Min(min, p), b = Vector3.Max(max, p); center = (a + b) * 0.5f; extents = (b - a) * 0.5f; }
         public override string ToString() { return "Center: " + center + ", Extents: " + extents; }
-    }
-
-    public class PhysicMaterial : Object
-    {
-        public float dynamicFriction = 0.6f, staticFriction = 0.6f, bounciness;
     }
 
     public struct RaycastHit
@@ -88,7 +69,6 @@ namespace UnityEngine
         internal bool enabledFlag = true;
         public bool enabled { get { return enabledFlag; } set { enabledFlag = value; } }
         public bool isTrigger;
-        public PhysicMaterial material, sharedMaterial;
         public Rigidbody attachedRigidbody
         {
             get
@@ -115,11 +95,6 @@ namespace UnityEngine
                 Vector3 size = new Vector3(Math.Abs(ax.x) + Math.Abs(ay.x) + Math.Abs(az.x), Math.Abs(ax.y) + Math.Abs(ay.y) + Math.Abs(az.y), Math.Abs(ax.z) + Math.Abs(ay.z) + Math.Abs(az.z));
                 return new Bounds(t.TransformPoint(LocalCenter), size);
             }
-        }
-        public Vector3 ClosestPointOnBounds(Vector3 p)
-        {
-            Bounds b = bounds; Vector3 a = b.min, c = b.max;
-            return new Vector3(Mathf.Clamp(p.x, a.x, c.x), Mathf.Clamp(p.y, a.y, c.y), Mathf.Clamp(p.z, a.z, c.z));
         }
         public bool Raycast(Ray ray, out RaycastHit hit, float maxDistance)
         {
@@ -151,31 +126,6 @@ namespace UnityEngine
         internal override Vector3 LocalSize { get { return Vector3.one * radius * 2f; } }
     }
 
-    public class CapsuleCollider : Collider
-    {
-        public Vector3 center = Vector3.zero;
-        public float radius = 0.5f, height = 2f;
-        public int direction = 1;
-        internal override Vector3 LocalCenter { get { return center; } }
-        internal override Vector3 LocalSize
-        {
-            get
-            {
-                Vector3 s = Vector3.one * radius * 2f;
-                s[direction] = Math.Max(height, radius * 2f);
-                return s;
-            }
-        }
-    }
-
-    public class MeshCollider : Collider
-    {
-        public Mesh sharedMesh;
-        public bool convex, smoothSphereCollisions;
-        internal override Vector3 LocalCenter { get { return sharedMesh != null ? sharedMesh.bounds.center : Vector3.zero; } }
-        internal override Vector3 LocalSize { get { return sharedMesh != null ? sharedMesh.bounds.size : Vector3.one; } }
-    }
-
     public struct JointSpring
     {
         public float spring, damper, targetPosition;
@@ -202,22 +152,11 @@ namespace UnityEngine
         public JointSpring suspensionSpring = new JointSpring { spring = 35000f, damper = 4500f, targetPosition = 0f };
         public WheelFrictionCurve forwardFriction = new WheelFrictionCurve { extremumSlip = 1f, extremumValue = 20000f, asymptoteSlip = 2f, asymptoteValue = 10000f, stiffness = 1f };
         public WheelFrictionCurve sidewaysFriction = new WheelFrictionCurve { extremumSlip = 1f, extremumValue = 20000f, asymptoteSlip = 2f, asymptoteValue = 10000f, stiffness = 1f };
-        public float mass = 1f, motorTorque, brakeTorque, steerAngle;
+        public float mass = 1f;
         internal override Vector3 LocalCenter { get { return center; } }
         internal override Vector3 LocalSize { get { return new Vector3(0.2f, radius * 2f, radius * 2f); } }
 
         public bool isGrounded { get { WheelHit h; return GetGroundHit(out h); } }
-        public float rpm
-        {
-            get
-            {
-                WheelHit h;
-                Rigidbody rb = attachedRigidbody;
-                if (rb == null || !GetGroundHit(out h) || radius <= 0f) return 0f;
-                float v = Vector3.Dot(rb.GetPointVelocity(h.point), transform.forward);
-                return v / (2f * Mathf.PI * radius) * 60f;
-            }
-        }
         public bool GetGroundHit(out WheelHit hit)
         {
             hit = new WheelHit();
@@ -264,21 +203,15 @@ namespace UnityEngine
         public bool freezeRotation;
         public float maxAngularVelocity = 7f;
         public CollisionDetectionMode collisionDetectionMode;
-        public RigidbodyInterpolation interpolation;
-        public RigidbodyConstraints constraints;
-        public float sleepVelocity = 0.14f, sleepAngularVelocity = 0.14f;
-        public int solverIterationCount = 6;
         internal Vector3 com = Vector3.zero;
         internal bool customTensor;
         internal Vector3 tensor = Vector3.one;
         internal Vector3 forceAcc, dvAcc, torqueAcc, dwAcc;
         internal Vector3 lastMove;
-        internal bool sleeping;
 
         public Vector3 centerOfMass { get { return com; } set { com = value; } }
         public Vector3 worldCenterOfMass { get { return transform.TransformPoint(com); } }
         public Vector3 inertiaTensor { get { return customTensor ? tensor : ComputeTensor(); } set { tensor = value; customTensor = true; } }
-        public Quaternion inertiaTensorRotation { get { return Quaternion.identity; } set { } }
         public Vector3 position { get { return transform.position; } set { transform.position = value; } }
         public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
 
@@ -287,7 +220,6 @@ namespace UnityEngine
         public void AddForce(float x, float y, float z, ForceMode mode) { AddForce(new Vector3(x, y, z), mode); }
         public void AddForce(Vector3 f, ForceMode mode)
         {
-            sleeping = false;
             switch (mode)
             {
                 case ForceMode.Force: forceAcc += f / SafeMass; break;
@@ -303,7 +235,6 @@ namespace UnityEngine
         public void AddTorque(float x, float y, float z) { AddTorque(new Vector3(x, y, z), ForceMode.Force); }
         public void AddTorque(Vector3 t, ForceMode mode)
         {
-            sleeping = false;
             // Torque in world space; the inertia tensor is diagonal in local space.
             Vector3 local = transform.InverseTransformDirection(t);
             Vector3 I = inertiaTensor;
@@ -320,31 +251,8 @@ namespace UnityEngine
         public void AddRelativeTorque(Vector3 t) { AddTorque(transform.TransformDirection(t), ForceMode.Force); }
         public void AddRelativeTorque(Vector3 t, ForceMode mode) { AddTorque(transform.TransformDirection(t), mode); }
         public void AddRelativeTorque(float x, float y, float z) { AddRelativeTorque(new Vector3(x, y, z)); }
-        public void AddForceAtPosition(Vector3 f, Vector3 pos) { AddForceAtPosition(f, pos, ForceMode.Force); }
-        public void AddForceAtPosition(Vector3 f, Vector3 pos, ForceMode mode)
-        {
-            AddForce(f, mode);
-            AddTorque(Vector3.Cross(pos - worldCenterOfMass, f), mode);
-        }
-        public void AddExplosionForce(float force, Vector3 pos, float radius) { AddExplosionForce(force, pos, radius, 0f, ForceMode.Force); }
-        public void AddExplosionForce(float force, Vector3 pos, float radius, float upwards, ForceMode mode = ForceMode.Force)
-        {
-            Vector3 d = worldCenterOfMass - pos;
-            float dist = d.magnitude;
-            if (radius > 0f && dist > radius) return;
-            float k = radius > 0f ? 1f - dist / radius : 1f;
-            Vector3 dir = (d + Vector3.up * upwards).normalized;
-            AddForce(dir * force * k, mode);
-        }
         public Vector3 GetPointVelocity(Vector3 worldPoint) { return velocity + Vector3.Cross(angularVelocity, worldPoint - worldCenterOfMass); }
-        public Vector3 GetRelativePointVelocity(Vector3 localPoint) { return GetPointVelocity(transform.TransformPoint(localPoint)); }
         public void SetMaxAngularVelocity(float a) { maxAngularVelocity = a; }
-        public void MovePosition(Vector3 p) { transform.position = p; }
-        public void MoveRotation(Quaternion r) { transform.rotation = r; }
-        public void Sleep() { sleeping = true; velocity = Vector3.zero; angularVelocity = Vector3.zero; }
-        public void WakeUp() { sleeping = false; }
-        public bool IsSleeping() { return sleeping; }
-
         float SafeMass { get { return mass > 1e-7f ? mass : 1e-7f; } }
         static float Safe(float f) { return Math.Abs(f) > 1e-7f ? f : 1e-7f; }
         Vector3 ComputeTensor()
@@ -373,11 +281,8 @@ namespace UnityEngine
             v *= Mathf.Clamp01(1f - drag * dt);
             Vector3 w = angularVelocity + torqueAcc * dt + dwAcc;
             w *= Mathf.Clamp01(1f - angularDrag * dt);
-            if (freezeRotation || (constraints & RigidbodyConstraints.FreezeRotation) == RigidbodyConstraints.FreezeRotation) w = Vector3.zero;
+            if (freezeRotation) w = Vector3.zero;
             if (w.magnitude > maxAngularVelocity) w = w.normalized * maxAngularVelocity;
-            if ((constraints & RigidbodyConstraints.FreezePositionX) != 0) v.x = 0;
-            if ((constraints & RigidbodyConstraints.FreezePositionY) != 0) v.y = 0;
-            if ((constraints & RigidbodyConstraints.FreezePositionZ) != 0) v.z = 0;
             velocity = v; angularVelocity = w;
             ClearAcc();
             Transform t = transform;
@@ -399,8 +304,6 @@ namespace UnityEngine
     public static class Physics
     {
         public const int DefaultRaycastLayers = ~(1 << 2);
-        public const int AllLayers = -1;
-        public const int IgnoreRaycastLayer = 1 << 2;
         public static Vector3 gravity = new Vector3(0, -9.81f, 0);
         static readonly HashSet<long> ignored = new HashSet<long>();
         static Dictionary<long, Pair> contacts = new Dictionary<long, Pair>();
@@ -422,8 +325,6 @@ namespace UnityEngine
             if (a == null || b == null) { Debug.LogError("IgnoreCollision: collider is null"); return; }
             if (ignore) ignored.Add(Key(a, b)); else ignored.Remove(Key(a, b));
         }
-        public static bool GetIgnoreCollision(Collider a, Collider b) { return ignored.Contains(Key(a, b)); }
-        public static void IgnoreLayerCollision(int a, int b, bool ignore = true) { }
 
         static List<Entry> Gather(bool forOverlap)
         {
@@ -537,26 +438,6 @@ namespace UnityEngine
         public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction) { return Cast(origin, direction, Mathf.Infinity, DefaultRaycastLayers).ToArray(); }
         public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float distance) { return Cast(origin, direction, distance, DefaultRaycastLayers).ToArray(); }
         public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float distance, int layerMask) { return Cast(origin, direction, distance, layerMask).ToArray(); }
-        public static bool Linecast(Vector3 start, Vector3 end) { RaycastHit h; return Linecast(start, end, out h, DefaultRaycastLayers); }
-        public static bool Linecast(Vector3 start, Vector3 end, int layerMask) { RaycastHit h; return Linecast(start, end, out h, layerMask); }
-        public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hit) { return Linecast(start, end, out hit, DefaultRaycastLayers); }
-        public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hit, int layerMask)
-        {
-            return Raycast(start, end - start, out hit, (end - start).magnitude, layerMask);
-        }
-        public static Collider[] OverlapSphere(Vector3 position, float radius) { return OverlapSphere(position, radius, AllLayers); }
-        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask)
-        {
-            List<Collider> r = new List<Collider>();
-            foreach (Entry e in Gather(false))
-            {
-                if ((layerMask & (1 << (e.c.gameObject.layer & 31))) == 0) continue;
-                Vector3 p = new Vector3(Mathf.Clamp(position.x, e.min.x, e.max.x), Mathf.Clamp(position.y, e.min.y, e.max.y), Mathf.Clamp(position.z, e.min.z, e.max.z));
-                if ((p - position).sqrMagnitude <= radius * radius) r.Add(e.c);
-            }
-            return r.ToArray();
-        }
-
         sealed class Event { internal GameObject[] to; internal string msg; internal object arg; }
 
         /// <summary>One physics step: integrate bodies, then overlaps, push-out and contact messages.</summary>
@@ -673,13 +554,13 @@ namespace UnityEngine
             for (int i = 0; i < 3; i++)
             {
                 if (anyApart && !apart[i]) continue;
-                float o = Math.Min(a.max[i] - b.min[i], b.max[i] - a.min[i]);
+                // Pointing the way a came from when it moved in along this axis, else away from b's centre.
+                float side = anyApart && Math.Abs(rel[i]) > 1e-6f ? -Math.Sign(rel[i]) : (ca[i] >= cb[i] ? 1f : -1f);
+                float o = side > 0 ? b.max[i] - a.min[i] : a.max[i] - b.min[i];
                 if (o < depth)
                 {
                     depth = o;
                     normal = Vector3.zero;
-                    // Pointing the way a came from when it moved in along this axis, else away from b's centre.
-                    float side = anyApart && Math.Abs(rel[i]) > 1e-6f ? -Math.Sign(rel[i]) : (ca[i] >= cb[i] ? 1f : -1f);
                     normal[i] = side;
                 }
             }
@@ -711,6 +592,5 @@ namespace UnityEngine
             for (int i = 0; i < builtIn.Length; i++) if (builtIn[i] == name) return i;
             return -1;
         }
-        public static string LayerToName(int layer) { return layer >= 0 && layer < builtIn.Length ? builtIn[layer] : ""; }
     }
 }

@@ -11,13 +11,6 @@ namespace UnityEngine
         public float fieldOfView = 60f;
         public float nearClipPlane = 0.3f;
         public float farClipPlane = 1000f;
-        public float depth;
-        public bool orthographic;
-        public float orthographicSize = 5f;
-        public int cullingMask = -1;
-        public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
-        public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
-        public Rect rect = new Rect(0, 0, 1, 1);
 
         public static Camera main
         {
@@ -32,10 +25,7 @@ namespace UnityEngine
                 return null;
             }
         }
-        public static Camera current { get { return main; } }
         public float aspect { get { return (float)Screen.width / Math.Max(1, Screen.height); } }
-        public float pixelWidth { get { return Screen.width; } }
-        public float pixelHeight { get { return Screen.height; } }
         float TanHalf { get { return (float)Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad); } }
 
         public Ray ScreenPointToRay(Vector3 p)
@@ -55,63 +45,28 @@ namespace UnityEngine
             float x = l.x / (z * TanHalf * aspect), y = l.y / (z * TanHalf);
             return new Vector3((x + 1f) * 0.5f * Screen.width, (y + 1f) * 0.5f * Screen.height, l.z);
         }
-        public Vector3 ScreenToWorldPoint(Vector3 p)
-        {
-            float x = p.x / Screen.width * 2f - 1f, y = p.y / Screen.height * 2f - 1f;
-            Vector3 l = new Vector3(x * TanHalf * aspect * p.z, y * TanHalf * p.z, p.z);
-            return transform.position + transform.rotation * l;
-        }
-        public Vector3 WorldToViewportPoint(Vector3 p)
-        {
-            Vector3 s = WorldToScreenPoint(p);
-            return new Vector3(s.x / Screen.width, s.y / Screen.height, s.z);
-        }
-        public Ray ViewportPointToRay(Vector3 p) { return ScreenPointToRay(new Vector3(p.x * Screen.width, p.y * Screen.height, p.z)); }
     }
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
-
-    public class Shader : Object
-    {
-        public static Shader Find(string name) { Shader s = new Shader(); s.name = name; return s; }
-    }
-
     public class Material : Object
     {
         public Color color = Color.white;
         public Texture mainTexture;
-        public Shader shader;
-        public Vector2 mainTextureOffset, mainTextureScale = Vector2.one;
-        readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
         public Material() { }
-        public Material(Material source) { name = source.name; color = source.color; mainTexture = source.mainTexture; shader = source.shader; }
-        public Material(Shader shader) { this.shader = shader; }
-        public Material(string contents) { }
-        public void SetColor(string prop, Color c) { if (prop == "_Color") color = c; else colors[prop] = c; }
-        public Color GetColor(string prop) { Color c; return prop == "_Color" ? color : colors.TryGetValue(prop, out c) ? c : Color.black; }
+        public Material(Material source) { name = source.name; color = source.color; mainTexture = source.mainTexture; }
     }
 
     public class Texture : Object
     {
         public virtual int width { get; set; }
         public virtual int height { get; set; }
-        public FilterMode filterMode;
-        public TextureWrapMode wrapMode;
     }
-    public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
-    public enum TextureWrapMode { Repeat = 0, Clamp = 1 }
-    public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
 
     public class Texture2D : Texture
     {
         Color[] pixels;
         public Texture2D(int width, int height) { this.width = width; this.height = height; pixels = new Color[Math.Max(0, width * height)]; }
-        public Texture2D(int width, int height, TextureFormat format, bool mipmap) : this(width, height) { }
         public void SetPixels(Color[] colors) { pixels = (Color[])colors.Clone(); }
         public Color[] GetPixels() { return (Color[])pixels.Clone(); }
-        public void SetPixel(int x, int y, Color c) { int i = y * width + x; if (i >= 0 && i < pixels.Length) pixels[i] = c; }
-        public Color GetPixel(int x, int y) { int i = y * width + x; return i >= 0 && i < pixels.Length ? pixels[i] : Color.clear; }
         public void Apply() { }
-        public void Apply(bool updateMipmaps) { }
     }
 
     public class Mesh : Object
@@ -121,22 +76,9 @@ namespace UnityEngine
         public Vector4[] tangents = new Vector4[0];
         public Color[] colors = new Color[0];
         public Vector2[] uv = new Vector2[0];
-        public Vector2[] uv2 = new Vector2[0];
         public int[] triangles = new int[0];
         public int vertexCount { get { return vertices.Length; } }
-        public void Clear() { vertices = new Vector3[0]; normals = new Vector3[0]; tangents = new Vector4[0]; colors = new Color[0]; uv = new Vector2[0]; uv2 = new Vector2[0]; triangles = new int[0]; }
-        public void RecalculateNormals() { }
-        public void RecalculateBounds() { }
-        public Bounds bounds
-        {
-            get
-            {
-                if (vertices.Length == 0) return new Bounds(Vector3.zero, Vector3.one);
-                Vector3 a = vertices[0], b = vertices[0];
-                foreach (Vector3 v in vertices) { a = Vector3.Min(a, v); b = Vector3.Max(b, v); }
-                return new Bounds((a + b) * 0.5f, b - a);
-            }
-        }
+        public void Clear() { vertices = new Vector3[0]; normals = new Vector3[0]; tangents = new Vector4[0]; colors = new Color[0]; uv = new Vector2[0]; triangles = new int[0]; }
     }
 
     public class MeshFilter : Component
@@ -149,7 +91,6 @@ namespace UnityEngine
     public class Renderer : Component
     {
         public bool enabled = true;
-        public bool castShadows = true, receiveShadows = true;
         Material[] mats = new Material[0];
         public Material material
         {
@@ -159,38 +100,17 @@ namespace UnityEngine
         public Material sharedMaterial { get { return material; } set { material = value; } }
         public Material[] materials { get { return (Material[])mats.Clone(); } set { mats = value == null ? new Material[0] : (Material[])value.Clone(); } }
         public Material[] sharedMaterials { get { return materials; } set { materials = value; } }
-        public bool isVisible { get { return enabled; } }
-        public Bounds bounds { get { return new Bounds(transform.position, transform.lossyScale); } }
     }
     public class MeshRenderer : Renderer { }
-    public class SkinnedMeshRenderer : Renderer { public Mesh sharedMesh; }
-    public class ParticleRenderer : Renderer { }
-    public class LineRenderer : Renderer
-    {
-        internal readonly List<Vector3> points = new List<Vector3>();
-        public void SetVertexCount(int n) { while (points.Count < n) points.Add(Vector3.zero); while (points.Count > n) points.RemoveAt(points.Count - 1); }
-        public void SetPosition(int i, Vector3 p) { if (i >= 0 && i < points.Count) points[i] = p; }
-        public void SetWidth(float start, float end) { }
-        public void SetColors(Color start, Color end) { }
-        public bool useWorldSpace = true;
-    }
-    public class TrailRenderer : Renderer { public float time = 5f, startWidth = 1f, endWidth = 1f; }
-
-    public enum LightType { Spot = 0, Directional = 1, Point = 2, Area = 3 }
-    public enum LightShadows { None = 0, Hard = 1, Soft = 2 }
     public class Light : Behaviour
     {
-        public LightType type = LightType.Point;
         public Color color = Color.white;
-        public float intensity = 1f, range = 10f, spotAngle = 30f;
-        public LightShadows shadows;
+        public float intensity = 1f, range = 10f;
     }
-    public class Flare : Object { }
     public class LensFlare : Behaviour
     {
         public float brightness = 1f;
         public Color color = Color.white;
-        public Flare flare;
     }
     /// <summary>Unity's Halo component (reached by the type name "Halo").</summary>
     public class Halo : Behaviour { }
@@ -236,40 +156,16 @@ namespace UnityEngine
         public void Emit(Vector3 pos, Vector3 velocity, float size, float energy, Color color, float rotation, float angularVelocity) { Emit(pos, velocity, size, energy, color); }
         public void ClearParticles() { emitted = 0; emittedAt.Clear(); }
     }
-    public class ParticleAnimator : Component { public bool autodestruct; public bool doesAnimateColor = true; }
 
     public enum TextAnchor { UpperLeft = 0, UpperCenter = 1, UpperRight = 2, MiddleLeft = 3, MiddleCenter = 4, MiddleRight = 5, LowerLeft = 6, LowerCenter = 7, LowerRight = 8 }
-    public enum TextAlignment { Left = 0, Center = 1, Right = 2 }
-    public enum FontStyle { Normal = 0, Bold = 1, Italic = 2, BoldAndItalic = 3 }
-    public class Font : Object { }
 
     public class TextMesh : Component
     {
         public string text = "";
         public Color color = Color.white;
         public int fontSize;
-        public float characterSize = 1f, offsetZ, lineSpacing = 1f;
+        public float characterSize = 1f;
         public TextAnchor anchor;
-        public TextAlignment alignment;
-        public FontStyle fontStyle;
-        public Font font;
-    }
-
-    public class GUIElement : Behaviour { }
-    public class GUIText : GUIElement
-    {
-        public string text = "";
-        public Material material;
-        public Color color = Color.white;
-        public TextAnchor anchor;
-        public Vector2 pixelOffset;
-        public int fontSize;
-    }
-    public class GUITexture : GUIElement
-    {
-        public Texture texture;
-        public Color color = Color.white;
-        public Rect pixelInset;
     }
 
     public class TerrainData : Object
@@ -278,14 +174,10 @@ namespace UnityEngine
         /// <summary>A plain flat terrain: the normal is up everywhere unless a normal is given.</summary>
         public Vector3 normal = Vector3.up;
         public Vector3 GetInterpolatedNormal(float x, float y) { return normal.normalized; }
-        public float GetInterpolatedHeight(float x, float y) { return 0f; }
-        public float GetHeight(int x, int y) { return 0f; }
     }
     public class Terrain : Behaviour
     {
         public TerrainData terrainData;
-        public static Terrain activeTerrain { get { return Object.FindObjectOfType<Terrain>(); } }
-        public float SampleHeight(Vector3 worldPosition) { return transform.position.y; }
     }
 
     public class AudioClip : Object
@@ -295,20 +187,11 @@ namespace UnityEngine
         public AudioClip(string name) { this.name = name; }
         public AudioClip(string name, float length) { this.name = name; this.length = length; }
     }
-    public class AudioListener : Behaviour
-    {
-        public static float volume = 1f;
-        public static bool pause;
-    }
-    public enum AudioRolloffMode { Logarithmic = 0, Linear = 1, Custom = 2 }
-
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
-        public float volume = 1f, pitch = 1f, minDistance = 1f, maxDistance = 500f, panLevel = 1f, time, dopplerLevel = 1f, spread;
-        public bool loop, playOnAwake = true, mute, ignoreListenerVolume;
-        public int priority = 128;
-        public AudioRolloffMode rolloffMode;
+        public float volume = 1f, pitch = 1f;
+        public bool loop, playOnAwake = true, mute;
         /// <summary>Every clip played, in order (Play and PlayOneShot).</summary>
         public List<AudioClip> played = new List<AudioClip>();
         /// <summary>The volume each played clip had, in the same order as played.</summary>
@@ -324,8 +207,7 @@ namespace UnityEngine
                 return World.time - startedAt < clip.length / Math.Max(0.01f, Math.Abs(pitch));
             }
         }
-        public void Play() { Play(0UL); }
-        public void Play(ulong delay)
+        public void Play()
         {
             if (clip == null) return;
             playing = true; startedAt = World.time;
@@ -339,14 +221,5 @@ namespace UnityEngine
         }
         public void Stop() { playing = false; }
         public void Pause() { playing = false; }
-        public static void PlayClipAtPoint(AudioClip c, Vector3 position) { PlayClipAtPoint(c, position, 1f); }
-        public static void PlayClipAtPoint(AudioClip c, Vector3 position, float volume)
-        {
-            GameObject go = new GameObject("One shot audio");
-            go.transform.position = position;
-            AudioSource s = go.AddComponent<AudioSource>();
-            s.clip = c; s.volume = volume; s.Play();
-            Object.Destroy(go, c != null ? c.length : 0f);
-        }
     }
 }
