@@ -251,7 +251,7 @@ public class CarTests
             Input.SetAxis("Horizontal", 1f);
             float yaw = c.tf.eulerAngles.y;
             Host.Run(0.5f);
-            Assert.True(Mathf.DeltaAngle(yaw, c.tf.eulerAngles.y) > 5f, "steers");
+            Assert.InRange((c.tf.eulerAngles.y - yaw + 360f) % 360f, 5f, 180f);
             Input.SetAxis("Vertical", 0f);
             Input.SetAxis("Horizontal", 0f);
             Host.Run(3.1f);
@@ -581,7 +581,7 @@ public class CarTests
         water.transform.position = new Vector3(0f, -50f, 0f);
         Host.Frame();
         Assert.Equal(300f, RenderSettings.fogEndDistance);
-        Assert.Equal(Color.gray, RenderSettings.fogColor);
+        Assert.Equal(new Color(0.5f, 0.5f, 0.5f, 1f), RenderSettings.fogColor);
         Assert.Equal(0f, water.transform.eulerAngles.z, 1);
     }
 
