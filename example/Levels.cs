@@ -83,6 +83,13 @@ public static class Levels
         projectile.AddComponent<Rigidbody>().useGravity = false;
         mgProjectile shot = projectile.AddComponent<mgProjectile>();
         shot.explodeDistThresh = 10f;
+        // the team-coloured trails a shot switches on when fired (mgProjectile.fire)
+        shot.redFX = Child(projectile, "redFX", Vector3.zero);
+        shot.redFX.AddComponent<ParticleRenderer>();
+        shot.redFX.SetActive(false);
+        shot.blueFX = Child(projectile, "blueFX", Vector3.zero);
+        shot.blueFX.AddComponent<ParticleRenderer>();
+        shot.blueFX.SetActive(false);
         return projectile;
     }
 
@@ -93,9 +100,6 @@ public static class Levels
         GameObject car = new GameObject("Car1");
         Rigidbody rb = car.AddComponent<Rigidbody>();
         rb.mass = 1000f;
-        BoxCollider body = car.AddComponent<BoxCollider>();
-        body.center = new Vector3(0f, 0.8f, 0f);
-        body.size = new Vector3(2f, 0.8f, 4f);
         Car c = car.AddComponent<Car>();
         c.type = "car";
         c.carName = "Car1";
@@ -105,7 +109,13 @@ public static class Levels
         car.AddComponent<SoundController>();
         car.AddComponent<CrashController>();
 
-        Child(car, "Body", Vector3.zero).AddComponent<MeshRenderer>();
+        // The body's collider sits on a child, as the game's car models hold them: mgGun tags its
+        // car's colliders "ignoreAim", which must not retag the car itself (Player/Enemy).
+        GameObject bodyObj = Child(car, "Body", Vector3.zero);
+        bodyObj.AddComponent<MeshRenderer>();
+        BoxCollider body = bodyObj.AddComponent<BoxCollider>();
+        body.center = new Vector3(0f, 0.8f, 0f);
+        body.size = new Vector3(2f, 0.8f, 4f);
         GameObject nametag = Child(car, "Nametag", new Vector3(0f, 3f, 0f));
         nametag.AddComponent<TextMesh>();
         nametag.AddComponent<Nametag>();

@@ -220,6 +220,8 @@ public class Game : MonoBehaviour {
 		foreach (Flag flag in FindObjectsOfType(typeof(Flag)) as Flag[]) {
 			GameObject teamBase = GameObject.Find("BaseTeam-" + flag.name.Substring("flag-".Length));
 			if (teamBase) flag.attachTo(teamBase);
+			// Home again, free to be grabbed (only a captured flag waits on a base).
+			flag.attachedToBase = false;
 		}
 		StartCoroutine(setMode("battle"));
 	}

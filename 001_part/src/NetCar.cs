@@ -650,11 +650,10 @@ public class NetCar : Photon.MonoBehaviour {
 			
 			if (xpWon < 10) {
 				print("RPCselfDestruct======> You did not do enough damage to earn assist XP");
-				return;
-			}
-			
+			} else {
 				g.player.xpEarned += xpWon;
 				gameManager.informKillTexture(Mathf.FloorToInt(xpWon * Game.xpCoef), "Assist");
+			}
 		}
 		
 		carExploding.updateHealth(0f);

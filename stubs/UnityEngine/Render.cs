@@ -151,14 +151,29 @@ namespace UnityEngine
         public bool enabled = true;
         public bool castShadows = true, receiveShadows = true;
         Material[] mats = new Material[0];
+        bool instanced;
         public Material material
         {
             get { return mats.Length > 0 ? mats[0] : null; }
-            set { if (mats.Length == 0) mats = new Material[1]; mats[0] = value; }
+            set { Material[] m = mats.Length == 0 ? new Material[1] : (Material[])mats.Clone(); m[0] = value; mats = m; }
         }
         public Material sharedMaterial { get { return material; } set { material = value; } }
-        public Material[] materials { get { return (Material[])mats.Clone(); } set { mats = value == null ? new Material[0] : (Material[])value.Clone(); } }
-        public Material[] sharedMaterials { get { return materials; } set { materials = value; } }
+        // As in Unity, asking for materials gives this renderer its own copies (once), so changing
+        // them leaves other renderers (e.g. clones of the same prefab) alone.
+        public Material[] materials
+        {
+            get
+            {
+                if (!instanced)
+                {
+                    instanced = true;
+                    mats = Array.ConvertAll(mats, m => m == null ? null : new Material(m) { name = m.name + " (Instance)" });
+                }
+                return (Material[])mats.Clone();
+            }
+            set { mats = value == null ? new Material[0] : (Material[])value.Clone(); }
+        }
+        public Material[] sharedMaterials { get { return (Material[])mats.Clone(); } set { materials = value; } }
         public bool isVisible { get { return enabled; } }
         public Bounds bounds { get { return new Bounds(transform.position, transform.lossyScale); } }
     }
