@@ -232,6 +232,17 @@ public class RaceTests
         Assert.Equal(0, g.player.cFreezeMode);
     }
 
+    [Fact]
+    public void MasterWithNoCountdownStampYetPublishesItUnderTheKeyGuestsRead()
+    {
+        Game g = Scene.LoadSkyRace();
+        Host.Run(1f);
+        g.startTimeRaceCountdown = 0.0;
+        Manager.SendMessage("startRaceCountdown");
+        Assert.True(g.startTimeRaceCountdown > 0.0);
+        Assert.Equal(g.startTimeRaceCountdown, (double)PhotonNetwork.room.customProperties["startTimeRaceCountdown"]);
+    }
+
     // ---- job 4: bots ----
 
     [Fact]

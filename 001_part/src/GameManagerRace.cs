@@ -220,7 +220,7 @@ public class GameManagerRace : GameManager {
 				g.startTimeRaceCountdown = PhotonNetwork.time;
 				if (g.startTimeRaceCountdown > 0.0) {
 					print ("__NEW startTime:" + g.startTimeRaceCountdown);
-					PhotonNetwork.room.customProperties["startTime"] = g.startTimeRaceCountdown;
+					PhotonNetwork.room.customProperties["startTimeRaceCountdown"] = g.startTimeRaceCountdown;
 					PhotonNetwork.room.SetCustomProperties(PhotonNetwork.room.customProperties);
 					break;
 				}
