@@ -26,7 +26,7 @@ public static class Levels
         return child;
     }
 
-    static GameObject Box(string name, Vector3 pos, Vector3 size)
+    public static GameObject Box(string name, Vector3 pos, Vector3 size)
     {
         GameObject box = GameObject.CreatePrimitive(PrimitiveType.Cube);
         box.name = name;

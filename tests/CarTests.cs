@@ -11,10 +11,7 @@ public class CarTests
 
     static GameObject Box(string name, Vector3 pos, Vector3 size, bool trigger = false)
     {
-        GameObject box = GameObject.CreatePrimitive(PrimitiveType.Cube);
-        box.name = name;
-        box.transform.position = pos;
-        box.transform.localScale = size;
+        GameObject box = Levels.Box(name, pos, size);
         box.collider.isTrigger = trigger;
         return box;
     }

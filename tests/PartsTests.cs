@@ -6,15 +6,6 @@ using Xunit;
 
 public class PartsTests
 {
-    static GameObject Box(string name, Vector3 pos, Vector3 size)
-    {
-        GameObject box = GameObject.CreatePrimitive(PrimitiveType.Cube);
-        box.name = name;
-        box.transform.position = pos;
-        box.transform.localScale = size;
-        return box;
-    }
-
     /// <summary>A one-level game: Splash and SkyRace stay registered, the test's level is loaded by name.</summary>
     static void LoadLevel(Action build)
     {
@@ -40,7 +31,7 @@ public class PartsTests
         Host.Run(0.6f);
         AudioClip clip = car.GetComponent<SoundController>().crashSound = new AudioClip("crash");
         car.fx_spark = new GameObject("spark");
-        GameObject wall = Box("Wall", car.tf.position + car.tf.forward * 12f + Vector3.up, new Vector3(20f, 4f, 1f));
+        GameObject wall = Levels.Box("Wall", car.tf.position + car.tf.forward * 12f + Vector3.up, new Vector3(20f, 4f, 1f));
         float speed = 0f;
         Input.SetAxis("Vertical", 1f);
         try
@@ -71,7 +62,7 @@ public class PartsTests
         Vector3 body = car.tf.position + new Vector3(0f, 0.8f, 0f);
         Action<Vector3> throwCrate = v =>
         {
-            GameObject crate = Box("Crate", body - new Vector3(1.6f, 0f, 0f), new Vector3(0.6f, 0.6f, 0.6f));
+            GameObject crate = Levels.Box("Crate", body - new Vector3(1.6f, 0f, 0f), new Vector3(0.6f, 0.6f, 0.6f));
             Rigidbody rb = crate.AddComponent<Rigidbody>();
             rb.useGravity = false;
             rb.velocity = v;
@@ -162,7 +153,7 @@ public class PartsTests
             Scene.Reset("");
             Host.AddLevel("Test", () =>
             {
-                Box("Ground", new Vector3(0f, -0.5f, 0f), new Vector3(50f, 1f, 50f));
+                Levels.Box("Ground", new Vector3(0f, -0.5f, 0f), new Vector3(50f, 1f, 50f));
                 Foliage(4f, new Vector3(1f, 1f, 1f), new Vector3(5f, 10f, 5f));
             });
             Application.isPlaying = false;
@@ -192,8 +183,8 @@ public class PartsTests
             Scene.Reset("");
             Host.AddLevel("Test", () =>
             {
-                Box("Rock", new Vector3(20f, -0.5f, 0f), new Vector3(10f, 1f, 10f));
-                GameObject land = Box("Land", new Vector3(0f, -0.5f, 0f), new Vector3(10f, 1f, 10f));
+                Levels.Box("Rock", new Vector3(20f, -0.5f, 0f), new Vector3(10f, 1f, 10f));
+                GameObject land = Levels.Box("Land", new Vector3(0f, -0.5f, 0f), new Vector3(10f, 1f, 10f));
                 Terrain terrain = land.AddComponent<Terrain>();
                 terrain.terrainData = new TerrainData { normal = new Vector3(0f, 1f, 1f) };
                 cc = Foliage(4f, new Vector3(0f, 1f, 0f), new Vector3(20f, 1f, 0f));
@@ -243,12 +234,12 @@ public class PartsTests
         GameObject ghost = null, plain = null;
         LoadLevel(() =>
         {
-            GameObject floor = Box("Floor", new Vector3(0f, -0.5f, 0f), new Vector3(10f, 1f, 10f));
-            Box("Basement", new Vector3(0f, -10.5f, 0f), new Vector3(10f, 1f, 10f));
-            ghost = Box("Ghost", new Vector3(-3f, 2f, 0f), Vector3.one);
+            GameObject floor = Levels.Box("Floor", new Vector3(0f, -0.5f, 0f), new Vector3(10f, 1f, 10f));
+            Levels.Box("Basement", new Vector3(0f, -10.5f, 0f), new Vector3(10f, 1f, 10f));
+            ghost = Levels.Box("Ghost", new Vector3(-3f, 2f, 0f), Vector3.one);
             ghost.AddComponent<Rigidbody>();
             ghost.AddComponent<IgnoreCollider>().otherCollider = floor.collider;
-            plain = Box("Plain", new Vector3(3f, 2f, 0f), Vector3.one);
+            plain = Levels.Box("Plain", new Vector3(3f, 2f, 0f), Vector3.one);
             plain.AddComponent<Rigidbody>();
         });
         Host.Run(2.5f);
@@ -331,11 +322,11 @@ public class PartsTests
             cam.AddComponent<Camera>();
             cam.transform.position = new Vector3(0f, 50f, -50f);
             cam.transform.LookAt(Vector3.zero);
-            Box("ground", new Vector3(0f, -0.5f, 0f), new Vector3(40f, 1f, 40f));
+            Levels.Box("ground", new Vector3(0f, -0.5f, 0f), new Vector3(40f, 1f, 40f));
             if (crates)
             {
-                Box("crate", new Vector3(0f, 2f, 0f), new Vector3(4f, 4f, 4f));
-                Box("crate", new Vector3(100f, 2f, 0f), new Vector3(4f, 4f, 4f));
+                Levels.Box("crate", new Vector3(0f, 2f, 0f), new Vector3(4f, 4f, 4f));
+                Levels.Box("crate", new Vector3(100f, 2f, 0f), new Vector3(4f, 4f, 4f));
             }
             reticle = new GameObject("Reticle");
             reticle.transform.position = new Vector3(99f, 99f, 99f);
