@@ -100,6 +100,9 @@ public class RaceTests
         Application.LoadLevel("Splash");
         Host.Frame();
         Assert.Contains("splash", Host.screenLines);
+        // 2048 x 1024 shrunk to the 1024 screen width, centred; the black background fills the screen
+        Assert.Equal(new Rect(0f, 0f, 1024f, 768f), Host.textureRects[0]);
+        Assert.Equal(new Rect(0f, 128f, 1024f, 512f), Host.textureRects[1]);
         Assert.Equal("SkyRace", Application.loadedLevelName);
         Host.Frame();
         Assert.DoesNotContain("splash", Host.screenLines);

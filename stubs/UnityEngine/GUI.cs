@@ -1,5 +1,5 @@
 // Stand-in for Unity's engine (UnityEngine), not Unity: immediate-mode GUI that draws nothing. Each
-// text or texture name given to Label, Button, Box or DrawTexture is kept as a screen line of the
+// text or texture name given to Label, Button or DrawTexture is kept as a screen line of the
 // OnGUI pass (Host.screenLines); a Button answers true for a pending Host.Click of its text or a
 // mouse-down inside its rect.
 using System;
@@ -7,7 +7,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum ScaleMode { StretchToFill = 0, ScaleAndCrop = 1, ScaleToFit = 2 }
 
     public class GUIStyleState
     {
@@ -106,6 +105,7 @@ namespace UnityEngine
         internal static void BeginPass()
         {
             Host.screenLines = new List<string>();
+            Host.textureRects = new List<Rect>();
             GUILayout.ResetAreas();
             if (!Input.GetMouseButton(0)) GUIUtility.hotControl = 0;
             current = null;
@@ -138,19 +138,8 @@ namespace UnityEngine
         public static void Label(Rect r, string text) { Record(text); }
         public static void Label(Rect r, string text, GUIStyle style) { Record(text); }
         public static void Label(Rect r, Texture image) { Record(image); }
-        public static void Label(Rect r, Texture image, GUIStyle style) { Record(image); }
-        public static void Box(Rect r, string text) { Record(text); }
-        public static void Box(Rect r, string text, GUIStyle style) { Record(text); }
-        public static void Box(Rect r, Texture image) { Record(image); }
-        public static void Box(Rect r, Texture image, GUIStyle style) { Record(image); }
         public static bool Button(Rect r, string text) { Record(text); return Clicked(text, r); }
-        public static bool Button(Rect r, string text, GUIStyle style) { Record(text); return Clicked(text, r); }
-        public static bool Button(Rect r, Texture image) { Record(image); return Clicked(image != null ? image.name : null, r); }
-        public static bool Button(Rect r, Texture image, GUIStyle style) { Record(image); return Clicked(image != null ? image.name : null, r); }
-        public static void DrawTexture(Rect r, Texture image) { Record(image); }
-        public static void DrawTexture(Rect r, Texture image, ScaleMode mode) { Record(image); }
-        public static void DrawTexture(Rect r, Texture image, ScaleMode mode, bool alphaBlend) { Record(image); }
-        public static void DrawTexture(Rect r, Texture image, ScaleMode mode, bool alphaBlend, float imageAspect) { Record(image); }
+        public static void DrawTexture(Rect r, Texture image) { Record(image); Host.textureRects.Add(r); }
     }
 
     public static class GUILayout

@@ -14,6 +14,8 @@ namespace UnityEngine
     {
         /// <summary>Text and texture names drawn by GUI/GUILayout in the last OnGUI pass.</summary>
         public static List<string> screenLines = new List<string>();
+        /// <summary>Where GUI.DrawTexture drew each texture in the last OnGUI pass, in order.</summary>
+        public static List<Rect> textureRects = new List<Rect>();
         /// <summary>Errors logged (Debug.LogError, exceptions thrown by scripts, SendMessage without receiver).</summary>
         public static List<string> errors = new List<string>();
 
@@ -96,6 +98,7 @@ namespace UnityEngine
             time = 0; fixedTime = 0; deltaTime = frameStep; frameCount = 0;
             loadedLevel = 0; loadedLevelName = ""; firstLoadDone = false;
             Host.screenLines = new List<string>();
+            Host.textureRects = new List<Rect>();
             Host.errors.Clear();
             Input.Reset(); GUI.Reset(); Screen.Reset(); Physics.Reset(); Debug.lines.Clear();
             Application.isPlaying = true;
