@@ -1,7 +1,6 @@
 // Stand-in for Photon Unity Networking (offline, one client in one process), not Photon:
 // PhotonView with its RPCs, Photon.MonoBehaviour, PhotonTargets, PhotonStream, PhotonMessageInfo.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
@@ -12,7 +11,7 @@ namespace Photon {
 	}
 }
 
-public enum PhotonTargets { All, Others, MasterClient, AllBuffered, OthersBuffered }
+public enum PhotonTargets { All, Others, MasterClient, AllBuffered }
 
 public class PhotonMessageInfo {
 	public readonly PhotonPlayer sender;
@@ -35,8 +34,6 @@ public class PhotonStream {
 		isWriting = write;
 		data = new Queue<object>(incomingData ?? new object[0]);
 	}
-
-	public bool isReading { get { return !isWriting; } }
 
 	public void SendNext(object obj) {
 		if (!isWriting) throw new InvalidOperationException("PhotonStream: SendNext on a stream being read");

@@ -9,22 +9,7 @@ namespace UnityEngine
 {
     public enum KeyCode
     {
-        None = 0, Backspace = 8, Tab = 9, Clear = 12, Return = 13, Pause = 19, Escape = 27, Space = 32,
-        Exclaim = 33, DoubleQuote = 34, Hash = 35, Dollar = 36, Ampersand = 38, Quote = 39, LeftParen = 40, RightParen = 41,
-        Asterisk = 42, Plus = 43, Comma = 44, Minus = 45, Period = 46, Slash = 47,
-        Alpha0 = 48, Alpha1 = 49, Alpha2 = 50, Alpha3 = 51, Alpha4 = 52, Alpha5 = 53, Alpha6 = 54, Alpha7 = 55, Alpha8 = 56, Alpha9 = 57,
-        Colon = 58, Semicolon = 59, Less = 60, Equals = 61, Greater = 62, Question = 63, At = 64,
-        LeftBracket = 91, Backslash = 92, RightBracket = 93, Caret = 94, Underscore = 95, BackQuote = 96,
-        A = 97, B = 98, C = 99, D = 100, E = 101, F = 102, G = 103, H = 104, I = 105, J = 106, K = 107, L = 108, M = 109,
-        N = 110, O = 111, P = 112, Q = 113, R = 114, S = 115, T = 116, U = 117, V = 118, W = 119, X = 120, Y = 121, Z = 122,
-        Delete = 127,
-        Keypad0 = 256, Keypad1 = 257, Keypad2 = 258, Keypad3 = 259, Keypad4 = 260, Keypad5 = 261, Keypad6 = 262, Keypad7 = 263, Keypad8 = 264, Keypad9 = 265,
-        KeypadPeriod = 266, KeypadDivide = 267, KeypadMultiply = 268, KeypadMinus = 269, KeypadPlus = 270, KeypadEnter = 271, KeypadEquals = 272,
-        UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276, Insert = 277, Home = 278, End = 279, PageUp = 280, PageDown = 281,
-        F1 = 282, F2 = 283, F3 = 284, F4 = 285, F5 = 286, F6 = 287, F7 = 288, F8 = 289, F9 = 290, F10 = 291, F11 = 292, F12 = 293,
-        Numlock = 300, CapsLock = 301, ScrollLock = 302, RightShift = 303, LeftShift = 304, RightControl = 305, LeftControl = 306,
-        RightAlt = 307, LeftAlt = 308, LeftCommand = 310, RightCommand = 309,
-        Mouse0 = 323, Mouse1 = 324, Mouse2 = 325, Mouse3 = 326, Mouse4 = 327, Mouse5 = 328, Mouse6 = 329
+        None = 0, Space = 32, C = 99, Q = 113, R = 114, W = 119, Z = 122, RightShift = 303, LeftShift = 304
     }
 
     public static class Input
@@ -50,44 +35,13 @@ namespace UnityEngine
             for (int i = 0; i < 7; i++) { mouseDown[i] = false; mouseUp[i] = false; }
         }
 
-        /// <summary>Unity's name of a key ("a", "space", "left shift", "up", "[0]", ...).</summary>
+        /// <summary>Unity's name of a key ("z", "space", "left shift", ...).</summary>
         public static string KeyName(KeyCode k)
         {
-            int v = (int)k;
-            if (k >= KeyCode.A && k <= KeyCode.Z) return ((char)v).ToString();
-            if (k >= KeyCode.Alpha0 && k <= KeyCode.Alpha9) return ((char)v).ToString();
-            if (k >= KeyCode.Keypad0 && k <= KeyCode.Keypad9) return "[" + (v - 256) + "]";
-            if (k >= KeyCode.F1 && k <= KeyCode.F12) return "f" + (v - 281);
-            if (k >= KeyCode.Mouse0 && k <= KeyCode.Mouse6) return "mouse " + (v - 323);
             switch (k)
             {
-                case KeyCode.Space: return "space";
-                case KeyCode.Return: return "return";
-                case KeyCode.Escape: return "escape";
-                case KeyCode.Tab: return "tab";
-                case KeyCode.Backspace: return "backspace";
-                case KeyCode.Delete: return "delete";
-                case KeyCode.UpArrow: return "up";
-                case KeyCode.DownArrow: return "down";
-                case KeyCode.LeftArrow: return "left";
-                case KeyCode.RightArrow: return "right";
                 case KeyCode.LeftShift: return "left shift";
                 case KeyCode.RightShift: return "right shift";
-                case KeyCode.LeftControl: return "left ctrl";
-                case KeyCode.RightControl: return "right ctrl";
-                case KeyCode.LeftAlt: return "left alt";
-                case KeyCode.RightAlt: return "right alt";
-                case KeyCode.KeypadEnter: return "enter";
-                case KeyCode.Insert: return "insert";
-                case KeyCode.Home: return "home";
-                case KeyCode.End: return "end";
-                case KeyCode.PageUp: return "page up";
-                case KeyCode.PageDown: return "page down";
-                case KeyCode.Minus: return "-";
-                case KeyCode.Equals: return "=";
-                case KeyCode.Comma: return ",";
-                case KeyCode.Period: return ".";
-                case KeyCode.Slash: return "/";
             }
             return k.ToString().ToLowerInvariant();
         }
@@ -111,13 +65,9 @@ namespace UnityEngine
         }
 
         public static bool GetKey(KeyCode key) { return held.Contains(KeyName(key)); }
-        public static bool GetKey(string name) { return held.Contains(Norm(name)); }
-        public static bool GetKeyDown(KeyCode key) { return down.Contains(KeyName(key)); }
         public static bool GetKeyDown(string name) { return down.Contains(Norm(name)); }
-        public static bool GetKeyUp(KeyCode key) { return up.Contains(KeyName(key)); }
         public static bool GetKeyUp(string name) { return up.Contains(Norm(name)); }
         public static float GetAxis(string name) { float v; return axes.TryGetValue(name, out v) ? v : 0f; }
-        public static float GetAxisRaw(string name) { return GetAxis(name); }
         public static bool GetMouseButton(int b) { return b >= 0 && b < mouse.Length && mouse[b]; }
         public static bool GetMouseButtonDown(int b) { return b >= 0 && b < mouse.Length && mouseDown[b]; }
         public static bool GetMouseButtonUp(int b) { return b >= 0 && b < mouse.Length && mouseUp[b]; }
@@ -140,8 +90,6 @@ namespace UnityEngine
     {
         public static float time { get { return (float)World.time; } }
         public static float deltaTime { get { return World.deltaTime; } }
-        public static float fixedDeltaTime { get { return World.fixedStep; } }
-        public static int frameCount { get { return World.frameCount; } }
     }
 
     public static class Application
@@ -161,7 +109,6 @@ namespace UnityEngine
     {
         public Vector3 start, end;
         public Color color;
-        public float duration;
         public override string ToString() { return start + " -> " + end + " " + color; }
     }
 
@@ -183,11 +130,9 @@ namespace UnityEngine
             Host.errors.Add(t);
             Console.WriteLine("Error: " + t);
         }
-        public static void DrawLine(Vector3 start, Vector3 end) { DrawLine(start, end, Color.white, 0f); }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { DrawLine(start, end, color, 0f); }
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration)
         {
-            lines.Add(new DebugLine { start = start, end = end, color = color, duration = duration });
+            lines.Add(new DebugLine { start = start, end = end, color = color });
         }
     }
 

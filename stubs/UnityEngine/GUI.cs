@@ -71,8 +71,7 @@ namespace UnityEngine
 
     public sealed class GUILayoutOption
     {
-        internal string kind; internal float value;
-        internal GUILayoutOption(string kind, float value) { this.kind = kind; this.value = value; }
+        internal GUILayoutOption() { }
     }
 
     public static class GUIUtility
@@ -146,34 +145,18 @@ namespace UnityEngine
     {
         static int areas;
         internal static void ResetAreas() { areas = 0; }
-        public static GUILayoutOption Width(float w) { return new GUILayoutOption("width", w); }
-        public static GUILayoutOption Height(float h) { return new GUILayoutOption("height", h); }
+        public static GUILayoutOption Width(float w) { return new GUILayoutOption(); }
 
         public static void Label(string text, params GUILayoutOption[] o) { GUI.Record(text); }
         public static void Label(string text, GUIStyle style, params GUILayoutOption[] o) { GUI.Record(text); }
-        public static void Label(Texture image, params GUILayoutOption[] o) { GUI.Record(image); }
-        public static void Label(Texture image, GUIStyle style, params GUILayoutOption[] o) { GUI.Record(image); }
-        public static void Box(string text, params GUILayoutOption[] o) { GUI.Record(text); }
-        public static void Box(string text, GUIStyle style, params GUILayoutOption[] o) { GUI.Record(text); }
-        public static void Box(Texture image, params GUILayoutOption[] o) { GUI.Record(image); }
         public static bool Button(string text, params GUILayoutOption[] o) { GUI.Record(text); return GUI.Clicked(text, null); }
         public static bool Button(string text, GUIStyle style, params GUILayoutOption[] o) { GUI.Record(text); return GUI.Clicked(text, null); }
-        public static bool Button(Texture image, params GUILayoutOption[] o) { GUI.Record(image); return GUI.Clicked(image != null ? image.name : null, null); }
-        public static bool Button(Texture image, GUIStyle style, params GUILayoutOption[] o) { GUI.Record(image); return GUI.Clicked(image != null ? image.name : null, null); }
 
         public static void BeginArea(Rect r) { areas++; }
-        public static void BeginArea(Rect r, GUIStyle style) { areas++; }
-        public static void BeginArea(Rect r, string text) { GUI.Record(text); areas++; }
-        public static void BeginArea(Rect r, string text, GUIStyle style) { GUI.Record(text); areas++; }
-        public static void BeginArea(Rect r, Texture image) { GUI.Record(image); areas++; }
         public static void EndArea() { if (areas > 0) areas--; }
         public static void BeginHorizontal(params GUILayoutOption[] o) { }
-        public static void BeginHorizontal(GUIStyle style, params GUILayoutOption[] o) { }
-        public static void BeginHorizontal(string text, GUIStyle style, params GUILayoutOption[] o) { GUI.Record(text); }
         public static void EndHorizontal() { }
         public static void BeginVertical(params GUILayoutOption[] o) { }
-        public static void BeginVertical(GUIStyle style, params GUILayoutOption[] o) { }
-        public static void BeginVertical(string text, GUIStyle style, params GUILayoutOption[] o) { GUI.Record(text); }
         public static void EndVertical() { }
         public static void FlexibleSpace() { }
         public static void Space(float pixels) { }

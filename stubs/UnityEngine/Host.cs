@@ -88,7 +88,6 @@ namespace UnityEngine
         internal static int loadedLevel;
         internal static string loadedLevelName = "";
         static readonly Dictionary<Type, ScriptType> types = new Dictionary<Type, ScriptType>();
-        static readonly Dictionary<string, Type> typeByName = new Dictionary<string, Type>();
 
         internal static void Reset()
         {
@@ -145,21 +144,6 @@ namespace UnityEngine
             bool prefab = t.parentRef != null && t.parentRef.gameObjectRef.isPrefab;
             if (prefab != go.isPrefab) SetPrefab(t, prefab);
             if (!prefab && !Held && go.inScene && go.activeInHierarchy) AwakeHierarchy(go);
-        }
-        internal static Type FindType(string name)
-        {
-            Type t;
-            if (typeByName.TryGetValue(name, out t)) return t;
-            foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
-            {
-                Type[] all;
-                try { all = a.GetTypes(); } catch (ReflectionTypeLoadException e) { all = e.Types; }
-                foreach (Type x in all)
-                    if (x != null && x.Name == name && typeof(Component).IsAssignableFrom(x)) { t = x; break; }
-                if (t != null) break;
-            }
-            typeByName[name] = t;
-            return t;
         }
         internal static bool TypeNamed(Type t, string name) { return t.Name == name || t.FullName == name; }
 
@@ -228,8 +212,7 @@ namespace UnityEngine
             }
             if (type == typeof(Transform)) return go.transform;
             foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (Type req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
-                    if (req != null && go.GetComponent(req) == null) AddComponent(go, req);
+                if (rc.m_Type0 != null && go.GetComponent(rc.m_Type0) == null) AddComponent(go, rc.m_Type0);
             Component c = (Component)Activator.CreateInstance(type, true);
             c.gameObjectRef = go;
             if (Held) FillNulls(c);
@@ -556,7 +539,7 @@ namespace UnityEngine
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     if (f.IsLiteral || f.IsInitOnly) continue;
-                    if (t == typeof(MonoBehaviour)) { if (f.Name == "useGUILayout") list.Add(f); continue; }
+                    if (t == typeof(MonoBehaviour)) continue;
                     if (t == typeof(Behaviour)) { list.Add(f); continue; }
                     if (builtIn) { list.Add(f); continue; }
                     if (f.IsDefined(typeof(NonSerializedAttribute), false)) continue;

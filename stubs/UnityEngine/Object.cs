@@ -15,7 +15,6 @@ namespace UnityEngine
         string _name = "";
 
         public virtual string name { get { return _name; } set { _name = value ?? ""; } }
-        public int GetInstanceID() { return id; }
 
         static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.destroyed; }
         public static bool operator ==(Object a, Object b)
@@ -38,7 +37,6 @@ namespace UnityEngine
             if (go == null && obj is Component) go = ((Component)obj).gameObject;
             if (go != null) go.transform.root.gameObject.keepOnLoad = true;
         }
-        public static Object Instantiate(Object original) { return World.Instantiate(original, null, null, null); }
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
         {
             return World.Instantiate(original, position, rotation, null);
@@ -55,7 +53,7 @@ namespace UnityEngine
     }
 
     public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
-    public enum PrimitiveType { Sphere = 0, Capsule = 1, Cylinder = 2, Cube = 3, Plane = 4, Quad = 5 }
+    public enum PrimitiveType { Sphere = 0, Cube = 3, Plane = 4 }
 
     public sealed class GameObject : Object
     {
@@ -85,7 +83,6 @@ namespace UnityEngine
         internal void SetTransform(Transform t) { _transform = t; }
 
         public Transform transform { get { return _transform; } }
-        public GameObject gameObject { get { return this; } }
         public string tag { get { return _tag; } set { _tag = value ?? "Untagged"; } }
         public int layer { get; set; }
         public bool activeSelf { get { return activeSelfFlag; } }
@@ -107,12 +104,6 @@ namespace UnityEngine
 
         public Component AddComponent(Type type) { return World.AddComponent(this, type); }
         public T AddComponent<T>() where T : Component { return (T)World.AddComponent(this, typeof(T)); }
-        public Component AddComponent(string className)
-        {
-            Type t = World.FindType(className);
-            if (t == null) { Debug.LogError("AddComponent: script '" + className + "' not found"); return null; }
-            return AddComponent(t);
-        }
 
         public Component GetComponent(Type type)
         {
@@ -130,7 +121,6 @@ namespace UnityEngine
                 if (!c.destroyed && World.TypeNamed(c.GetType(), type)) return c;
             return null;
         }
-        public Component[] GetComponents(Type type) { return World.Collect(this, type, false, true); }
         public T[] GetComponents<T>() where T : Component { return (T[])World.Collect(this, typeof(T), false, true); }
         public Component GetComponentInChildren(Type type)
         {
@@ -139,14 +129,10 @@ namespace UnityEngine
         }
         public T GetComponentInChildren<T>() where T : Component { return (T)GetComponentInChildren(typeof(T)); }
         public Component[] GetComponentsInChildren(Type type) { return World.Collect(this, type, true, false); }
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive) { return World.Collect(this, type, true, includeInactive); }
         public T[] GetComponentsInChildren<T>() where T : Component { return (T[])World.Collect(this, typeof(T), true, false); }
-        public T[] GetComponentsInChildren<T>(bool includeInactive) where T : Component { return (T[])World.Collect(this, typeof(T), true, includeInactive); }
 
         public void SendMessage(string methodName) { World.SendMessage(this, methodName, false, null, SendMessageOptions.RequireReceiver); }
         public void SendMessage(string methodName, object value) { World.SendMessage(this, methodName, true, value, SendMessageOptions.RequireReceiver); }
-        public void SendMessage(string methodName, SendMessageOptions options) { World.SendMessage(this, methodName, false, null, options); }
-        public void SendMessage(string methodName, object value, SendMessageOptions options) { World.SendMessage(this, methodName, true, value, options); }
 
         public static GameObject Find(string name) { return World.FindByName(name); }
         public static GameObject FindGameObjectWithTag(string tag)
@@ -182,8 +168,6 @@ namespace UnityEngine
         public Collider collider { get { return GetComponent<Collider>(); } }
         public Renderer renderer { get { return GetComponent<Renderer>(); } }
         public Light light { get { return GetComponent<Light>(); } }
-        public Camera camera { get { return GetComponent<Camera>(); } }
-        public AudioSource audio { get { return GetComponent<AudioSource>(); } }
         public ParticleSystem particleSystem { get { return GetComponent<ParticleSystem>(); } }
         public ParticleEmitter particleEmitter { get { return GetComponent<ParticleEmitter>(); } }
     }
@@ -200,28 +184,19 @@ namespace UnityEngine
         public Component GetComponent(Type type) { return gameObjectRef.GetComponent(type); }
         public T GetComponent<T>() where T : class { return gameObjectRef.GetComponent<T>(); }
         public Component GetComponent(string type) { return gameObjectRef.GetComponent(type); }
-        public Component[] GetComponents(Type type) { return gameObjectRef.GetComponents(type); }
         public T[] GetComponents<T>() where T : Component { return gameObjectRef.GetComponents<T>(); }
         public Component GetComponentInChildren(Type type) { return gameObjectRef.GetComponentInChildren(type); }
         public T GetComponentInChildren<T>() where T : Component { return gameObjectRef.GetComponentInChildren<T>(); }
         public Component[] GetComponentsInChildren(Type type) { return gameObjectRef.GetComponentsInChildren(type); }
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive) { return gameObjectRef.GetComponentsInChildren(type, includeInactive); }
         public T[] GetComponentsInChildren<T>() where T : Component { return gameObjectRef.GetComponentsInChildren<T>(); }
-        public T[] GetComponentsInChildren<T>(bool includeInactive) where T : Component { return gameObjectRef.GetComponentsInChildren<T>(includeInactive); }
 
         public void SendMessage(string methodName) { gameObjectRef.SendMessage(methodName); }
         public void SendMessage(string methodName, object value) { gameObjectRef.SendMessage(methodName, value); }
-        public void SendMessage(string methodName, SendMessageOptions options) { gameObjectRef.SendMessage(methodName, options); }
-        public void SendMessage(string methodName, object value, SendMessageOptions options) { gameObjectRef.SendMessage(methodName, value, options); }
 
         public Rigidbody rigidbody { get { return gameObjectRef.rigidbody; } }
         public Collider collider { get { return gameObjectRef.collider; } }
         public Renderer renderer { get { return gameObjectRef.renderer; } }
         public Light light { get { return gameObjectRef.light; } }
-        public Camera camera { get { return gameObjectRef.camera; } }
-        public AudioSource audio { get { return gameObjectRef.audio; } }
-        public ParticleSystem particleSystem { get { return gameObjectRef.particleSystem; } }
-        public ParticleEmitter particleEmitter { get { return gameObjectRef.particleEmitter; } }
     }
 
     public class Behaviour : Component
@@ -242,7 +217,6 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         internal bool awoken, started;
-        public bool useGUILayout = true;
 
         public static void print(object message) { Debug.Log(message); }
 
@@ -258,10 +232,8 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
-        public Type m_Type0, m_Type1, m_Type2;
+        public Type m_Type0;
         public RequireComponent(Type t) { m_Type0 = t; }
-        public RequireComponent(Type t, Type t1) { m_Type0 = t; m_Type1 = t1; }
-        public RequireComponent(Type t, Type t1, Type t2) { m_Type0 = t; m_Type1 = t1; m_Type2 = t2; }
     }
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class HideInInspector : Attribute { }

@@ -6,8 +6,8 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
-    public enum CollisionDetectionMode { Discrete = 0, Continuous = 1, ContinuousDynamic = 2 }
+    public enum ForceMode { Force = 0, Impulse = 1, Acceleration = 5 }
+    public enum CollisionDetectionMode { Discrete = 0, Continuous = 1 }
 
     public struct Bounds
     {
@@ -29,7 +29,6 @@ namespace UnityEngine
         public Vector3 normal { get { return _normal; } set { _normal = value; } }
         public float distance { get { return _distance; } set { _distance = value; } }
         public Collider collider { get { return _collider; } }
-        public Rigidbody rigidbody { get { return _collider != null ? _collider.attachedRigidbody : null; } }
         public Transform transform
         {
             get
@@ -44,11 +43,8 @@ namespace UnityEngine
     public struct ContactPoint
     {
         internal Vector3 p, n;
-        internal Collider a, b;
         public Vector3 point { get { return p; } }
         public Vector3 normal { get { return n; } }
-        public Collider thisCollider { get { return a; } }
-        public Collider otherCollider { get { return b; } }
     }
 
     public class Collision
@@ -57,9 +53,7 @@ namespace UnityEngine
         internal Vector3 relVel;
         internal ContactPoint[] contactList;
         public Vector3 relativeVelocity { get { return relVel; } }
-        public Collider collider { get { return other; } }
         public Rigidbody rigidbody { get { return other.attachedRigidbody; } }
-        public Transform transform { get { Rigidbody rb = rigidbody; return rb != null ? rb.transform : other.transform; } }
         public GameObject gameObject { get { Rigidbody rb = rigidbody; return rb != null ? rb.gameObject : other.gameObject; } }
         public ContactPoint[] contacts { get { return contactList; } }
     }
@@ -96,18 +90,6 @@ namespace UnityEngine
                 return new Bounds(t.TransformPoint(LocalCenter), size);
             }
         }
-        public bool Raycast(Ray ray, out RaycastHit hit, float maxDistance)
-        {
-            float d; Vector3 n;
-            Bounds b = bounds;
-            if (Physics.RayBox(ray.origin, ray.direction, b.min, b.max, out d, out n) && d <= maxDistance)
-            {
-                hit = new RaycastHit(ray.GetPoint(d), n, d, this);
-                return true;
-            }
-            hit = new RaycastHit();
-            return false;
-        }
     }
 
     public class BoxCollider : Collider
@@ -128,19 +110,15 @@ namespace UnityEngine
 
     public struct JointSpring
     {
-        public float spring, damper, targetPosition;
+        public float spring;
     }
 
-    public struct WheelFrictionCurve
-    {
-        public float extremumSlip, extremumValue, asymptoteSlip, asymptoteValue, stiffness;
-    }
+    public struct WheelFrictionCurve { }
 
     public struct WheelHit
     {
-        public Vector3 point, normal, forwardDir, sidewaysDir;
-        public float force, forwardSlip, sidewaysSlip;
-        public Collider collider;
+        public Vector3 point, normal;
+        public float force;
     }
 
     /// <summary>A wheel: grounded by a downward ray of suspensionDistance + radius; takes no part in overlaps.</summary>
@@ -149,9 +127,9 @@ namespace UnityEngine
         public Vector3 center = Vector3.zero;
         public float radius = 0.5f;
         public float suspensionDistance = 0.3f;
-        public JointSpring suspensionSpring = new JointSpring { spring = 35000f, damper = 4500f, targetPosition = 0f };
-        public WheelFrictionCurve forwardFriction = new WheelFrictionCurve { extremumSlip = 1f, extremumValue = 20000f, asymptoteSlip = 2f, asymptoteValue = 10000f, stiffness = 1f };
-        public WheelFrictionCurve sidewaysFriction = new WheelFrictionCurve { extremumSlip = 1f, extremumValue = 20000f, asymptoteSlip = 2f, asymptoteValue = 10000f, stiffness = 1f };
+        public JointSpring suspensionSpring = new JointSpring { spring = 35000f };
+        public WheelFrictionCurve forwardFriction;
+        public WheelFrictionCurve sidewaysFriction;
         public float mass = 1f;
         internal override Vector3 LocalCenter { get { return center; } }
         internal override Vector3 LocalSize { get { return new Vector3(0.2f, radius * 2f, radius * 2f); } }
@@ -176,16 +154,7 @@ namespace UnityEngine
             if (!found) return false;
             hit.point = best.point;
             hit.normal = best.normal;
-            hit.collider = best.collider;
             hit.force = Math.Max(0f, reach - best.distance) * suspensionSpring.spring;
-            hit.forwardDir = transform.forward;
-            hit.sidewaysDir = transform.right;
-            if (own != null)
-            {
-                Vector3 pv = own.GetPointVelocity(best.point);
-                hit.sidewaysSlip = Vector3.Dot(pv, hit.sidewaysDir);
-                hit.forwardSlip = 0f;
-            }
             return true;
         }
     }
@@ -217,7 +186,6 @@ namespace UnityEngine
 
         public void AddForce(Vector3 f) { AddForce(f, ForceMode.Force); }
         public void AddForce(float x, float y, float z) { AddForce(new Vector3(x, y, z), ForceMode.Force); }
-        public void AddForce(float x, float y, float z, ForceMode mode) { AddForce(new Vector3(x, y, z), mode); }
         public void AddForce(Vector3 f, ForceMode mode)
         {
             switch (mode)
@@ -228,11 +196,6 @@ namespace UnityEngine
                 default: dvAcc += f; break;
             }
         }
-        public void AddRelativeForce(Vector3 f) { AddForce(transform.TransformDirection(f), ForceMode.Force); }
-        public void AddRelativeForce(Vector3 f, ForceMode mode) { AddForce(transform.TransformDirection(f), mode); }
-        public void AddRelativeForce(float x, float y, float z) { AddRelativeForce(new Vector3(x, y, z)); }
-        public void AddTorque(Vector3 t) { AddTorque(t, ForceMode.Force); }
-        public void AddTorque(float x, float y, float z) { AddTorque(new Vector3(x, y, z), ForceMode.Force); }
         public void AddTorque(Vector3 t, ForceMode mode)
         {
             // Torque in world space; the inertia tensor is diagonal in local space.
@@ -249,8 +212,6 @@ namespace UnityEngine
             }
         }
         public void AddRelativeTorque(Vector3 t) { AddTorque(transform.TransformDirection(t), ForceMode.Force); }
-        public void AddRelativeTorque(Vector3 t, ForceMode mode) { AddTorque(transform.TransformDirection(t), mode); }
-        public void AddRelativeTorque(float x, float y, float z) { AddRelativeTorque(new Vector3(x, y, z)); }
         public Vector3 GetPointVelocity(Vector3 worldPoint) { return velocity + Vector3.Cross(angularVelocity, worldPoint - worldCenterOfMass); }
         public void SetMaxAngularVelocity(float a) { maxAngularVelocity = a; }
         float SafeMass { get { return mass > 1e-7f ? mass : 1e-7f; } }
@@ -415,10 +376,6 @@ namespace UnityEngine
             return hits;
         }
 
-        public static bool Raycast(Vector3 origin, Vector3 direction) { RaycastHit h; return Raycast(origin, direction, out h, Mathf.Infinity, DefaultRaycastLayers); }
-        public static bool Raycast(Vector3 origin, Vector3 direction, float distance) { RaycastHit h; return Raycast(origin, direction, out h, distance, DefaultRaycastLayers); }
-        public static bool Raycast(Vector3 origin, Vector3 direction, float distance, int layerMask) { RaycastHit h; return Raycast(origin, direction, out h, distance, layerMask); }
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit) { return Raycast(origin, direction, out hit, Mathf.Infinity, DefaultRaycastLayers); }
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float distance) { return Raycast(origin, direction, out hit, distance, DefaultRaycastLayers); }
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float distance, int layerMask)
         {
@@ -426,18 +383,8 @@ namespace UnityEngine
             hit = l.Count > 0 ? l[0] : new RaycastHit();
             return l.Count > 0;
         }
-        public static bool Raycast(Ray ray) { return Raycast(ray.origin, ray.direction); }
-        public static bool Raycast(Ray ray, float distance) { return Raycast(ray.origin, ray.direction, distance); }
-        public static bool Raycast(Ray ray, float distance, int layerMask) { return Raycast(ray.origin, ray.direction, distance, layerMask); }
-        public static bool Raycast(Ray ray, out RaycastHit hit) { return Raycast(ray.origin, ray.direction, out hit); }
-        public static bool Raycast(Ray ray, out RaycastHit hit, float distance) { return Raycast(ray.origin, ray.direction, out hit, distance); }
         public static bool Raycast(Ray ray, out RaycastHit hit, float distance, int layerMask) { return Raycast(ray.origin, ray.direction, out hit, distance, layerMask); }
         public static RaycastHit[] RaycastAll(Ray ray) { return Cast(ray.origin, ray.direction, Mathf.Infinity, DefaultRaycastLayers).ToArray(); }
-        public static RaycastHit[] RaycastAll(Ray ray, float distance) { return Cast(ray.origin, ray.direction, distance, DefaultRaycastLayers).ToArray(); }
-        public static RaycastHit[] RaycastAll(Ray ray, float distance, int layerMask) { return Cast(ray.origin, ray.direction, distance, layerMask).ToArray(); }
-        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction) { return Cast(origin, direction, Mathf.Infinity, DefaultRaycastLayers).ToArray(); }
-        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float distance) { return Cast(origin, direction, distance, DefaultRaycastLayers).ToArray(); }
-        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float distance, int layerMask) { return Cast(origin, direction, distance, layerMask).ToArray(); }
         sealed class Event { internal GameObject[] to; internal string msg; internal object arg; }
 
         /// <summary>One physics step: integrate bodies, then overlaps, push-out and contact messages.</summary>
@@ -491,8 +438,8 @@ namespace UnityEngine
                     else if (bDyn && !aDyn) PushOut(b, -n, depth, es);
                     if (isNew)
                     {
-                        events.Add(new Event { to = Receivers(a), msg = "OnCollisionEnter", arg = MakeCollision(a.c, b.c, vb - va, point, n) });
-                        events.Add(new Event { to = Receivers(b), msg = "OnCollisionEnter", arg = MakeCollision(b.c, a.c, va - vb, point, -n) });
+                        events.Add(new Event { to = Receivers(a), msg = "OnCollisionEnter", arg = MakeCollision(b.c, vb - va, point, n) });
+                        events.Add(new Event { to = Receivers(b), msg = "OnCollisionEnter", arg = MakeCollision(a.c, va - vb, point, -n) });
                     }
                 }
             }
@@ -511,8 +458,8 @@ namespace UnityEngine
                 }
                 else
                 {
-                    events.Add(new Event { to = Receivers(ea), msg = msg, arg = MakeCollision(p.a, p.b, Vector3.zero, p.a.transform.position, Vector3.up) });
-                    events.Add(new Event { to = Receivers(eb), msg = msg, arg = MakeCollision(p.b, p.a, Vector3.zero, p.b.transform.position, Vector3.up) });
+                    events.Add(new Event { to = Receivers(ea), msg = msg, arg = MakeCollision(p.b, Vector3.zero, p.a.transform.position, Vector3.up) });
+                    events.Add(new Event { to = Receivers(eb), msg = msg, arg = MakeCollision(p.a, Vector3.zero, p.b.transform.position, Vector3.up) });
                 }
             }
             contacts = now;
@@ -527,13 +474,13 @@ namespace UnityEngine
             if (e.rb != null && e.rb.gameObject != g) return new[] { g, e.rb.gameObject };
             return new[] { g };
         }
-        static Collision MakeCollision(Collider self, Collider other, Vector3 relVel, Vector3 point, Vector3 normal)
+        static Collision MakeCollision(Collider other, Vector3 relVel, Vector3 point, Vector3 normal)
         {
             return new Collision
             {
                 other = other,
                 relVel = relVel,
-                contactList = new[] { new ContactPoint { p = point, n = normal, a = self, b = other } }
+                contactList = new[] { new ContactPoint { p = point, n = normal } }
             };
         }
         // The contact normal (from b to a) along the axis of least overlap, preferring the axes on
@@ -581,10 +528,6 @@ namespace UnityEngine
 
     public struct LayerMask
     {
-        int mask;
-        public int value { get { return mask; } set { mask = value; } }
-        public static implicit operator int(LayerMask m) { return m.mask; }
-        public static implicit operator LayerMask(int i) { LayerMask m = new LayerMask(); m.mask = i; return m; }
         static readonly string[] builtIn = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
         public static int NameToLayer(string name)
         {

@@ -10,7 +10,6 @@ namespace UnityEngine
     {
         public float fieldOfView = 60f;
         public float nearClipPlane = 0.3f;
-        public float farClipPlane = 1000f;
 
         public static Camera main
         {
@@ -62,10 +61,8 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
-        Color[] pixels;
-        public Texture2D(int width, int height) { this.width = width; this.height = height; pixels = new Color[Math.Max(0, width * height)]; }
-        public void SetPixels(Color[] colors) { pixels = (Color[])colors.Clone(); }
-        public Color[] GetPixels() { return (Color[])pixels.Clone(); }
+        public Texture2D(int width, int height) { this.width = width; this.height = height; }
+        public void SetPixels(Color[] colors) { }
         public void Apply() { }
     }
 
@@ -77,7 +74,6 @@ namespace UnityEngine
         public Color[] colors = new Color[0];
         public Vector2[] uv = new Vector2[0];
         public int[] triangles = new int[0];
-        public int vertexCount { get { return vertices.Length; } }
         public void Clear() { vertices = new Vector3[0]; normals = new Vector3[0]; tangents = new Vector4[0]; colors = new Color[0]; uv = new Vector2[0]; triangles = new int[0]; }
     }
 
@@ -85,7 +81,6 @@ namespace UnityEngine
     {
         Mesh _mesh;
         public Mesh mesh { get { if (_mesh == null) _mesh = new Mesh(); return _mesh; } set { _mesh = value; } }
-        public Mesh sharedMesh { get { return _mesh; } set { _mesh = value; } }
     }
 
     public class Renderer : Component
@@ -98,7 +93,6 @@ namespace UnityEngine
             get { return mats.Length > 0 ? mats[0] : null; }
             set { Material[] m = mats.Length == 0 ? new Material[1] : (Material[])mats.Clone(); m[0] = value; mats = m; }
         }
-        public Material sharedMaterial { get { return material; } set { material = value; } }
         // As in Unity, asking for materials gives this renderer its own copies (once), so changing
         // them leaves other renderers (e.g. clones of the same prefab) alone.
         public Material[] materials
@@ -114,73 +108,39 @@ namespace UnityEngine
             }
             set { mats = value == null ? new Material[0] : (Material[])value.Clone(); }
         }
-        public Material[] sharedMaterials { get { return (Material[])mats.Clone(); } set { materials = value; } }
     }
     public class MeshRenderer : Renderer { }
-    public class Light : Behaviour
-    {
-        public Color color = Color.white;
-        public float intensity = 1f, range = 10f;
-    }
-    public class LensFlare : Behaviour
-    {
-        public float brightness = 1f;
-        public Color color = Color.white;
-    }
+    public class Light : Behaviour { }
+    public class LensFlare : Behaviour { }
     /// <summary>Unity's Halo component (reached by the type name "Halo").</summary>
     public class Halo : Behaviour { }
 
     public class ParticleSystem : Component
     {
-        public float emissionRate = 10f, startSize = 1f, startSpeed = 5f, startLifetime = 5f, startDelay, playbackSpeed = 1f, duration = 5f, gravityModifier;
-        public Color startColor = Color.white;
-        public bool enableEmission = true, loop = true, playOnAwake = true;
-        public int emitted;
-        bool playing = true;
-        public bool isPlaying { get { return playing; } }
-        public bool isStopped { get { return !playing; } }
-        public int particleCount { get { return emitted; } }
-        public void Play() { playing = true; }
-        public void Play(bool withChildren) { playing = true; }
-        public void Stop() { playing = false; }
-        public void Stop(bool withChildren) { playing = false; }
-        public void Pause() { playing = false; }
-        public void Clear() { emitted = 0; }
-        public void Emit(int count) { emitted += count; }
-        public bool IsAlive() { return playing || emitted > 0; }
+        public float emissionRate = 10f, startSize = 1f, startSpeed = 5f;
     }
 
     public class ParticleEmitter : Component
     {
-        public bool enabled = true;
-        public bool emit = true, useWorldSpace = true;
-        public float minSize = 0.1f, maxSize = 0.1f, minEnergy = 3f, maxEnergy = 3f, minEmission = 50f, maxEmission = 50f, emitterVelocityScale = 0.05f, angularVelocity, rndAngularVelocity;
-        public Vector3 worldVelocity, localVelocity, rndVelocity;
+        public float minSize = 0.1f, maxSize = 0.1f, minEnergy = 3f, maxEnergy = 3f, minEmission = 50f, maxEmission = 50f;
+        public Vector3 worldVelocity, localVelocity;
         public int emitted;
         /// <summary>Positions of the particles emitted one by one.</summary>
         public List<Vector3> emittedAt = new List<Vector3>();
-        public int particleCount { get { return emitted; } }
-        public void Emit() { emitted += (int)((minEmission + maxEmission) * 0.5f); }
-        public void Emit(int count) { emitted += count; }
         public void Emit(Vector3 pos, Vector3 velocity, float size, float energy, Color color)
         {
             emitted++;
             emittedAt.Add(pos);
             if (emittedAt.Count > 1000) emittedAt.RemoveAt(0);
         }
-        public void Emit(Vector3 pos, Vector3 velocity, float size, float energy, Color color, float rotation, float angularVelocity) { Emit(pos, velocity, size, energy, color); }
-        public void ClearParticles() { emitted = 0; emittedAt.Clear(); }
     }
 
-    public enum TextAnchor { UpperLeft = 0, UpperCenter = 1, UpperRight = 2, MiddleLeft = 3, MiddleCenter = 4, MiddleRight = 5, LowerLeft = 6, LowerCenter = 7, LowerRight = 8 }
+    public enum TextAnchor { UpperLeft = 0, UpperCenter = 1 }
 
     public class TextMesh : Component
     {
         public string text = "";
         public Color color = Color.white;
-        public int fontSize;
-        public float characterSize = 1f;
-        public TextAnchor anchor;
     }
 
     public class TerrainData : Object
@@ -198,7 +158,6 @@ namespace UnityEngine
     public class AudioClip : Object
     {
         public float length;
-        public AudioClip() { }
         public AudioClip(string name) { this.name = name; }
         public AudioClip(string name, float length) { this.name = name; this.length = length; }
     }
@@ -206,7 +165,7 @@ namespace UnityEngine
     {
         public AudioClip clip;
         public float volume = 1f, pitch = 1f;
-        public bool loop, playOnAwake = true, mute;
+        public bool loop;
         /// <summary>Every clip played, in order (Play and PlayOneShot).</summary>
         public List<AudioClip> played = new List<AudioClip>();
         /// <summary>The volume each played clip had, in the same order as played.</summary>
@@ -235,6 +194,5 @@ namespace UnityEngine
             played.Add(c); playedVolumes.Add(volume * volumeScale);
         }
         public void Stop() { playing = false; }
-        public void Pause() { playing = false; }
     }
 }

@@ -1,6 +1,5 @@
 // Stand-in for Unity's engine (UnityEngine), not Unity: Transform, the object hierarchy with local
 // position, rotation and scale under the parent, and world values derived from them.
-using System;
 using System.Collections;
 using System.Collections.Generic;
 
@@ -118,8 +117,6 @@ namespace UnityEngine
             rotation = q * rotation;
         }
 
-        public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
-        public void LookAt(Transform target, Vector3 worldUp) { LookAt(target.position, worldUp); }
         public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
         public void LookAt(Vector3 worldPosition, Vector3 worldUp)
         {

@@ -9,15 +9,9 @@ namespace UnityScript.Lang
     {
         readonly List<object> items = new List<object>();
         public Array() { }
-        public Array(params object[] values) { items.AddRange(values); }
         public int length { get { return items.Count; } set { while (items.Count > value) items.RemoveAt(items.Count - 1); while (items.Count < value) items.Add(null); } }
         public object this[int index] { get { return items[index]; } set { items[index] = value; } }
         public int Push(object value) { items.Add(value); return items.Count; }
-        public int Add(object value) { return Push(value); }
-        public object Pop() { object v = items[items.Count - 1]; items.RemoveAt(items.Count - 1); return v; }
-        public object Shift() { object v = items[0]; items.RemoveAt(0); return v; }
-        public void Clear() { items.Clear(); }
-        public void RemoveAt(int index) { items.RemoveAt(index); }
         public IEnumerator GetEnumerator() { return items.GetEnumerator(); }
     }
 }
