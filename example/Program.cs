@@ -47,7 +47,7 @@ public static class Program
         for (int i = 0; i < 4; i++)
         {
             Host.Run(1f);
-            Console.WriteLine("speed " + g.player.rb.velocity.magnitude.ToString("0.0") + ", clock " + g.clockTxt.text);
+            Console.WriteLine("speed " + g.player.rb.velocity.magnitude.ToString("0.0") + ", wheels on the ground " + g.player.wheelsOnGround + ", clock " + g.clockTxt.text);
         }
         Input.SetAxis("Vertical", 0f);
         Input.SetKey("r", true);
