@@ -124,13 +124,9 @@ public class NetworkTests
         Host.Run(1f);
         Assert.Equal(25, ShotsOf(g.player).Length - before);   // every second step, not every step
         Game.optionsMenuVisible = true;
-        try
-        {
-            before = ShotsOf(g.player).Length;
-            Host.Run(0.5f);
-            Assert.Equal(before, ShotsOf(g.player).Length);
-        }
-        finally { Game.optionsMenuVisible = false; }
+        before = ShotsOf(g.player).Length;
+        Host.Run(0.5f);
+        Assert.Equal(before, ShotsOf(g.player).Length);
     }
 
     [Fact]
@@ -154,19 +150,15 @@ public class NetworkTests
     {
         Scene.Reset("");
         Game.dbNetOff = true;   // no room, no manager: the scene's own cars race
-        try
-        {
-            Application.LoadLevel("SkyRace");
-            GameObject prefab = (GameObject)Resources.Load("Car1");
-            Point ahead = (Point)Game.paths.points[3], behind = (Point)Game.paths.points[1];
-            Car player = Host.Instantiate(prefab, ahead.position, ahead.rotation, null).GetComponent<Car>();
-            Car bot = Host.Instantiate(prefab, behind.position, behind.rotation, go => go.GetComponent<Car>().isPlayer = false).GetComponent<Car>();
-            while (player.health == 100f && Time.time < 3f) Host.Frame();
-            Assert.NotEmpty(ShotsOf(bot));
-            // a hit costs the impact (a tenth of 100 speed) plus a tenth of the blast (at most 4.5)
-            Assert.InRange(100f - player.health, 10f, 14.6f);
-        }
-        finally { Game.dbNetOff = false; }
+        Application.LoadLevel("SkyRace");
+        GameObject prefab = (GameObject)Resources.Load("Car1");
+        Point ahead = (Point)Game.paths.points[3], behind = (Point)Game.paths.points[1];
+        Car player = Host.Instantiate(prefab, ahead.position, ahead.rotation, null).GetComponent<Car>();
+        Car bot = Host.Instantiate(prefab, behind.position, behind.rotation, go => go.GetComponent<Car>().isPlayer = false).GetComponent<Car>();
+        while (player.health == 100f && Time.time < 3f) Host.Frame();
+        Assert.NotEmpty(ShotsOf(bot));
+        // a hit costs the impact (a tenth of 100 speed) plus a tenth of the blast (at most 4.5)
+        Assert.InRange(100f - player.health, 10f, 14.6f);
     }
 
     // ---- 12. Projectiles ----
@@ -175,82 +167,70 @@ public class NetworkTests
     public void ShotPassingAnEnemyBurstsBesideItAndSendsTheDamage()
     {
         Game g = Arena();
-        try
-        {
-            Car me = g.player;
-            Car bob = Remote("Bob", "blue", me.tf.position + me.tf.forward * 40f + me.tf.right * 15f);
-            Transform gun = me.tf.Find("gun");
-            Input.mousePosition = MouseAt(gun.position + (bob.tf.position + Vector3.up * 1.5f - gun.position).normalized * 10000f);
-            Host.Run(0.5f);
-            Input.SetMouseButton(0, true);
-            Host.Frame();
-            Input.SetMouseButton(0, false);
-            Host.Run(0.6f);
-            mgProjectile shot = ShotsOf(me).Single();
-            Assert.Equal(Vector3.zero, shot.rigidbody.velocity);   // burst, held still until it goes
-            float dist = Vector3.Distance(shot.rigidbody.position, bob.rb.position);
-            Assert.InRange(dist, 0.5f, 10f);
-            Assert.Equal(1, Sent("RPCdoDamage"));
-            Assert.InRange(bob.damageICaused, 4f / (10f * 0.25f), 4f / (0.5f * 0.25f));   // 4 / (dist / 4)
-            Assert.Equal(100f, bob.health);   // Bob's own client takes the health off
-            Host.Run(1.5f);
-            Assert.Empty(ShotsOf(me));
-        }
-        finally { Game.multiplayerMode = "race"; }
+        Car me = g.player;
+        Car bob = Remote("Bob", "blue", me.tf.position + me.tf.forward * 40f + me.tf.right * 15f);
+        Transform gun = me.tf.Find("gun");
+        Input.mousePosition = MouseAt(gun.position + (bob.tf.position + Vector3.up * 1.5f - gun.position).normalized * 10000f);
+        Host.Run(0.5f);
+        Input.SetMouseButton(0, true);
+        Host.Frame();
+        Input.SetMouseButton(0, false);
+        Host.Run(0.6f);
+        mgProjectile shot = ShotsOf(me).Single();
+        Assert.Equal(Vector3.zero, shot.rigidbody.velocity);   // burst, held still until it goes
+        float dist = Vector3.Distance(shot.rigidbody.position, bob.rb.position);
+        Assert.InRange(dist, 0.5f, 10f);
+        Assert.Equal(1, Sent("RPCdoDamage"));
+        Assert.InRange(bob.damageICaused, 4f / (10f * 0.25f), 4f / (0.5f * 0.25f));   // 4 / (dist / 4)
+        Assert.Equal(100f, bob.health);   // Bob's own client takes the health off
+        Host.Run(1.5f);
+        Assert.Empty(ShotsOf(me));
     }
 
     [Fact]
     public void ShotsSpareTeammatesAndSpawnProtectedEnemies()
     {
         Game g = Arena();
-        try
-        {
-            Car me = g.player;
-            Car ann = Remote("Ann", "red", me.tf.position + me.tf.forward * 20f);
-            Car bob = Remote("Bob", "blue", me.tf.position + me.tf.forward * 25f + me.tf.right * 6f);
-            bob.secsSinceKilled = 0f;   // just respawned
-            Transform gun = me.tf.Find("gun");
-            Input.mousePosition = MouseAt(gun.position + (ann.tf.position + Vector3.up * 0.8f - gun.position).normalized * 10000f);
-            Host.Run(0.5f);
-            Input.SetMouseButton(0, true);
-            Host.Frame();
-            Input.SetMouseButton(0, false);
-            Host.Run(0.3f);
-            Assert.Equal(Vector3.zero, ShotsOf(me).Single().rigidbody.velocity);
-            Assert.Equal(0, Sent("RPCdoDamage"));
-            Assert.Equal(0f, bob.damageICaused);
-            Assert.Equal(100f, ann.health);
-            Assert.Equal("(Spawn Protected)", g.lastInformMsg);
-        }
-        finally { Game.multiplayerMode = "race"; }
+        Car me = g.player;
+        Car ann = Remote("Ann", "red", me.tf.position + me.tf.forward * 20f);
+        Car bob = Remote("Bob", "blue", me.tf.position + me.tf.forward * 25f + me.tf.right * 6f);
+        bob.secsSinceKilled = 0f;   // just respawned
+        Transform gun = me.tf.Find("gun");
+        Input.mousePosition = MouseAt(gun.position + (ann.tf.position + Vector3.up * 0.8f - gun.position).normalized * 10000f);
+        Host.Run(0.5f);
+        Input.SetMouseButton(0, true);
+        Host.Frame();
+        Input.SetMouseButton(0, false);
+        Host.Run(0.3f);
+        Assert.Equal(Vector3.zero, ShotsOf(me).Single().rigidbody.velocity);
+        Assert.Equal(0, Sent("RPCdoDamage"));
+        Assert.Equal(0f, bob.damageICaused);
+        Assert.Equal(100f, ann.health);
+        Assert.Equal("(Spawn Protected)", g.lastInformMsg);
     }
 
     [Fact]
     public void RemoteHitWithNoShotInFlightShowsAHomingShotThatBurstsAtTheTarget()
     {
         Game g = Arena();
-        try
+        Car me = g.player;
+        Car bob = Remote("Bob", "blue", me.tf.position + me.tf.forward * 40f);
+        Car ann = Remote("Ann", "red", me.tf.position + me.tf.forward * 40f + me.tf.right * 30f);
+        Host.Frame();
+        Rpc(bob, bob, "RPCdoDamage", bob.nameID, ann.nameID, -5f, 100f);
+        mgProjectile shot = ShotsOf(bob).Single();
+        Assert.Same(ann, shot.enemyTargetForShowOnly);
+        Assert.False(shot.rigidbody.detectCollisions);
+        float closest = 999f;
+        for (int i = 0; i < 40 && shot.rigidbody.velocity != Vector3.zero; i++)
         {
-            Car me = g.player;
-            Car bob = Remote("Bob", "blue", me.tf.position + me.tf.forward * 40f);
-            Car ann = Remote("Ann", "red", me.tf.position + me.tf.forward * 40f + me.tf.right * 30f);
             Host.Frame();
-            Rpc(bob, bob, "RPCdoDamage", bob.nameID, ann.nameID, -5f, 100f);
-            mgProjectile shot = ShotsOf(bob).Single();
-            Assert.Same(ann, shot.enemyTargetForShowOnly);
-            Assert.False(shot.rigidbody.detectCollisions);
-            float closest = 999f;
-            for (int i = 0; i < 40 && shot.rigidbody.velocity != Vector3.zero; i++)
-            {
-                Host.Frame();
-                closest = Mathf.Min(closest, Vector3.Distance(shot.transform.position, ann.tf.position));
-            }
-            Assert.Equal(Vector3.zero, shot.rigidbody.velocity);
-            Assert.InRange(closest, 0f, 4f);
-            Assert.Equal(0, Sent("RPCdoDamage"));   // only shown: Ann's client deals with the damage
-            Assert.Equal(100f, me.health);
+            closest = Mathf.Min(closest, Vector3.Distance(shot.transform.position, ann.tf.position));
         }
-        finally { Game.multiplayerMode = "race"; }
+        Assert.Equal(Vector3.zero, shot.rigidbody.velocity);
+        Assert.InRange(closest, 0f, 4f);
+        Assert.Equal(0, Sent("RPCdoDamage"));   // only shown: Ann's client deals with the damage
+        Assert.Equal(100f, me.health);
     }
 
     // ---- 13. Network damage, health, kills and XP ----
@@ -259,86 +239,74 @@ public class NetworkTests
     public void RemoteHitsCostHealthAndKillsScoreForTeamAndKiller()
     {
         Game g = Arena();
-        try
-        {
-            Car me = g.player;
-            Car bob = Remote("Bob", "blue", me.tf.position + me.tf.forward * 30f);
-            Rpc(me, bob, "RPCdoDamage", bob.nameID, me.nameID, -30f, 100f);
-            Assert.Equal(70f, me.health);
-            Assert.Equal(1, Sent("RPCnewHealth"));   // everyone hears my new health
-            Rpc(me, bob, "RPCdoDamage", bob.nameID, me.nameID, -80f, 70f);
-            Assert.False(me.isActive);
-            Assert.Equal(1, bob.killsWon);
-            Assert.Equal(1, g.teamBlueKills);
-            Assert.Equal(1, PhotonNetwork.room.customProperties["blueKills"]);
-            Assert.Equal(0, me.xpEarned);
+        Car me = g.player;
+        Car bob = Remote("Bob", "blue", me.tf.position + me.tf.forward * 30f);
+        Rpc(me, bob, "RPCdoDamage", bob.nameID, me.nameID, -30f, 100f);
+        Assert.Equal(70f, me.health);
+        Assert.Equal(1, Sent("RPCnewHealth"));   // everyone hears my new health
+        Rpc(me, bob, "RPCdoDamage", bob.nameID, me.nameID, -80f, 70f);
+        Assert.False(me.isActive);
+        Assert.Equal(1, bob.killsWon);
+        Assert.Equal(1, g.teamBlueKills);
+        Assert.Equal(1, PhotonNetwork.room.customProperties["blueKills"]);
+        Assert.Equal(0, me.xpEarned);
 
-            // Bob's client reports him shot down by me
-            Rpc(me, bob, "RPCnewHealth", bob.nameID, 0f);
-            Rpc(me, bob, "RPCnewKill", me.nameID, bob.nameID);
-            Assert.False(bob.isActive);
-            Assert.Equal(1, g.teamRedKills);
-            Assert.Equal(1, me.killsWon);
-            Assert.Equal("1", PhotonNetwork.player.customProperties["killsWon"]);
-            Assert.Equal(150, me.xpEarned);   // 50 for his death + 100 for his one kill
-            Host.Frame();
-            Assert.Contains("+150xp", Host.screenLines);
-        }
-        finally { Game.multiplayerMode = "race"; }
+        // Bob's client reports him shot down by me
+        Rpc(me, bob, "RPCnewHealth", bob.nameID, 0f);
+        Rpc(me, bob, "RPCnewKill", me.nameID, bob.nameID);
+        Assert.False(bob.isActive);
+        Assert.Equal(1, g.teamRedKills);
+        Assert.Equal(1, me.killsWon);
+        Assert.Equal("1", PhotonNetwork.player.customProperties["killsWon"]);
+        Assert.Equal(150, me.xpEarned);   // 50 for his death + 100 for his one kill
+        Host.Frame();
+        Assert.Contains("+150xp", Host.screenLines);
     }
 
     [Fact]
     public void AssistXpFollowsTheDamageIDidWithAFloorOfTenAndACap()
     {
         Game g = Arena();
-        try
-        {
-            Car me = g.player;
-            Car ann = Remote("Ann", "red", me.tf.position + me.tf.right * 30f);
-            Car bob = Remote("Bob", "blue", me.tf.position + me.tf.forward * 30f);
-            Car cid = Remote("Cid", "blue", me.tf.position + me.tf.forward * 60f);
+        Car me = g.player;
+        Car ann = Remote("Ann", "red", me.tf.position + me.tf.right * 30f);
+        Car bob = Remote("Bob", "blue", me.tf.position + me.tf.forward * 30f);
+        Car cid = Remote("Cid", "blue", me.tf.position + me.tf.forward * 60f);
 
-            me.GetComponent<NetCar>().doDamage(bob, -20f);   // my shot grazed Bob
-            Rpc(bob, bob, "RPCselfDestruct", bob.nameID, "drowned");
-            Assert.Equal(0, me.xpEarned);   // 50 x 20 x 0.003 = 3: too little for an assist
-            Assert.False(bob.isActive);     // but he is gone all the same
+        me.GetComponent<NetCar>().doDamage(bob, -20f);   // my shot grazed Bob
+        Rpc(bob, bob, "RPCselfDestruct", bob.nameID, "drowned");
+        Assert.Equal(0, me.xpEarned);   // 50 x 20 x 0.003 = 3: too little for an assist
+        Assert.False(bob.isActive);     // but he is gone all the same
 
-            cid.damageICaused = 1000f;
-            Rpc(cid, cid, "RPCselfDestruct", cid.nameID, "fell");
-            Assert.Equal(50, me.xpEarned);  // capped at his whole worth
+        cid.damageICaused = 1000f;
+        Rpc(cid, cid, "RPCselfDestruct", cid.nameID, "fell");
+        Assert.Equal(50, me.xpEarned);  // capped at his whole worth
 
-            bob.revive();
-            bob.damageICaused = 200f;
-            bob.secsSinceKilled = 50f;      // killed 50 s ago: half pay
-            Rpc(ann, ann, "RPCnewKill", ann.nameID, bob.nameID);
-            Assert.Equal(50 + 15, me.xpEarned);   // 25 x 200 x 0.003
-            Rpc(me, ann, "RPCnewKill", me.nameID, bob.nameID);
-            Assert.Equal(50 + 15 + 10, me.xpEarned);   // killed again at once: worth nothing, floored at 10
+        bob.revive();
+        bob.damageICaused = 200f;
+        bob.secsSinceKilled = 50f;      // killed 50 s ago: half pay
+        Rpc(ann, ann, "RPCnewKill", ann.nameID, bob.nameID);
+        Assert.Equal(50 + 15, me.xpEarned);   // 25 x 200 x 0.003
+        Rpc(me, ann, "RPCnewKill", me.nameID, bob.nameID);
+        Assert.Equal(50 + 15 + 10, me.xpEarned);   // killed again at once: worth nothing, floored at 10
 
-            me.gameObject.SendMessage("valentineKill");
-            Assert.Equal(50 + 15 + 10 + 50, me.xpEarned);
-        }
-        finally { Game.multiplayerMode = "race"; }
+        me.gameObject.SendMessage("valentineKill");
+        Assert.Equal(50 + 15 + 10 + 50, me.xpEarned);
     }
 
     [Fact]
     public void DamageForUnknownCarsOrADeadPlayerChangesNothing()
     {
         Game g = Arena();
-        try
-        {
-            Car me = g.player;
-            Car bob = Remote("Bob", "blue", me.tf.position + me.tf.forward * 30f);
-            Rpc(me, bob, "RPCdoDamage", "9999", me.nameID, -30f, 100f);
-            Rpc(me, bob, "RPCnewHealth", "9999", 10f);
-            Rpc(me, bob, "RPCnewHealth", me.nameID, 10f);   // my own health is mine to tell
-            Assert.Equal(100f, me.health);
-            me.explode();
-            Rpc(me, bob, "RPCdoDamage", bob.nameID, me.nameID, -30f, 100f);
-            Assert.Equal(0, Sent("RPCnewHealth"));
-            Assert.Equal(0, bob.killsWon);
-        }
-        finally { Game.multiplayerMode = "race"; }
+        Car me = g.player;
+        Car bob = Remote("Bob", "blue", me.tf.position + me.tf.forward * 30f);
+        Rpc(me, bob, "RPCdoDamage", "9999", me.nameID, -30f, 100f);
+        Rpc(me, bob, "RPCnewHealth", "9999", 10f);
+        Rpc(me, bob, "RPCnewHealth", me.nameID, 10f);   // my own health is mine to tell
+        Assert.Equal(100f, me.health);
+        me.explode();
+        Rpc(me, bob, "RPCdoDamage", bob.nameID, me.nameID, -30f, 100f);
+        Assert.Equal(0, Sent("RPCnewHealth"));
+        Assert.Equal(0, bob.killsWon);
     }
 
     // ---- 14. Network car sync ----
@@ -381,18 +349,14 @@ public class NetworkTests
     public void AloneMyCarSendsNothingAndADeadRemoteReadsNothing()
     {
         Game g = Arena();
-        try
-        {
-            PhotonView mine = g.player.GetComponent<PhotonView>();
-            PhotonStream outgoing = new PhotonStream(true, null);
-            mine.SerializeView(outgoing, new PhotonMessageInfo(PhotonNetwork.player, PhotonNetwork.time, mine));
-            Assert.Empty(outgoing.ToArray());   // the race began with nobody else in the room
+        PhotonView mine = g.player.GetComponent<PhotonView>();
+        PhotonStream outgoing = new PhotonStream(true, null);
+        mine.SerializeView(outgoing, new PhotonMessageInfo(PhotonNetwork.player, PhotonNetwork.time, mine));
+        Assert.Empty(outgoing.ToArray());   // the race began with nobody else in the room
 
-            Car bob = Remote("Bob", "blue", g.player.tf.position + g.player.tf.forward * 30f);
-            bob.explode();
-            Assert.Equal(7, Sync(bob, Vector3.zero, Vector3.zero).ToArray().Length);
-        }
-        finally { Game.multiplayerMode = "race"; }
+        Car bob = Remote("Bob", "blue", g.player.tf.position + g.player.tf.forward * 30f);
+        bob.explode();
+        Assert.Equal(7, Sync(bob, Vector3.zero, Vector3.zero).ToArray().Length);
     }
 
     // ---- 15. Capture the flag ----
@@ -401,111 +365,99 @@ public class NetworkTests
     public void CarryingTheEnemyFlagToTheHomeBaseScoresForTheTeam()
     {
         Game g = Arena();
-        try
-        {
-            Car me = g.player;
-            Vector3 start = me.tf.position;
-            GameObject blueBase = Base("blue", start + me.tf.forward * 60f);
-            GameObject redBase = Base("red", start - me.tf.forward * 40f);
-            Flag blueFlag = GameObject.Find("flag-blue").GetComponent<Flag>();
-            Remote("Bob", "blue", start + me.tf.right * 40f);
-            me.gameObject.SendMessage("resetBattle");   // the round begins
-            Assert.Equal("battle", g.mode);
+        Car me = g.player;
+        Vector3 start = me.tf.position;
+        GameObject blueBase = Base("blue", start + me.tf.forward * 60f);
+        GameObject redBase = Base("red", start - me.tf.forward * 40f);
+        Flag blueFlag = GameObject.Find("flag-blue").GetComponent<Flag>();
+        Remote("Bob", "blue", start + me.tf.right * 40f);
+        me.gameObject.SendMessage("resetBattle");   // the round begins
+        Assert.Equal("battle", g.mode);
 
-            Teleport(me, blueBase.transform.position);
-            Assert.Same(blueFlag, me.flagAttached);
-            Assert.Equal(me.nameID, PhotonNetwork.room.customProperties["flagOwner_blue"]);
-            Assert.Equal(1, Sent("RPCflagGrab"));
+        Teleport(me, blueBase.transform.position);
+        Assert.Same(blueFlag, me.flagAttached);
+        Assert.Equal(me.nameID, PhotonNetwork.room.customProperties["flagOwner_blue"]);
+        Assert.Equal(1, Sent("RPCflagGrab"));
 
-            Teleport(me, redBase.transform.position);
-            Assert.Same(redBase.transform, blueFlag.transform.parent);
-            Assert.Null(me.flagAttached);
-            Assert.Equal(1, me.flagsWon);
-            Assert.Equal(1, g.teamRedFlags);
-            Assert.Equal(1, PhotonNetwork.room.customProperties["redFlags"]);
-            Assert.Equal(1, Sent("RPCflagWon"));
-            Assert.Equal("flagCaptured", g.mode);
-            Assert.Equal(200, me.xpEarned);   // 100 x (1 enemy + 1)
+        Teleport(me, redBase.transform.position);
+        Assert.Same(redBase.transform, blueFlag.transform.parent);
+        Assert.Null(me.flagAttached);
+        Assert.Equal(1, me.flagsWon);
+        Assert.Equal(1, g.teamRedFlags);
+        Assert.Equal(1, PhotonNetwork.room.customProperties["redFlags"]);
+        Assert.Equal(1, Sent("RPCflagWon"));
+        Assert.Equal("flagCaptured", g.mode);
+        Assert.Equal(200, me.xpEarned);   // 100 x (1 enemy + 1)
 
-            Host.Run(5.1f);   // next round: flag home again
-            Assert.Equal("battle", g.mode);
-            Assert.Same(blueBase.transform, blueFlag.transform.parent);
-            Teleport(me, start);
-            Teleport(me, blueBase.transform.position);
-            Assert.Same(blueFlag, me.flagAttached);
-        }
-        finally { Game.multiplayerMode = "race"; }
+        Host.Run(5.1f);   // next round: flag home again
+        Assert.Equal("battle", g.mode);
+        Assert.Same(blueBase.transform, blueFlag.transform.parent);
+        Teleport(me, start);
+        Teleport(me, blueBase.transform.position);
+        Assert.Same(blueFlag, me.flagAttached);
     }
 
     [Fact]
     public void FlagIsNotGrabbedOutsideBattleNorFromABaseAndQuickRepeatCapturesAreIgnored()
     {
         Game g = Arena();
-        try
-        {
-            Car me = g.player;
-            Vector3 start = me.tf.position, field = start + me.tf.right * 20f;
-            GameObject blueBase = Base("blue", start + me.tf.forward * 60f);
-            GameObject redBase = Base("red", start - me.tf.forward * 40f);
-            Flag blueFlag = GameObject.Find("flag-blue").GetComponent<Flag>();
-            Teleport(me, blueBase.transform.position);
-            Assert.Null(me.flagAttached);   // still racing, not battling
+        Car me = g.player;
+        Vector3 start = me.tf.position, field = start + me.tf.right * 20f;
+        GameObject blueBase = Base("blue", start + me.tf.forward * 60f);
+        GameObject redBase = Base("red", start - me.tf.forward * 40f);
+        Flag blueFlag = GameObject.Find("flag-blue").GetComponent<Flag>();
+        Teleport(me, blueBase.transform.position);
+        Assert.Null(me.flagAttached);   // still racing, not battling
 
-            me.gameObject.SendMessage("resetBattle");
-            blueFlag.attachTo(redBase);     // captured: it waits on our base
-            Teleport(me, start);
-            Teleport(me, redBase.transform.position);
-            Assert.Null(me.flagAttached);
-            Assert.Equal(0, Sent("RPCflagWon"));   // nothing to capture
+        me.gameObject.SendMessage("resetBattle");
+        blueFlag.attachTo(redBase);     // captured: it waits on our base
+        Teleport(me, start);
+        Teleport(me, redBase.transform.position);
+        Assert.Null(me.flagAttached);
+        Assert.Equal(0, Sent("RPCflagWon"));   // nothing to capture
 
-            blueFlag.drop();
-            blueFlag.transform.position = field;
-            Teleport(me, start);
-            Teleport(me, field);
-            Teleport(me, redBase.transform.position);
-            Assert.Equal(1, g.teamRedFlags);
+        blueFlag.drop();
+        blueFlag.transform.position = field;
+        Teleport(me, start);
+        Teleport(me, field);
+        Teleport(me, redBase.transform.position);
+        Assert.Equal(1, g.teamRedFlags);
 
-            g.resetRound();
-            blueFlag.drop();
-            blueFlag.transform.position = field;
-            Teleport(me, start);
-            Teleport(me, field);
-            Assert.Same(blueFlag, me.flagAttached);
-            Teleport(me, redBase.transform.position);   // within 4 s of the last capture
-            Assert.Equal(1, g.teamRedFlags);
-            Assert.Equal(1, Sent("RPCflagWon"));
-        }
-        finally { Game.multiplayerMode = "race"; }
+        g.resetRound();
+        blueFlag.drop();
+        blueFlag.transform.position = field;
+        Teleport(me, start);
+        Teleport(me, field);
+        Assert.Same(blueFlag, me.flagAttached);
+        Teleport(me, redBase.transform.position);   // within 4 s of the last capture
+        Assert.Equal(1, g.teamRedFlags);
+        Assert.Equal(1, Sent("RPCflagWon"));
     }
 
     [Fact]
     public void RemoteGrabAndCaptureMoveTheFlagAndScoreForTheirTeam()
     {
         Game g = Arena();
-        try
-        {
-            Car me = g.player;
-            Vector3 start = me.tf.position;
-            GameObject redBase = Base("red", start - me.tf.forward * 40f);
-            Flag redFlag = GameObject.Find("flag-red").GetComponent<Flag>();
-            Car bob = Remote("Bob", "blue", start + me.tf.forward * 30f);
-            me.gameObject.SendMessage("resetBattle");
-            me.damageICausedSinceCapture = 100f;
+        Car me = g.player;
+        Vector3 start = me.tf.position;
+        GameObject redBase = Base("red", start - me.tf.forward * 40f);
+        Flag redFlag = GameObject.Find("flag-red").GetComponent<Flag>();
+        Car bob = Remote("Bob", "blue", start + me.tf.forward * 30f);
+        me.gameObject.SendMessage("resetBattle");
+        me.damageICausedSinceCapture = 100f;
 
-            Rpc(bob, bob, "RPCflagGrab", bob.nameID, "Bob grabbed red flag!");
-            Assert.Same(bob.tf, redFlag.transform.parent);
-            Assert.Same(redFlag, bob.flagAttached);
-            Assert.Equal(bob.nameID, PhotonNetwork.room.customProperties["flagOwner_red"]);
-            Assert.Equal("Bob grabbed red flag!", g.lastInformMsg);
+        Rpc(bob, bob, "RPCflagGrab", bob.nameID, "Bob grabbed red flag!");
+        Assert.Same(bob.tf, redFlag.transform.parent);
+        Assert.Same(redFlag, bob.flagAttached);
+        Assert.Equal(bob.nameID, PhotonNetwork.room.customProperties["flagOwner_red"]);
+        Assert.Equal("Bob grabbed red flag!", g.lastInformMsg);
 
-            Rpc(bob, bob, "RPCflagWon", bob.nameID, "Bob captured the flag!");
-            Assert.Same(redBase.transform, redFlag.transform.parent);
-            Assert.Equal(1, g.teamBlueFlags);
-            Assert.Equal("flagCaptured", g.mode);
-            Assert.Equal(0, me.xpEarned);   // the other team's capture
-            Assert.Equal(0f, me.damageICausedSinceCapture);
-        }
-        finally { Game.multiplayerMode = "race"; }
+        Rpc(bob, bob, "RPCflagWon", bob.nameID, "Bob captured the flag!");
+        Assert.Same(redBase.transform, redFlag.transform.parent);
+        Assert.Equal(1, g.teamBlueFlags);
+        Assert.Equal("flagCaptured", g.mode);
+        Assert.Equal(0, me.xpEarned);   // the other team's capture
+        Assert.Equal(0f, me.damageICausedSinceCapture);
     }
 
     // ---- 16. Battle round control ----
@@ -514,66 +466,58 @@ public class NetworkTests
     public void MasterStartsTheBattleItsClockAndItsRounds()
     {
         Game g = Arena();
-        try
-        {
-            Car me = g.player;
-            GameManager manager = GameObject.Find("Photon").GetComponent<GameManager>();
-            g.teamRedKills = 3;
-            g.teamBlueFlags = 2;
-            me.gameObject.SendMessage("resetBattle");
-            Assert.Equal("battle", g.mode);
-            Assert.Equal("battle", PhotonNetwork.room.customProperties["curMode"]);
-            Assert.Equal(0, g.teamRedKills + g.teamBlueFlags);
-            Assert.Equal(1, Sent("RPCresetBattle"));
+        Car me = g.player;
+        GameManager manager = GameObject.Find("Photon").GetComponent<GameManager>();
+        g.teamRedKills = 3;
+        g.teamBlueFlags = 2;
+        me.gameObject.SendMessage("resetBattle");
+        Assert.Equal("battle", g.mode);
+        Assert.Equal("battle", PhotonNetwork.room.customProperties["curMode"]);
+        Assert.Equal(0, g.teamRedKills + g.teamBlueFlags);
+        Assert.Equal(1, Sent("RPCresetBattle"));
 
-            me.gameObject.SendMessage("resetClock");
-            Assert.Equal(PhotonNetwork.time, (double)PhotonNetwork.room.customProperties["startTime"]);
-            Assert.Equal("5:00", g.clockTxt.text);
-            Host.Run(1.05f);
-            Assert.InRange(g.curTimeLeft, 298.9, 299.1);
-            Assert.Equal("4:59", g.clockTxt.text);
+        me.gameObject.SendMessage("resetClock");
+        Assert.Equal(PhotonNetwork.time, (double)PhotonNetwork.room.customProperties["startTime"]);
+        Assert.Equal("5:00", g.clockTxt.text);
+        Host.Run(1.05f);
+        Assert.InRange(g.curTimeLeft, 298.9, 299.1);
+        Assert.Equal("4:59", g.clockTxt.text);
 
-            PhotonNetwork.player.customProperties["xpEarned"] = "500";
-            me.gameObject.SendMessage("resetBattleStats");
-            Assert.Equal("0", PhotonNetwork.player.customProperties["xpEarned"]);
-            Assert.Equal("999", PhotonNetwork.player.customProperties["rankWon"]);
-            Assert.Equal(0, PhotonNetwork.room.customProperties["redKills"]);
-            Assert.Null(manager.sortedPlayerList);
+        PhotonNetwork.player.customProperties["xpEarned"] = "500";
+        me.gameObject.SendMessage("resetBattleStats");
+        Assert.Equal("0", PhotonNetwork.player.customProperties["xpEarned"]);
+        Assert.Equal("999", PhotonNetwork.player.customProperties["rankWon"]);
+        Assert.Equal(0, PhotonNetwork.room.customProperties["redKills"]);
+        Assert.Null(manager.sortedPlayerList);
 
-            g.flagCaptured();
-            Assert.Equal("flagCaptured", g.mode);
-            Assert.Equal("battle", PhotonNetwork.room.customProperties["curMode"]);   // not published
-            Host.Run(5.1f);
-            Assert.Equal("battle", g.mode);
+        g.flagCaptured();
+        Assert.Equal("flagCaptured", g.mode);
+        Assert.Equal("battle", PhotonNetwork.room.customProperties["curMode"]);   // not published
+        Host.Run(5.1f);
+        Assert.Equal("battle", g.mode);
 
-            me.gameObject.SendMessage("nextRound");
-            Assert.Equal(1, Sent("RPCnextRound"));
-            Assert.Equal(10f, manager.cDisplayPlayers);
-        }
-        finally { Game.multiplayerMode = "race"; }
+        me.gameObject.SendMessage("nextRound");
+        Assert.Equal(1, Sent("RPCnextRound"));
+        Assert.Equal(10f, manager.cDisplayPlayers);
     }
 
     [Fact]
     public void BattleClockStopsAtZeroAndARemoteResetStartsTheBattleHere()
     {
         Game g = Arena();
-        try
-        {
-            GameManager manager = GameObject.Find("Photon").GetComponent<GameManager>();
-            manager.battleSecs = 1.0;
-            g.player.gameObject.SendMessage("resetClock");
-            Host.Run(1.5f);
-            Assert.Equal("0:00", g.clockTxt.text);
-            Assert.True(g.curTimeLeft < 0.0);
+        GameManager manager = GameObject.Find("Photon").GetComponent<GameManager>();
+        manager.battleSecs = 1.0;
+        g.player.gameObject.SendMessage("resetClock");
+        Host.Run(1.5f);
+        Assert.Equal("0:00", g.clockTxt.text);
+        Assert.True(g.curTimeLeft < 0.0);
 
-            Car bob = Remote("Bob", "blue", g.player.tf.position + g.player.tf.forward * 30f);
-            g.teamBlueKills = 4;
-            Rpc(bob, bob, "RPCresetBattle");
-            Assert.Equal("battle", g.mode);
-            Assert.Equal(0, g.teamBlueKills);
-            Assert.Equal(0, Sent("RPCresetBattle"));   // heard, not passed on
-        }
-        finally { Game.multiplayerMode = "race"; }
+        Car bob = Remote("Bob", "blue", g.player.tf.position + g.player.tf.forward * 30f);
+        g.teamBlueKills = 4;
+        Rpc(bob, bob, "RPCresetBattle");
+        Assert.Equal("battle", g.mode);
+        Assert.Equal(0, g.teamBlueKills);
+        Assert.Equal(0, Sent("RPCresetBattle"));   // heard, not passed on
     }
 
     // ---- 17. Remote fire display ----
@@ -582,66 +526,58 @@ public class NetworkTests
     public void RemoteFireShowsAShotFromTheShootersGunThatHomesOnItsTarget()
     {
         Game g = Arena();
-        try
-        {
-            Car me = g.player;
-            Car bob = Remote("Bob", "blue", me.tf.position + me.tf.forward * 40f);
-            Sync(bob, bob.tf.position, me.tf.position);   // aiming at me
-            Host.Run(0.3f);
-            Rpc(bob, bob, "RPCshowFire", bob.nameID);
-            mgProjectile shot = ShotsOf(bob).Single();
-            Assert.Equal(Time.time, bob.timeOfLastShowFire);
-            Assert.True(Vector3.Distance(shot.transform.position, bob.tf.Find("gun").position) < 0.01f);
+        Car me = g.player;
+        Car bob = Remote("Bob", "blue", me.tf.position + me.tf.forward * 40f);
+        Sync(bob, bob.tf.position, me.tf.position);   // aiming at me
+        Host.Run(0.3f);
+        Rpc(bob, bob, "RPCshowFire", bob.nameID);
+        mgProjectile shot = ShotsOf(bob).Single();
+        Assert.Equal(Time.time, bob.timeOfLastShowFire);
+        Assert.True(Vector3.Distance(shot.transform.position, bob.tf.Find("gun").position) < 0.01f);
 
-            Rpc(me, bob, "RPCdoDamage", bob.nameID, me.nameID, -5f, 100f);
-            Assert.Same(me, shot.enemyTargetForShowOnly);   // the shot in flight is the one that hit
-            Assert.Single(ShotsOf(bob));
-            float closest = 999f;
-            for (int i = 0; i < 40 && shot.rigidbody.velocity != Vector3.zero; i++)
-            {
-                Host.Frame();
-                closest = Mathf.Min(closest, Vector3.Distance(shot.transform.position, me.tf.position));
-            }
-            Assert.InRange(closest, 0f, 4f);
+        Rpc(me, bob, "RPCdoDamage", bob.nameID, me.nameID, -5f, 100f);
+        Assert.Same(me, shot.enemyTargetForShowOnly);   // the shot in flight is the one that hit
+        Assert.Single(ShotsOf(bob));
+        float closest = 999f;
+        for (int i = 0; i < 40 && shot.rigidbody.velocity != Vector3.zero; i++)
+        {
+            Host.Frame();
+            closest = Mathf.Min(closest, Vector3.Distance(shot.transform.position, me.tf.position));
         }
-        finally { Game.multiplayerMode = "race"; }
+        Assert.InRange(closest, 0f, 4f);
     }
 
     [Fact]
     public void RemoteFireIsShownLessOftenTheFartherAwayAndTheMoreAsideItAims()
     {
         Game g = Arena();
-        try
-        {
-            Car me = g.player;
-            Car bob = Remote("Bob", "blue", me.tf.position + me.tf.forward * 500f);
-            Sync(bob, bob.tf.position, me.tf.position);
-            Host.Run(0.3f);
-            Rpc(bob, bob, "RPCshowFire", bob.nameID);
-            Rpc(bob, bob, "RPCshowFire", bob.nameID);   // within 500 x 0.0005 s: not again
-            Assert.Single(ShotsOf(bob));
-            Host.Run(0.3f);
-            Rpc(bob, bob, "RPCshowFire", bob.nameID);
-            Assert.Equal(2, ShotsOf(bob).Length);
+        Car me = g.player;
+        Car bob = Remote("Bob", "blue", me.tf.position + me.tf.forward * 500f);
+        Sync(bob, bob.tf.position, me.tf.position);
+        Host.Run(0.3f);
+        Rpc(bob, bob, "RPCshowFire", bob.nameID);
+        Rpc(bob, bob, "RPCshowFire", bob.nameID);   // within 500 x 0.0005 s: not again
+        Assert.Single(ShotsOf(bob));
+        Host.Run(0.3f);
+        Rpc(bob, bob, "RPCshowFire", bob.nameID);
+        Assert.Equal(2, ShotsOf(bob).Length);
 
-            Sync(bob, bob.tf.position, bob.tf.position - (me.tf.position - bob.tf.position));   // aiming away
-            Host.Run(0.3f);
-            Rpc(bob, bob, "RPCshowFire", bob.nameID);   // needs 500 x 0.01 s between
-            Assert.Equal(2, ShotsOf(bob).Length);
+        Sync(bob, bob.tf.position, bob.tf.position - (me.tf.position - bob.tf.position));   // aiming away
+        Host.Run(0.3f);
+        Rpc(bob, bob, "RPCshowFire", bob.nameID);   // needs 500 x 0.01 s between
+        Assert.Equal(2, ShotsOf(bob).Length);
 
-            Car near = Remote("Cid", "blue", me.tf.position + me.tf.right * 100f);
-            Sync(near, near.tf.position, near.tf.position + me.tf.right * 10f);   // near, aiming away
-            Host.Run(0.3f);
-            Rpc(near, near, "RPCshowFire", near.nameID);
-            Assert.Empty(ShotsOf(near));
+        Car near = Remote("Cid", "blue", me.tf.position + me.tf.right * 100f);
+        Sync(near, near.tf.position, near.tf.position + me.tf.right * 10f);   // near, aiming away
+        Host.Run(0.3f);
+        Rpc(near, near, "RPCshowFire", near.nameID);
+        Assert.Empty(ShotsOf(near));
 
-            Car far = Remote("Dan", "blue", me.tf.position + me.tf.forward * 4500f);
-            Sync(far, far.tf.position, me.tf.position);
-            Host.Run(0.3f);
-            Rpc(far, far, "RPCshowFire", far.nameID);
-            Assert.Empty(ShotsOf(far));
-        }
-        finally { Game.multiplayerMode = "race"; }
+        Car far = Remote("Dan", "blue", me.tf.position + me.tf.forward * 4500f);
+        Sync(far, far.tf.position, me.tf.position);
+        Host.Run(0.3f);
+        Rpc(far, far, "RPCshowFire", far.nameID);
+        Assert.Empty(ShotsOf(far));
     }
 
     // ---- 28. Upgrades and levels ----
@@ -691,31 +627,27 @@ public class NetworkTests
     {
         Game g = Scene.StartRace();
         Game.multiplayerMode = "arena";
-        try
-        {
-            // the car model's paint: a "ColorMe" body material and a plain stripe swapped per team
-            Car prefab = ((GameObject)Resources.Load("Car1")).GetComponent<Car>();
-            MeshRenderer body = prefab.transform.Find("Body").GetComponent<MeshRenderer>();
-            body.material = new Material { name = "ColorMe_body" };
-            MeshRenderer stripe = prefab.transform.Find("Body").gameObject.AddComponent<MeshRenderer>();
-            stripe.material = new Material { name = "stripes" };
-            prefab.colorRenderers = new[] { body, stripe };
-            Host.AddAsset("car1blue", new Material { name = "car1blue" });
-            Host.AddAsset("car1red", new Material { name = "car1red" });
+        // the car model's paint: a "ColorMe" body material and a plain stripe swapped per team
+        Car prefab = ((GameObject)Resources.Load("Car1")).GetComponent<Car>();
+        MeshRenderer body = prefab.transform.Find("Body").GetComponent<MeshRenderer>();
+        body.material = new Material { name = "ColorMe_body" };
+        MeshRenderer stripe = prefab.transform.Find("Body").gameObject.AddComponent<MeshRenderer>();
+        stripe.material = new Material { name = "stripes" };
+        prefab.colorRenderers = new[] { body, stripe };
+        Host.AddAsset("car1blue", new Material { name = "car1blue" });
+        Host.AddAsset("car1red", new Material { name = "car1red" });
 
-            g.player.assignTeam("red");
-            Car ann = Remote("Ann", "red", g.player.tf.position + g.player.tf.right * 30f);
-            Car bob = Remote("Bob", "blue", g.player.tf.position + g.player.tf.forward * 30f);
-            Assert.False(ann.isEnemy);
-            Assert.True(bob.isEnemy);
-            Assert.Equal("red", bob.enemyTeamName);
-            Assert.Equal(Color.blue, bob.tf.Find("Nametag").GetComponent<TextMesh>().color);
-            Assert.Equal(Color.red, ann.tf.Find("Nametag").GetComponent<TextMesh>().color);
-            Assert.Equal(Color.blue, bob.colorRenderers[0].materials[0].color);
-            Assert.Equal(Color.red, ann.colorRenderers[0].materials[0].color);   // each car its own paint
-            Assert.Equal("car1blue", bob.colorRenderers[1].material.name);
-            Assert.Equal("car1red", ann.colorRenderers[1].material.name);
-        }
-        finally { Game.multiplayerMode = "race"; }
+        g.player.assignTeam("red");
+        Car ann = Remote("Ann", "red", g.player.tf.position + g.player.tf.right * 30f);
+        Car bob = Remote("Bob", "blue", g.player.tf.position + g.player.tf.forward * 30f);
+        Assert.False(ann.isEnemy);
+        Assert.True(bob.isEnemy);
+        Assert.Equal("red", bob.enemyTeamName);
+        Assert.Equal(Color.blue, bob.tf.Find("Nametag").GetComponent<TextMesh>().color);
+        Assert.Equal(Color.red, ann.tf.Find("Nametag").GetComponent<TextMesh>().color);
+        Assert.Equal(Color.blue, bob.colorRenderers[0].materials[0].color);
+        Assert.Equal(Color.red, ann.colorRenderers[0].materials[0].color);   // each car its own paint
+        Assert.Equal("car1blue", bob.colorRenderers[1].material.name);
+        Assert.Equal("car1red", ann.colorRenderers[1].material.name);
     }
 }

@@ -34,16 +34,12 @@ public class PartsTests
         GameObject wall = Levels.Box("Wall", car.tf.position + car.tf.forward * 12f + Vector3.up, new Vector3(20f, 4f, 1f));
         float speed = 0f;
         Input.SetAxis("Vertical", 1f);
-        try
+        // Drive until the wall stops the car (the body box also bumps the road now and then).
+        for (int i = 0; i < 200 && (car.rb.velocity.magnitude > 0.5f || speed < 10f); i++)
         {
-            // Drive until the wall stops the car (the body box also bumps the road now and then).
-            for (int i = 0; i < 200 && (car.rb.velocity.magnitude > 0.5f || speed < 10f); i++)
-            {
-                speed = car.rb.velocity.magnitude;
-                Host.Frame();
-            }
+            speed = car.rb.velocity.magnitude;
+            Host.Frame();
         }
-        finally { Input.SetAxis("Vertical", 0f); }
         List<float> volumes = Played(car, clip);
         Assert.InRange(volumes[volumes.Count - 1], speed * 0.01f - 0.01f, speed * 0.01f + 0.01f);
         float face = wall.transform.position.z + 0.5f;
@@ -148,59 +144,51 @@ public class PartsTests
     [Fact]
     public void InTheEditorEachFoliageMeshShowsItsGroundNormalOrAnUpwardMiss()
     {
-        try
+        Scene.Reset("");
+        Host.AddLevel("Test", () =>
         {
-            Scene.Reset("");
-            Host.AddLevel("Test", () =>
-            {
-                Levels.Box("Ground", new Vector3(0f, -0.5f, 0f), new Vector3(50f, 1f, 50f));
-                Foliage(4f, new Vector3(1f, 1f, 1f), new Vector3(5f, 10f, 5f));
-            });
-            Application.isPlaying = false;
-            Application.LoadLevel("Test");
-            Host.Frame();
-            Assert.Equal(3, Debug.lines.Count);
-            Assert.Equal(new Vector3(1f, 3f, 1f), Debug.lines[0].start);
-            Assert.Equal(new Vector3(1f, -1f, 1f), Debug.lines[0].end);
-            Assert.Equal(Color.green, Debug.lines[0].color);
-            Assert.Equal(new Vector3(1f, 2f, 1f), Debug.lines[1].end);
-            Assert.Equal(Color.red, Debug.lines[1].color);
-            Assert.Equal(new Vector3(5f, 11f, 5f), Debug.lines[2].end);
-            Assert.Equal(Color.yellow, Debug.lines[2].color);
-            Application.isPlaying = true;
-            Host.Frame();
-            Assert.Empty(Debug.lines);
-        }
-        finally { Application.isPlaying = true; }
+            Levels.Box("Ground", new Vector3(0f, -0.5f, 0f), new Vector3(50f, 1f, 50f));
+            Foliage(4f, new Vector3(1f, 1f, 1f), new Vector3(5f, 10f, 5f));
+        });
+        Application.isPlaying = false;
+        Application.LoadLevel("Test");
+        Host.Frame();
+        Assert.Equal(3, Debug.lines.Count);
+        Assert.Equal(new Vector3(1f, 3f, 1f), Debug.lines[0].start);
+        Assert.Equal(new Vector3(1f, -1f, 1f), Debug.lines[0].end);
+        Assert.Equal(Color.green, Debug.lines[0].color);
+        Assert.Equal(new Vector3(1f, 2f, 1f), Debug.lines[1].end);
+        Assert.Equal(Color.red, Debug.lines[1].color);
+        Assert.Equal(new Vector3(5f, 11f, 5f), Debug.lines[2].end);
+        Assert.Equal(Color.yellow, Debug.lines[2].color);
+        Application.isPlaying = true;
+        Host.Frame();
+        Assert.Empty(Debug.lines);
     }
 
     [Fact]
     public void TerrainHitsShowTheTerrainNormalAndANegativeDistanceBecomesTiny()
     {
         CombineChildrenAFS cc = null;
-        try
+        Scene.Reset("");
+        Host.AddLevel("Test", () =>
         {
-            Scene.Reset("");
-            Host.AddLevel("Test", () =>
-            {
-                Levels.Box("Rock", new Vector3(20f, -0.5f, 0f), new Vector3(10f, 1f, 10f));
-                GameObject land = Levels.Box("Land", new Vector3(0f, -0.5f, 0f), new Vector3(10f, 1f, 10f));
-                Terrain terrain = land.AddComponent<Terrain>();
-                terrain.terrainData = new TerrainData { normal = new Vector3(0f, 1f, 1f) };
-                cc = Foliage(4f, new Vector3(0f, 1f, 0f), new Vector3(20f, 1f, 0f));
-                cc.UnderlayingTerrain = terrain;
-                cc.debugNormals = true;
-            });
-            Application.isPlaying = false;
-            Application.LoadLevel("Test");
-            Host.Frame();
-            DebugLine[] blue = Array.FindAll(Debug.lines.ToArray(), l => l.color == Color.blue);
-            Assert.Equal(new Vector3(0f, 1f, 0f) + new Vector3(0f, 1f, 1f).normalized, Assert.Single(blue).end);
-            cc.GroundMaxDistance = -1f;
-            Host.Frame();
-            Assert.Equal(0.01f, cc.GroundMaxDistance);
-        }
-        finally { Application.isPlaying = true; }
+            Levels.Box("Rock", new Vector3(20f, -0.5f, 0f), new Vector3(10f, 1f, 10f));
+            GameObject land = Levels.Box("Land", new Vector3(0f, -0.5f, 0f), new Vector3(10f, 1f, 10f));
+            Terrain terrain = land.AddComponent<Terrain>();
+            terrain.terrainData = new TerrainData { normal = new Vector3(0f, 1f, 1f) };
+            cc = Foliage(4f, new Vector3(0f, 1f, 0f), new Vector3(20f, 1f, 0f));
+            cc.UnderlayingTerrain = terrain;
+            cc.debugNormals = true;
+        });
+        Application.isPlaying = false;
+        Application.LoadLevel("Test");
+        Host.Frame();
+        DebugLine[] blue = Array.FindAll(Debug.lines.ToArray(), l => l.color == Color.blue);
+        Assert.Equal(new Vector3(0f, 1f, 0f) + new Vector3(0f, 1f, 1f).normalized, Assert.Single(blue).end);
+        cc.GroundMaxDistance = -1f;
+        Host.Frame();
+        Assert.Equal(0.01f, cc.GroundMaxDistance);
     }
 
     // 24. Sound clip registry
@@ -274,7 +262,7 @@ public class PartsTests
     {
         Car car = StartRaceWithJets().player;
         Input.SetAxis("Vertical", 1f);
-        try { Host.Run(0.8f); } finally { Input.SetAxis("Vertical", 0f); }
+        Host.Run(0.8f);
         Transform jet = car.tf.Find("Body/Jet");
         ParticleSystem ps = jet.GetComponent<ParticleSystem>();
         float speed = car.rb.velocity.magnitude;

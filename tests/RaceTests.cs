@@ -185,16 +185,12 @@ public class RaceTests
         // dbNetOff: the manager goes and no room is made
         Scene.Reset("race");
         Game.dbNetOff = true;
-        try
-        {
-            Application.LoadLevel("SkyRace");
-            Host.Frame();
-            Host.Frame();
-            Assert.Null(Manager);
-            Assert.Null(GameObject.Find("Photon"));
-            Assert.Null(PhotonNetwork.room);
-        }
-        finally { Game.dbNetOff = false; }
+        Application.LoadLevel("SkyRace");
+        Host.Frame();
+        Host.Frame();
+        Assert.Null(Manager);
+        Assert.Null(GameObject.Find("Photon"));
+        Assert.Null(PhotonNetwork.room);
     }
 
     // ---- job 3: race start ----
