@@ -458,6 +458,20 @@ public class CarTests
         Assert.True(Vector3.Distance(start, c.tf.position) < 1f, "back on the track: " + c.tf.position);
     }
 
+    [Fact]
+    public void HealthBarKeepsItsLengthFromOneShowingToTheNext()
+    {
+        Car c = Scene.StartRace().player;
+        Transform bar = c.tf.Find("HealthBar");
+        c.armorCoef = 0.5f;
+        for (int i = 0; i < 2; i++)
+        {
+            c.addHealth(-5f);
+            Host.Run(1f);                                    // shown 40 frames, then hidden
+            Assert.Equal(3f, bar.localScale.z, 3);           // 1 / armorCoef * 1.5
+        }
+    }
+
     static Car Rival(Vector3 pos, PhotonPlayer owner)
     {
         Car rival = PhotonNetwork.Instantiate("Car1", pos, Quaternion.Euler(0f, 180f, 0f), 0, owner).GetComponent<Car>();

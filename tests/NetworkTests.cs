@@ -346,6 +346,19 @@ public class NetworkTests
     }
 
     [Fact]
+    public void RemoteCarStaysWhereItWasMadeUntilItsOwnersFirstUpdate()
+    {
+        Game g = Scene.StartRace();
+        Vector3 at = g.player.tf.position + g.player.tf.right * 30f;
+        Quaternion rot = Quaternion.Euler(0f, 90f, 0f);
+        Car bob = PhotonNetwork.Instantiate("Car1", at, rot, 0, PhotonNetwork.AddRemotePlayer("Bob")).GetComponent<Car>();
+        Host.Run(0.5f);
+        Assert.True(Vector3.Distance(at, bob.tf.position) < 1f, "not pulled to the origin: " + at + " " + bob.tf.position);
+        Assert.Equal(90f, bob.tf.eulerAngles.y, 1);
+        Assert.True(bob.isActive);
+    }
+
+    [Fact]
     public void AloneMyCarSendsNothingAndADeadRemoteReadsNothing()
     {
         Game g = Arena();

@@ -58,6 +58,8 @@ public class NetCar : Photon.MonoBehaviour {
 		gameManager = photon.GetComponent<GameManager>();
 		
 		car = GetComponent<Car>(); 
+		correctPlayerPos = transform.position; // until the owner's first update
+		correctPlayerRot = transform.rotation;
 		
 		gun = car.gameObject.GetComponentInChildren<mgGun>();
 		

@@ -1870,7 +1870,7 @@ public class Car : UnityEngine.MonoBehaviour
             localScale.y = num;
             healthBarGreenTF.localScale = localScale;
             UnityEngine.Vector3 barScale = healthBar.transform.localScale;
-            barScale.z = healthBar.transform.localScale.z + 1 / armorCoef * 1.5f;
+            barScale.z = 1 / armorCoef * 1.5f;
             healthBar.transform.localScale = barScale;
             // cShowHealth counts frames. The bar hides when it reaches zero.
             if ((cShowHealth -= 1) == 0 && healthBar != null)
