@@ -200,61 +200,50 @@ public class CarTests
     [Fact]
     public void UnderwaterCarTakesWaterDamageAndDrowns()
     {
-        float waterY = Game.waterY;
-        try
+        AudioClip splash = new AudioClip("splash");
+        Game g = Solo(Straight(10), game =>
         {
-            Game.waterY = 30f;
-            AudioClip splash = new AudioClip("splash");
-            Game g = Solo(Straight(10), game =>
-            {
-                game.water = new GameObject("Water");
-                Spawn(true, new Vector3(0f, 0.5f, 0f), 0f).snd_Splash = splash;
-            });
-            Car c = g.player;
-            Host.Run(1f);
-            Assert.InRange(c.health, 68f, 73f);               // 30 a second, less 0.5 regeneration
-            Host.Run(2.6f);
-            Assert.False(c.isActive, "drowned");
-            int splashes = 0;
-            foreach (AudioSource s in c.GetComponents<AudioSource>()) splashes += s.played.FindAll(a => a == splash).Count;
-            Assert.Equal(1, splashes);
-        }
-        finally { Game.waterY = waterY; }
+            game.water = new GameObject("Water");
+            game.water.transform.position = new Vector3(0f, 30f, 0f);   // the level's water sets Game.waterY
+            Spawn(true, new Vector3(0f, 0.5f, 0f), 0f).snd_Splash = splash;
+        });
+        Car c = g.player;
+        Host.Run(1f);
+        Assert.InRange(c.health, 68f, 73f);                   // 30 a second, less 0.5 regeneration
+        Host.Run(2.6f);
+        Assert.False(c.isActive, "drowned");
+        int splashes = 0;
+        foreach (AudioSource s in c.GetComponents<AudioSource>()) splashes += s.played.FindAll(a => a == splash).Count;
+        Assert.Equal(1, splashes);
     }
 
     [Fact]
     public void BoatFloatsDrivesOnTheWaterAndLeavesAWake()
     {
-        float waterY = Game.waterY;
-        try
+        Game g = Solo(Straight(60), game =>
         {
-            Game.waterY = 10f;
-            Game g = Solo(Straight(60), game =>
-            {
-                game.water = new GameObject("Water");
-                game.water.transform.position = new Vector3(0f, 10f, 0f);
-                Car boat = Spawn(true, new Vector3(0f, 12f, 0f), 0f, "boat");
-                boat.wakeSeg = Host.AddPrefab("WakeSeg", () => new GameObject("WakeSeg")).AddComponent<WakeSeg>();
-            });
-            Car c = g.player;
-            Host.Run(2f);
-            Assert.InRange(c.tf.position.y, 9.5f, 10.4f);     // buoyancy holds it at the surface
-            Input.SetAxis("Vertical", 1f);
-            Host.Run(1.5f);
-            Assert.True(c.relativeVelocity.z > 5f, "drives on water: " + c.relativeVelocity);
-            WakeSeg[] wake = (WakeSeg[])Object.FindObjectsOfType(typeof(WakeSeg));
-            Assert.NotEmpty(wake);
-            Assert.Equal(10.2f, wake[0].transform.position.y, 2);
-            Input.SetAxis("Horizontal", 1f);
-            float yaw = c.tf.eulerAngles.y;
-            Host.Run(0.5f);
-            Assert.InRange((c.tf.eulerAngles.y - yaw + 360f) % 360f, 5f, 180f);
-            Input.SetAxis("Vertical", 0f);
-            Input.SetAxis("Horizontal", 0f);
-            Host.Run(3.1f);
-            Assert.True(wake[0] == null, "a segment goes after 3 s");
-        }
-        finally { Game.waterY = waterY; }
+            game.water = new GameObject("Water");
+            game.water.transform.position = new Vector3(0f, 10f, 0f);
+            Car boat = Spawn(true, new Vector3(0f, 12f, 0f), 0f, "boat");
+            boat.wakeSeg = Host.AddPrefab("WakeSeg", () => new GameObject("WakeSeg")).AddComponent<WakeSeg>();
+        });
+        Car c = g.player;
+        Host.Run(2f);
+        Assert.InRange(c.tf.position.y, 9.5f, 10.4f);         // buoyancy holds it at the surface
+        Input.SetAxis("Vertical", 1f);
+        Host.Run(1.5f);
+        Assert.True(c.relativeVelocity.z > 5f, "drives on water: " + c.relativeVelocity);
+        WakeSeg[] wake = (WakeSeg[])Object.FindObjectsOfType(typeof(WakeSeg));
+        Assert.NotEmpty(wake);
+        Assert.Equal(10.2f, wake[0].transform.position.y, 2);
+        Input.SetAxis("Horizontal", 1f);
+        float yaw = c.tf.eulerAngles.y;
+        Host.Run(0.5f);
+        Assert.InRange((c.tf.eulerAngles.y - yaw + 360f) % 360f, 5f, 180f);
+        Input.SetAxis("Vertical", 0f);
+        Input.SetAxis("Horizontal", 0f);
+        Host.Run(3.1f);
+        Assert.True(wake[0] == null, "a segment goes after 3 s");
     }
 
     // ---- 6. AI driving ----
@@ -746,6 +735,12 @@ public class CarTests
         AudioSource s = SkidSource(c);
         Assert.Contains(skid, s.played);
         Assert.Equal(1f, s.volume);                          // slip over 20 plays at full volume
+        Host.Run(0.2f);
+        Assert.False(s.isPlaying, "quiet soon after the skid ends");
+        Input.SetAxis("Vertical", -1f);
+        Host.Run(0.2f);
+        Input.SetAxis("Vertical", 0f);
+        Assert.True(s.isPlaying, "a new skid sounds again");
     }
 
     [Fact]

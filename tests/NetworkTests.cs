@@ -515,6 +515,22 @@ public class NetworkTests
     }
 
     [Fact]
+    public void NextRoundPutsTheCarStillOnItsTeamsSpawn()
+    {
+        Game g = Arena();
+        Car me = g.player;
+        new GameObject("spawnPos_red").transform.position = me.tf.position;
+        Input.SetAxis("Vertical", 1f);
+        Host.Run(1.5f);
+        Input.SetAxis("Vertical", 0f);
+        me.gameObject.SendMessage("nextRound");
+        Assert.Equal(Vector3.zero, me.rb.velocity);
+        Vector3 spawn = me.tf.position;
+        Host.Run(0.5f);
+        Assert.True(Vector3.Distance(spawn, me.tf.position) < 1f, "stays on its spawn: " + me.tf.position);
+    }
+
+    [Fact]
     public void BattleClockStopsAtZeroAndARemoteResetStartsTheBattleHere()
     {
         Game g = Arena();
@@ -558,6 +574,22 @@ public class NetworkTests
             closest = Mathf.Min(closest, Vector3.Distance(shot.transform.position, me.tf.position));
         }
         Assert.InRange(closest, 0f, 4f);
+    }
+
+    [Fact]
+    public void RemoteShotShownHereBooksNoDamageHere()
+    {
+        Game g = Arena();
+        Car me = g.player;
+        Car bob = Remote("Bob", "blue", me.tf.position + me.tf.forward * 40f);
+        Sync(bob, bob.tf.position, me.tf.position);   // aiming at me
+        Host.Run(0.3f);
+        Rpc(bob, bob, "RPCshowFire", bob.nameID);
+        mgProjectile shot = ShotsOf(bob).Single();
+        for (int i = 0; i < 100 && shot != null; i++) Host.Frame();
+        Assert.True(shot == null, "burst");
+        Assert.Equal(0, Sent("RPCdoDamage"));           // its owner reports its hits
+        Assert.Equal(0f, me.damageICaused + me.damageICausedSinceCapture);
     }
 
     [Fact]

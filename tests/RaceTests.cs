@@ -277,6 +277,7 @@ public class RaceTests
     {
         Game g = StartRaceAsAnn();
         Host.Run(1f);
+        g.player.xpEarned = 120;
         CrossFinishLine(g.player);
         Assert.Equal("finish", g.mode);
         Assert.True(GameObject.Find("FinishBox").transform.Find("Fireworks").gameObject.activeSelf);
@@ -285,9 +286,10 @@ public class RaceTests
         Hashtable mine = PhotonNetwork.player.customProperties;
         Assert.Equal("1", mine["rankWon"]);
         Assert.Equal(g.player.rankWonElapsedTime.ToString(), mine["rankWonElapsedTime"]);
-        // alone: (1 racer - rank 1 + 1) * 10 rank points, no xp
-        Assert.Equal(10, phpLogin.honorPoints);
-        Assert.Equal("10", mine["honorPoints"]);
+        // alone: (1 racer - rank 1 + 1) * 10 rank points, and the xp once
+        Assert.Equal(130, phpLogin.honorPoints);
+        Assert.Equal("10", mine["honorPoints"]);        // readers add the published xpEarned
+        Assert.Equal("120", mine["xpEarned"]);
 
         Host.Frame();
         Assert.Contains("bgResultsRace", Host.screenLines);
@@ -426,7 +428,9 @@ public class RaceTests
         Host.Run(4f);
         Assert.Equal(string.Empty, g.lastInformMsg);
         RunUntil(() => g.mode == "race");
-        Host.Frame();
+        Host.Run(0.9f);                                   // idleness counts from the race start
+        Assert.Equal(string.Empty, g.lastInformMsg);
+        Host.Run(0.2f);
         Assert.StartsWith("[INACTIVE]", g.lastInformMsg);
         // a key held keeps the racer in
         Input.SetKey(KeyCode.Space, true);

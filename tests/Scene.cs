@@ -16,6 +16,7 @@ public static class Scene
         Game.rankCount = 0;
         Game.chosenCarNum = 1;
         Game.totalTimeRaceCountdown = 30.0;
+        Game.waterY = 0f;
         Game.optionsMenuVisible = false;
         Game.showMenu = false;
         MainMenu.pRoomName = "Room1";

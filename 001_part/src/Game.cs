@@ -77,6 +77,7 @@ public class Game : MonoBehaviour {
 	void Awake () {
 		paths = new Paths(0);
 		if (!cam) cam = GetComponent<CarCam>();
+		if (water) waterY = water.transform.position.y;
 	}
 	
 	void Start () {
@@ -107,6 +108,7 @@ public class Game : MonoBehaviour {
 		Car[] cars = FindObjectsOfType(typeof(Car)) as Car[];
 		totalRacers = cars.Length;
 		rankCount = 0;
+		if (player) player.timeOfLastActivity = Time.time;
 		foreach (Car car in cars) {
 			car.stopFreezeMode();
 		}
@@ -216,6 +218,7 @@ public class Game : MonoBehaviour {
 			car.flagAttached = null;
 			car.revive();
 			car.initPos();
+			car.rb.velocity = car.rb.angularVelocity = Vector3.zero;
 		}
 		foreach (Flag flag in FindObjectsOfType(typeof(Flag)) as Flag[]) {
 			GameObject teamBase = GameObject.Find("BaseTeam-" + flag.name.Substring("flag-".Length));

@@ -77,9 +77,11 @@ public abstract class GameManager : Photon.MonoBehaviour {
 	public void addMyHonorPoints () {
 		if (car.addedMyHonorPoints) return;
 		car.addedMyHonorPoints = true;
-		phpLogin.honorPoints += getMyRankPointsEarned(car.rankWon) + Mathf.FloorToInt(car.xpEarned * Game.xpCoef);
+		int xp = Mathf.FloorToInt(car.xpEarned * Game.xpCoef);
+		phpLogin.honorPoints += getMyRankPointsEarned(car.rankWon) + xp;
 		setMyCustomProp("xpEarned", string.Empty + car.xpEarned);
-		setMyCustomProp("honorPoints", string.Empty + phpLogin.honorPoints);
+		// Without the race's xp: readers add the published xpEarned.
+		setMyCustomProp("honorPoints", string.Empty + (phpLogin.honorPoints - xp));
 	}
 	
 	public void informKillTexture (int xp, string kind) {

@@ -10,7 +10,7 @@ public class WeaponLauncher : MonoBehaviour {
 		GameObject missile=(GameObject)Instantiate(Missile,gun.transform.position,gun.transform.rotation);
 		missile.rigidbody.velocity=gun.transform.forward*Speed;
 		mgProjectile projectile=missile.GetComponent<mgProjectile>();
-		if (target==null){
+		if (target==null && !gun.car.isNetEnemy){
 			projectile.fire(gun.car);
 		} else {
 			projectile.showFire(gun.car,target);
