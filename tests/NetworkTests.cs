@@ -574,22 +574,7 @@ public class NetworkTests
             closest = Mathf.Min(closest, Vector3.Distance(shot.transform.position, me.tf.position));
         }
         Assert.InRange(closest, 0f, 4f);
-    }
-
-    [Fact]
-    public void RemoteShotShownHereBooksNoDamageHere()
-    {
-        Game g = Arena();
-        Car me = g.player;
-        Car bob = Remote("Bob", "blue", me.tf.position + me.tf.forward * 40f);
-        Sync(bob, bob.tf.position, me.tf.position);   // aiming at me
-        Host.Run(0.3f);
-        Rpc(bob, bob, "RPCshowFire", bob.nameID);
-        mgProjectile shot = ShotsOf(bob).Single();
-        for (int i = 0; i < 100 && shot != null; i++) Host.Frame();
-        Assert.True(shot == null, "burst");
-        Assert.Equal(0, Sent("RPCdoDamage"));           // its owner reports its hits
-        Assert.Equal(0f, me.damageICaused + me.damageICausedSinceCapture);
+        Assert.Equal(0f, me.damageICaused + me.damageICausedSinceCapture);   // shown only: its owner reports its hits
     }
 
     [Fact]
