@@ -445,6 +445,12 @@ public class CarTests
         Assert.True(Shown(c.tf.Find("Body")));
         Vector3 start = ((Point)Game.paths.points[0]).position + Vector3.up * 2f;
         Assert.True(Vector3.Distance(start, c.tf.position) < 1f, "back on the track: " + c.tf.position);
+
+        // one on foot, with no rigidbody of its own, blows up all the same
+        Car foot = Host.Instantiate(Resources.Load("Car1"), c.tf.position + c.tf.right * 10f, c.tf.rotation, go => go.GetComponent<Car>().carTypeNum = 0).GetComponent<Car>();
+        Host.Frame();
+        foot.addHealth(-100f);
+        Assert.False(foot.isActive);
     }
 
     [Fact]
@@ -681,6 +687,8 @@ public class CarTests
             Host.Frame();
             return hit;
         };
+        Assert.True(ram(), "no teams: every car is a rival");
+        c.teamName = rival.teamName = "blue";
         Assert.False(ram(), "same team");
         rival.teamName = "red";
         rival.GetComponent<PhotonView>().ReceiveRPC(other, "RPCnewKill", c.nameID, rival.nameID);

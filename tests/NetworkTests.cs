@@ -210,6 +210,33 @@ public class NetworkTests
     }
 
     [Fact]
+    public void WithoutTeamsMyShotsHurtEveryRivalAndABlastOutOfReachHealsNobody()
+    {
+        Scene.Reset("");
+        Game.dbNetOff = true;   // single player: no car has a team
+        Application.LoadLevel("SkyRace");
+        GameObject prefab = (GameObject)Resources.Load("Car1");
+        Point p = (Point)Game.paths.points[3];
+        Car me = Host.Instantiate(prefab, p.position, p.rotation, null).GetComponent<Car>();
+        Car bot = Host.Instantiate(prefab, p.position + p.rotation * Vector3.right * 20f, p.rotation, go => go.GetComponent<Car>().isPlayer = false).GetComponent<Car>();
+        Host.Frame();
+        mgGun gun = me.GetComponentInChildren<mgGun>();
+        gun.transform.LookAt(bot.tf.position - bot.tf.forward * 5f + Vector3.up);   // passing behind it
+        gun.shoot();
+        Host.Run(0.5f);
+        Assert.InRange(bot.health, 0f, 90f);
+
+        // the bot's shot bursts on a wall 15 ahead of me: out of reach, it neither hurts nor heals
+        me.addHealth(-20f);
+        Levels.Box("Wall", me.tf.position + me.tf.forward * 15f + Vector3.up, new Vector3(2f, 4f, 2f));
+        mgGun botGun = bot.GetComponentInChildren<mgGun>();
+        botGun.transform.LookAt(me.tf.position + me.tf.forward * 15f + Vector3.up);
+        botGun.shoot();
+        Host.Run(0.5f);
+        Assert.InRange(me.health, 80f, 80.3f);   // its own slow recovery alone
+    }
+
+    [Fact]
     public void RemoteHitWithNoShotInFlightShowsAHomingShotThatBurstsAtTheTarget()
     {
         Game g = Arena();
@@ -291,6 +318,14 @@ public class NetworkTests
 
         me.gameObject.SendMessage("valentineKill");
         Assert.Equal(50 + 15 + 10 + 50, me.xpEarned);
+
+        // Ann's kill with none of my damage: no assist, yet the kill is told and his flag forgotten
+        g.mode = "battle";
+        bob.killedHoldingFlag = true;
+        Rpc(ann, ann, "RPCnewKill", ann.nameID, bob.nameID);
+        Assert.Equal(50 + 15 + 10 + 50, me.xpEarned);
+        Assert.False(bob.killedHoldingFlag);
+        Assert.Equal("Bob was killed by Ann!  +1 red Team!", g.lastInformMsg);
     }
 
     [Fact]

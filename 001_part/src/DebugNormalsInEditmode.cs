@@ -37,6 +37,7 @@ public class DebugNormalsInEditmode : MonoBehaviour {
 						if(cc.UnderlayingTerrain)
 						{
 							Vector3 _relativePos = (hit.point - cc.UnderlayingTerrain.transform.position)/cc.UnderlayingTerrain.terrainData.size.x;	
+							_relativePos.z = (hit.point.z - cc.UnderlayingTerrain.transform.position.z)/cc.UnderlayingTerrain.terrainData.size.z;
 							
 							if(hit.transform.gameObject.name == cc.UnderlayingTerrain.name)
 							{

@@ -494,6 +494,9 @@ public class NetCar : Photon.MonoBehaviour {
 		
 		
 		Car winner    = g.getCarNamed(winningCarName);
+		if (winner == null) {
+			return;
+		}
 		if (g.player != null && winner == g.player) {
 			print("WARNING: receiving RPCflagWon, but i am the winner!  ABORTing");
 			return;
@@ -554,6 +557,9 @@ public class NetCar : Photon.MonoBehaviour {
 	[RPC] //
 	void RPCshowFire(string carFiring_Name) {
 	    Car carFiring = g.getCarNamed(carFiring_Name);
+		if (carFiring == null) {
+			return;
+		}
 		
 		// pitch the sound based on proximity to target:
 		float pitch = 0f;
@@ -626,14 +632,14 @@ public class NetCar : Photon.MonoBehaviour {
 	/** on client to the instance of a Car that just died, to run the following death code **/
 	[RPC] /** RECIEVELD BY OTHER players **/
 	void RPCselfDestruct(string carName, string msg) { // since we can't post objects, we post netViewID, which is an int
-		msg = g.getCarNamed(carName).nickname+" "+msg;
-		if (g.mode == "battle" || g.mode == "race" ) {
-			g.inform( msg, 1 );
-		}
 	    Car carExploding = g.getCarNamed(carName);
 	    if (carExploding==null)  {      
 	        return;
 	    }
+		msg = carExploding.nickname+" "+msg;
+		if (g.mode == "battle" || g.mode == "race" ) {
+			g.inform( msg, 1 );
+		}
 		
 		/** if i did caused some damage, and am getting assist **/
 		if (g.player != null && carExploding.damageICaused > 0f) {
@@ -728,8 +734,8 @@ public class NetCar : Photon.MonoBehaviour {
 	void RPCnewKill(string carNameKiller, string carNameKilled) {
 		Car carKiller = g.getCarNamed(carNameKiller);
 		Car carKilled = g.getCarNamed(carNameKilled);
-		if (!carKiller) {
-			Debug.Log("RPCnewKill:Warning:  a car is missing! -> "+carKiller);
+		if (!carKiller || !carKilled) {
+			Debug.Log("RPCnewKill:Warning:  a car is missing! -> "+carKiller+":"+carKilled);
 			return;
 		}
 		carKiller.killsWon ++;
@@ -794,16 +800,18 @@ public class NetCar : Photon.MonoBehaviour {
 				carKilled.damageICaused = 0f;
 				
 				if (xpWon < 10) {
-					return;
+					xpWon = 0; // too little for an assist
 				}
 			}
 			
+			if (xpWon > 0) {
 				g.player.xpEarned += xpWon;
 				string killOrAssistTxt = "Kill";
 				if (carKiller != g.player) {
 					killOrAssistTxt = "Assist";
 				}
 				gameManager.informKillTexture(Mathf.FloorToInt(xpWon * Game.xpCoef), killOrAssistTxt);
+			}
 			carKilled.killedHoldingFlag = false;
 			if (carKiller == g.player) { // i killed:
 				print("YOU killed "+carKilled+" EARNED: "+xpWon+"  holdingFlag:"+carKilled.killedHoldingFlag+"  NEW xpEarned TOTAL: "+g.player.xpEarned);

@@ -293,6 +293,9 @@ public class mgProjectile : MonoBehaviour
 					print ("WARNING: SINGLE-PLAYER MODE!");
 					// With threshold 10 and dist 6: -5 - 4 * 4 = -21; the player takes 10%, -2.1.
 					dmg = -5 - (explodeDistThresh - dist) * dmgCoef;
+					if (dmg > 0) {
+						dmg = 0; // out of reach: no damage, as in multiplayer
+					}
 					
 					if (e.isPlayer) {
 						e.addHealth (dmg * 0.1f);
@@ -356,8 +359,8 @@ public class mgProjectile : MonoBehaviour
 		GameObject[] go = GameObject.FindGameObjectsWithTag("Enemy");
 		foreach (GameObject _go in go) {
 			Car c = _go.GetComponent<Car>();
-			// Cars sharing this shot's team name, including both empty, are left out.
-			if (c.teamName != car.teamName) {
+			// Cars sharing this shot's team name are left out; with no team, every car is a target.
+			if (car.teamName == string.Empty || c.teamName != car.teamName) {
 				res.Add (c);
 			}
 		} 

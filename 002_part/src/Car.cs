@@ -1021,7 +1021,10 @@ public class Car : UnityEngine.MonoBehaviour
                 }
             }
         }
-        rb.useGravity = true;
+        if (carTypeNum > 0)
+        {
+            rb.useGravity = true;
+        }
         if (headlightsEnabled && (bool)(UnityEngine.Object)tf.FindChild("HeadlightL"))
         {
             ((UnityEngine.Component)tf.FindChild("HeadlightL")).light.enabled = isActive;

@@ -87,7 +87,7 @@ private Quaternion waterRotOrig;
 	/// </summary>
 	public virtual void LateUpdate ()
 	{
-		if (isFlagCam)
+		if (isFlagCam || !g)
 			return;
 
 		if (g.water != null)
@@ -102,7 +102,7 @@ private Quaternion waterRotOrig;
 	/// </summary>
 	public virtual void Update ()
 	{
-		if (isFlagCam)
+		if (isFlagCam || !g)
 			return;
 
 		if (g.water != null)
@@ -177,7 +177,7 @@ private Quaternion waterRotOrig;
 			return;
 		}
 
-		if (!isEnabled || !g.player)
+		if (!isEnabled || !g || !g.player)
 			return;
 		
 		if (!g.player.isInCar)

@@ -27,7 +27,7 @@ public class CarDmgZone : MonoBehaviour
             if (!enemyCar) {
                 return;
             }
-            if (enemyCar.teamName != this.car.teamName) {
+            if (this.car.teamName == string.Empty || enemyCar.teamName != this.car.teamName) {
                 // Neither car deals or takes damage within 10 seconds of being killed.
                 if (enemyCar.secsSinceKilled < 10f || this.car.secsSinceKilled < 10f) {
                     UnityEngine.MonoBehaviour.print("No Damage during SPAWN!");
