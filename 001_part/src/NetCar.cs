@@ -380,6 +380,9 @@ public class NetCar : Photon.MonoBehaviour {
 		}
 		
 		Car rankCar      = g.getCarNamed(rankWonCarName);
+		if (rankCar == null) {
+			return;
+		}
 		rankCar.rankWon  = rankNum; 
 		rankCar.rankWonElapsedTime = elapsedTime;
 		
