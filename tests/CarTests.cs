@@ -157,6 +157,14 @@ public class CarTests
         Host.Run(0.6f);
         Assert.False(c.isActive);
         Assert.Contains(PhotonNetwork.sentRPCs, s => s.EndsWith("RPCselfDestruct Others"));
+
+        // reset, then over the line within the 3 s: the finished car lives, so no death is told
+        Host.Run(13f);
+        Press(KeyCode.R);
+        c.finishLine();
+        Host.Run(3.5f);
+        Assert.True(c.isActive);
+        Assert.Single(PhotonNetwork.sentRPCs, s => s.EndsWith("RPCselfDestruct Others"));
     }
 
     [Fact]
@@ -220,12 +228,14 @@ public class CarTests
     [Fact]
     public void BoatFloatsDrivesOnTheWaterAndLeavesAWake()
     {
+        Car rival = null;
         Game g = Solo(Straight(60), game =>
         {
             game.water = new GameObject("Water");
             game.water.transform.position = new Vector3(0f, 10f, 0f);
             Car boat = Spawn(true, new Vector3(0f, 12f, 0f), 0f, "boat");
             boat.wakeSeg = Host.AddPrefab("WakeSeg", () => new GameObject("WakeSeg")).AddComponent<WakeSeg>();
+            rival = Spawn(false, new Vector3(30f, 12f, 0f), 0f, "boat");
         });
         Car c = g.player;
         Host.Run(2f);
@@ -237,9 +247,10 @@ public class CarTests
         Assert.NotEmpty(wake);
         Assert.Equal(10.2f, wake[0].transform.position.y, 2);
         Input.SetAxis("Horizontal", 1f);
-        float yaw = c.tf.eulerAngles.y;
+        float yaw = c.tf.eulerAngles.y, rivalYaw = rival.tf.eulerAngles.y;
         Host.Run(0.5f);
         Assert.InRange((c.tf.eulerAngles.y - yaw + 360f) % 360f, 5f, 180f);
+        Assert.InRange((rival.tf.eulerAngles.y - rivalYaw + 540f) % 360f, 178f, 182f);   // my keys steer only mine
         Input.SetAxis("Vertical", 0f);
         Input.SetAxis("Horizontal", 0f);
         Host.Run(3.1f);

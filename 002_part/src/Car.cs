@@ -1887,7 +1887,7 @@ public class Car : UnityEngine.MonoBehaviour
     public virtual void selfDestruct(System.Object msg)
     {
         addHealth(-100);
-        if (isPlayer && !string.IsNullOrEmpty(Game.multiplayerMode) && carTypeNum > 0)
+        if (!isActive && isPlayer && !string.IsNullOrEmpty(Game.multiplayerMode) && carTypeNum > 0)
         {
             if ((bool)(UnityEngine.Object)((UnityEngine.Component)this).GetComponent("NetCar"))
             {
@@ -2001,7 +2001,7 @@ public class Car : UnityEngine.MonoBehaviour
         {
             if (type == "boat" || isFloating)
             {
-                if (cFreezeMode == 0)
+                if (isPlayer && cFreezeMode == 0)
                 {
                     if (UnityEngine.Input.GetKey(UnityEngine.KeyCode.Q))
                     {
