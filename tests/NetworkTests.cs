@@ -225,6 +225,10 @@ public class NetworkTests
         gun.shoot();
         Host.Run(0.5f);
         Assert.InRange(bot.health, 0f, 90f);
+        gun.transform.LookAt(bot.tf.position + bot.tf.forward + Vector3.up * 0.8f);   // straight at it
+        gun.shoot();
+        Host.Run(0.5f);
+        Assert.NotEqual("(TeamMate Protected)", Scene.G.lastInformMsg);
 
         // the bot's shot bursts on a wall 15 ahead of me: out of reach, it neither hurts nor heals
         me.addHealth(-20f);

@@ -206,7 +206,7 @@ public class mgProjectile : MonoBehaviour
 				hitGo = hitGo.transform.parent.gameObject;
 			}
 			Car _car = hitGo.GetComponent<Car>();
-			if (_car && !_car.isEnemy) {
+			if (_car && !_car.isEnemy && car.teamName != string.Empty) {
 				g.inform("(TeamMate Protected)");
 				g.informDmg(-1, transform.position);
 			} 
