@@ -75,7 +75,7 @@ public class CarTests
 
     static bool Shown(Transform t) { return t.GetComponent<Renderer>().enabled; }
 
-    // ---- 5. Driving ----
+    // ---- Driving ----
 
     [Fact]
     public void PlayerDrivesSteersBoostsAndJumpsWithTheKeys()
@@ -257,7 +257,7 @@ public class CarTests
         Assert.True(wake[0] == null, "a segment goes after 3 s");
     }
 
-    // ---- 6. AI driving ----
+    // ---- AI driving ----
 
     static Vector3[] Bend() // 8 points along +z, a quarter circle of radius 100 to the right, 10 along +x
     {
@@ -336,7 +336,7 @@ public class CarTests
         Assert.Equal(1f, turned.throttle);
     }
 
-    // ---- 7. Track progress, laps, wrong way and finish ----
+    // ---- Track progress, laps, wrong way and finish ----
 
     static void Teleport(Car c, Vector3 pos, Quaternion rot)
     {
@@ -423,7 +423,7 @@ public class CarTests
         Assert.Equal(0f, cam.localEulerAngles.x, 3);
     }
 
-    // ---- 10. Health, damage, explosion, respawn ----
+    // ---- Health, damage, explosion, respawn ----
 
     [Fact]
     public void CrashShowsTheHealthBarAndAWreckRespawnsOnTheTrack()
@@ -531,7 +531,7 @@ public class CarTests
         Assert.Equal(at - Vector3.forward * 150f + Vector3.up * 15f, c.tf.position);
     }
 
-    // ---- 18. Chase camera ----
+    // ---- Chase camera ----
 
     [Fact]
     public void ChaseCameraLooksBackBeforeTheLightsThenFollowsAndWidensWithSpeed()
@@ -644,7 +644,7 @@ public class CarTests
         Assert.True(CarCam.eventCam == null, "gone once the round resets");
     }
 
-    // ---- 19. Crush damage ----
+    // ---- Crush damage ----
 
     static CarDmgZone AddDmgZone(Car car)
     {
@@ -708,7 +708,7 @@ public class CarTests
         Assert.True(ram());
     }
 
-    // ---- 21. Skid marks, smoke and sound ----
+    // ---- Skid marks, smoke and sound ----
 
     static AudioClip skid;
 

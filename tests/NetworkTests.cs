@@ -1,4 +1,4 @@
-// Jobs 11-17, 28, 29: aiming and firing, projectiles, network damage and kills, car sync, capture the
+// Aiming and firing, projectiles, network damage and kills, car sync, capture the
 // flag, battle rounds, remote fire display, upgrades and teams, as the game and other clients drive them.
 using System.Linq;
 using System.Reflection;
@@ -85,7 +85,7 @@ public class NetworkTests
         return teamBase;
     }
 
-    // ---- 11. Aiming and firing ----
+    // ---- Aiming and firing ----
 
     [Fact]
     public void GunFiresWhereTheMousePointsAtTheRateItsRechargeUpgradeGives()
@@ -161,7 +161,7 @@ public class NetworkTests
         Assert.InRange(100f - player.health, 10f, 14.6f);
     }
 
-    // ---- 12. Projectiles ----
+    // ---- Projectiles ----
 
     [Fact]
     public void ShotPassingAnEnemyBurstsBesideItAndSendsTheDamage()
@@ -264,7 +264,7 @@ public class NetworkTests
         Assert.Equal(100f, me.health);
     }
 
-    // ---- 13. Network damage, health, kills and XP ----
+    // ---- Network damage, health, kills and XP ----
 
     [Fact]
     public void RemoteHitsCostHealthAndKillsScoreForTeamAndKiller()
@@ -348,7 +348,7 @@ public class NetworkTests
         Assert.Equal(0, bob.killsWon);
     }
 
-    // ---- 14. Network car sync ----
+    // ---- Network car sync ----
 
     [Fact]
     public void RemoteCarsEaseToTheirOwnersUpdatesAndMyCarSendsItsState()
@@ -411,7 +411,7 @@ public class NetworkTests
         Assert.Equal(7, Sync(bob, Vector3.zero, Vector3.zero).ToArray().Length);
     }
 
-    // ---- 15. Capture the flag ----
+    // ---- Capture the flag ----
 
     [Fact]
     public void CarryingTheEnemyFlagToTheHomeBaseScoresForTheTeam()
@@ -512,7 +512,7 @@ public class NetworkTests
         Assert.Equal(0f, me.damageICausedSinceCapture);
     }
 
-    // ---- 16. Battle round control ----
+    // ---- Battle round control ----
 
     [Fact]
     public void MasterStartsTheBattleItsClockAndItsRounds()
@@ -588,7 +588,7 @@ public class NetworkTests
         Assert.Equal(0, Sent("RPCresetBattle"));   // heard, not passed on
     }
 
-    // ---- 17. Remote fire display ----
+    // ---- Remote fire display ----
 
     [Fact]
     public void RemoteFireShowsAShotFromTheShootersGunThatHomesOnItsTarget()
@@ -649,7 +649,7 @@ public class NetworkTests
         Assert.Empty(ShotsOf(far));
     }
 
-    // ---- 28. Upgrades and levels ----
+    // ---- Upgrades and levels ----
 
     [Fact]
     public void UpgradesBoughtInTheShopTravelWithTheCarToEveryClient()
@@ -689,7 +689,7 @@ public class NetworkTests
         Assert.Equal(0, bob.curLevel);
     }
 
-    // ---- 29. Teams ----
+    // ---- Teams ----
 
     [Fact]
     public void TeamsColourCarsAndNametagsAndMarkTheOtherTeamAsEnemies()

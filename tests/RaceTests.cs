@@ -91,7 +91,7 @@ public class RaceTests
         return w.ToString();
     }
 
-    // ---- job 1: splash and level load ----
+    // ---- splash and level load ----
 
     [Fact]
     public void SplashIsDrawnWhileTheNextLevelLoadsAndGoneAfter()
@@ -109,7 +109,7 @@ public class RaceTests
         Assert.NotNull(UnityEngine.Object.FindObjectOfType(typeof(InitLevelManager)));
     }
 
-    // ---- job 2: race room ----
+    // ---- race room ----
 
     [Fact]
     public void HostCreatesTheRoomWithItsLobbyProperties()
@@ -193,7 +193,7 @@ public class RaceTests
         Assert.Null(PhotonNetwork.room);
     }
 
-    // ---- job 3: race start ----
+    // ---- race start ----
 
     [Fact]
     public void RaceStartsAfterTheCountdownWithTheCarOnItsGridSlot()
@@ -242,7 +242,7 @@ public class RaceTests
         Assert.Equal(g.startTimeRaceCountdown, (double)PhotonNetwork.room.customProperties["startTimeRaceCountdown"]);
     }
 
-    // ---- job 4: bots ----
+    // ---- bots ----
 
     [Fact]
     public void RaceHasNoBotsAndARaceBotCrossingTheLineIsRankedFirst()
@@ -270,7 +270,7 @@ public class RaceTests
         Assert.Equal("#2. Ann:", Host.screenLines[botRow + 2]);
     }
 
-    // ---- job 8: ranking and results ----
+    // ---- ranking and results ----
 
     [Fact]
     public void PlayerCrossingTheLineIsRankedPaidAndShownOnTheResultsBoard()
@@ -390,7 +390,7 @@ public class RaceTests
         Assert.DoesNotContain(Host.screenLines, l => l.Contains("Cat"));
     }
 
-    // ---- job 9: inactivity logout ----
+    // ---- inactivity logout ----
 
     [Fact]
     public void IdleRacerIsWarnedEachSecondThenLoggedOut()
@@ -440,7 +440,7 @@ public class RaceTests
         Assert.NotNull(PhotonNetwork.room);
     }
 
-    // ---- job 30: options menu toggle ----
+    // ---- options menu toggle ----
 
     [Fact]
     public void MenuButtonTogglesTheOptionsMenuWhichHidesTheRaceBoard()
