@@ -265,17 +265,17 @@ public class Car : UnityEngine.MonoBehaviour
     public float altitude;
     public virtual void Awake()
     {
-        g = (UnityEngine.Object)UnityEngine.Object.FindObjectOfType(typeof(Game)) as Game;
+        g = UnityEngine.Object.FindObjectOfType(typeof(Game)) as Game;
         tf = transform;
-        carCam = (UnityEngine.Object)UnityEngine.Object.FindObjectOfType(typeof(CarCam)) as CarCam;
+        carCam = UnityEngine.Object.FindObjectOfType(typeof(CarCam)) as CarCam;
         if (tf.Find("Nametag"))
         {
-            nametag = (UnityEngine.Object)((UnityEngine.Component)tf.Find("Nametag")).GetComponent(typeof(Nametag)) as Nametag;
+            nametag = tf.Find("Nametag").GetComponent(typeof(Nametag)) as Nametag;
         }
         // carTypeNum 0 has no rigidbody here. Code that uses rb checks carTypeNum first.
         if (carTypeNum > 0)
         {
-            rb = (UnityEngine.Object)((UnityEngine.Component)this).GetComponent(typeof(UnityEngine.Rigidbody)) as UnityEngine.Rigidbody;
+            rb = GetComponent(typeof(UnityEngine.Rigidbody)) as UnityEngine.Rigidbody;
             originalDrag = rb.drag;
             if (!isPickUp)
             {
@@ -289,12 +289,12 @@ public class Car : UnityEngine.MonoBehaviour
                 UnityEngine.Screen.lockCursor = true;
             }
         }
-        sound = (UnityEngine.Object)((UnityEngine.Component)((UnityEngine.Component)this).transform).GetComponent(typeof(SoundController)) as SoundController;
-        if (!(bool)(UnityEngine.Object)sound)
+        sound = transform.GetComponent(typeof(SoundController)) as SoundController;
+        if (!sound)
         {
             UnityEngine.MonoBehaviour.print("Car WARNING: No SoundController attached!");
         }
-        if ((bool)(UnityEngine.Object)sound && isInCar)
+        if (sound && isInCar)
         {
             sound.init();
         }
@@ -306,15 +306,15 @@ public class Car : UnityEngine.MonoBehaviour
         showChildren(proxyVis, false);
         carVis = tf.FindChild("Body");
         showChildren(carVis, true);
-        if ((bool)(UnityEngine.Object)tf.FindChild("gun"))
+        if (tf.FindChild("gun"))
         {
             gunVis = tf.FindChild("gun").FindChild("GunVis");
         }
-        if ((bool)(UnityEngine.Object)gunVis)
+        if (gunVis)
         {
             showChildren(carVis, true);
         }
-        if (isPlayer && (bool)(UnityEngine.Object)g)
+        if (isPlayer && g)
         {
             string dbg = g.groundType;
             if (dbg == "street")
@@ -338,39 +338,39 @@ public class Car : UnityEngine.MonoBehaviour
         }
         if (isPickUp)
         {
-            ((UnityEngine.Component)this).gameObject.tag = "PickUpCar";
+            gameObject.tag = "PickUpCar";
         }
         else
         {
             if (isPlayer)
             {
-                ((UnityEngine.Component)this).gameObject.tag = "Player";
+                gameObject.tag = "Player";
             }
             else
             {
-                ((UnityEngine.Component)this).gameObject.tag = "Enemy";
+                gameObject.tag = "Enemy";
             }
         }
         if (isPlayer || isPickUp)
         {
-            if (!(bool)(UnityEngine.Object)turboMeter && carCam != null && (bool)(UnityEngine.Object)((UnityEngine.Component)carCam).transform.FindChild("speedometer"))
+            if (!turboMeter && carCam != null && carCam.transform.FindChild("speedometer"))
             {
-                turboMeter = ((UnityEngine.Component)((UnityEngine.Component)((UnityEngine.Component)((UnityEngine.Component)carCam).transform.FindChild("speedometer")).transform.FindChild("Turbometer")).transform.FindChild("TurbometerBubbles")).gameObject;
+                turboMeter = carCam.transform.FindChild("speedometer").transform.FindChild("Turbometer").transform.FindChild("TurbometerBubbles").gameObject;
             }
         }
-        if ((bool)(UnityEngine.Object)tf.FindChild("wakeSprayL"))
+        if (tf.FindChild("wakeSprayL"))
         {
-            wakeSprayL = ((UnityEngine.Component)tf.FindChild("wakeSprayL")).gameObject;
-            wakeSprayR = ((UnityEngine.Component)tf.FindChild("wakeSprayR")).gameObject;
-            if ((bool)(UnityEngine.Object)tf.FindChild("wakeSprayLB"))
+            wakeSprayL = tf.FindChild("wakeSprayL").gameObject;
+            wakeSprayR = tf.FindChild("wakeSprayR").gameObject;
+            if (tf.FindChild("wakeSprayLB"))
             {
-                wakeSprayLB = ((UnityEngine.Component)tf.FindChild("wakeSprayLB")).gameObject;
-                wakeSprayRB = ((UnityEngine.Component)tf.FindChild("wakeSprayRB")).gameObject;
+                wakeSprayLB = tf.FindChild("wakeSprayLB").gameObject;
+                wakeSprayRB = tf.FindChild("wakeSprayRB").gameObject;
             }
         }
         if (tf.FindChild("HealthBar") != null)
         {
-            healthBar = ((UnityEngine.Component)tf.FindChild("HealthBar")).gameObject;
+            healthBar = tf.FindChild("HealthBar").gameObject;
             healthBarGreenTF = healthBar.transform.FindChild("HealthGreen");
         }
     }
@@ -381,10 +381,10 @@ public class Car : UnityEngine.MonoBehaviour
         {
             rb.collisionDetectionMode = UnityEngine.CollisionDetectionMode.Continuous;
         }
-        snd = (UnityEngine.Object)((UnityEngine.Component)this).gameObject.AddComponent(typeof(UnityEngine.AudioSource)) as UnityEngine.AudioSource;
-        sndBoost = (UnityEngine.Object)((UnityEngine.Component)this).gameObject.AddComponent(typeof(UnityEngine.AudioSource)) as UnityEngine.AudioSource;
+        snd = gameObject.AddComponent(typeof(UnityEngine.AudioSource)) as UnityEngine.AudioSource;
+        sndBoost = gameObject.AddComponent(typeof(UnityEngine.AudioSource)) as UnityEngine.AudioSource;
 
-        if ((bool)(UnityEngine.Object)g && (bool)(UnityEngine.Object)g.water)
+        if (g && g.water)
         {
             // Boats ride 0.4 above the water level. Float tires raise the level 5, so those cars
             // count as on water sooner.
@@ -403,37 +403,37 @@ public class Car : UnityEngine.MonoBehaviour
         }
         // These four graphics are where tires are thrown when the car explodes.
         Wheels = new UnityEngine.GameObject[] { WheelFL, WheelFR, WheelBL, WheelBR };
-        if ((UnityEngine.Object)TurboDust != null)
+        if (TurboDust != null)
         {
             showChildren(TurboDust, false);
         }
-        if (headlightsEnabled && (bool)(UnityEngine.Object)tf.FindChild("HeadlightL"))
+        if (headlightsEnabled && tf.FindChild("HeadlightL"))
         {
-            ((UnityEngine.Component)tf.FindChild("HeadlightL")).light.enabled = true;
-            if ((bool)(UnityEngine.Object)tf.FindChild("HeadlightR"))
+            tf.FindChild("HeadlightL").light.enabled = true;
+            if (tf.FindChild("HeadlightR"))
             {
-                ((UnityEngine.Component)tf.FindChild("HeadlightR")).light.enabled = true;
+                tf.FindChild("HeadlightR").light.enabled = true;
             }
             if (!isPlayer)
             {
-                if ((bool)(UnityEngine.Object)tf.FindChild("HeadlightR"))
+                if (tf.FindChild("HeadlightR"))
                 {
-                    ((UnityEngine.Component)tf.FindChild("HeadlightR")).light.enabled = false;
+                    tf.FindChild("HeadlightR").light.enabled = false;
                 }
                 int num = 0;
-                UnityEngine.Vector3 localPosition = ((UnityEngine.Component)((UnityEngine.Component)tf.FindChild("HeadlightL")).light).transform.localPosition;
+                UnityEngine.Vector3 localPosition = tf.FindChild("HeadlightL").light.transform.localPosition;
                 localPosition.x = num;
-                ((UnityEngine.Component)((UnityEngine.Component)tf.FindChild("HeadlightL")).light).transform.localPosition = localPosition;
+                tf.FindChild("HeadlightL").light.transform.localPosition = localPosition;
             }
         }
         else
         {
-            if ((bool)(UnityEngine.Object)tf.FindChild("HeadlightL"))
+            if (tf.FindChild("HeadlightL"))
             {
-                ((UnityEngine.Component)tf.FindChild("HeadlightL")).light.enabled = false;
-                if ((bool)(UnityEngine.Object)tf.FindChild("HeadlightR"))
+                tf.FindChild("HeadlightL").light.enabled = false;
+                if (tf.FindChild("HeadlightR"))
                 {
-                    ((UnityEngine.Component)tf.FindChild("HeadlightR")).light.enabled = false;
+                    tf.FindChild("HeadlightR").light.enabled = false;
                 }
             }
         }
@@ -454,19 +454,19 @@ public class Car : UnityEngine.MonoBehaviour
                 maxAngVel = 1.2f;
                 // Tanks reuse wheel 0's graphic as every wheel's tire graphic.
                 wheels[0] = new CarWheel();
-                wheels[0].collider = (UnityEngine.Object)((UnityEngine.Component)tf.FindChild("Collider_rolwheel_left_01")).GetComponent(typeof(UnityEngine.WheelCollider)) as UnityEngine.WheelCollider;
+                wheels[0].collider = tf.FindChild("Collider_rolwheel_left_01").GetComponent(typeof(UnityEngine.WheelCollider)) as UnityEngine.WheelCollider;
                 wheels[0].wheelGraphic = tf.FindChild("rolwheel_left_01");
                 wheels[0].tireGraphic = wheels[0].wheelGraphic;
                 wheels[1] = new CarWheel();
-                wheels[1].collider = (UnityEngine.Object)((UnityEngine.Component)tf.FindChild("Collider_rolwheel_right_01")).GetComponent(typeof(UnityEngine.WheelCollider)) as UnityEngine.WheelCollider;
+                wheels[1].collider = tf.FindChild("Collider_rolwheel_right_01").GetComponent(typeof(UnityEngine.WheelCollider)) as UnityEngine.WheelCollider;
                 wheels[1].wheelGraphic = tf.FindChild("rolwheel_right_01");
                 wheels[1].tireGraphic = wheels[0].wheelGraphic;
                 wheels[2] = new CarWheel();
-                wheels[2].collider = (UnityEngine.Object)((UnityEngine.Component)tf.FindChild("Collider_rolwheel_left_07")).GetComponent(typeof(UnityEngine.WheelCollider)) as UnityEngine.WheelCollider;
+                wheels[2].collider = tf.FindChild("Collider_rolwheel_left_07").GetComponent(typeof(UnityEngine.WheelCollider)) as UnityEngine.WheelCollider;
                 wheels[2].wheelGraphic = tf.FindChild("rolwheel_left_07");
                 wheels[2].tireGraphic = wheels[0].wheelGraphic;
                 wheels[3] = new CarWheel();
-                wheels[3].collider = (UnityEngine.Object)((UnityEngine.Component)tf.FindChild("Collider_rolwheel_right_07")).GetComponent(typeof(UnityEngine.WheelCollider)) as UnityEngine.WheelCollider;
+                wheels[3].collider = tf.FindChild("Collider_rolwheel_right_07").GetComponent(typeof(UnityEngine.WheelCollider)) as UnityEngine.WheelCollider;
                 wheels[3].wheelGraphic = tf.FindChild("rolwheel_right_07");
                 wheels[3].tireGraphic = wheels[0].wheelGraphic;
                 SetUpSkidmarks();
@@ -487,13 +487,13 @@ public class Car : UnityEngine.MonoBehaviour
                         UnityEngine.GameObject[] objs = UnityEngine.GameObject.FindGameObjectsWithTag("water");
                         int i = 0;
                         UnityEngine.GameObject[] tempArray = objs;
-                        for (int count = ((System.Array)tempArray).Length; i < count; i++)
+                        for (int count = tempArray.Length; i < count; i++)
                         {
-                            if ((bool)(UnityEngine.Object)tempArray[i].collider)
+                            if (tempArray[i].collider)
                             {
                                 // Boat proxies ignore water colliders so buoyancy forces can act
                                 // instead.
-                                UnityEngine.Physics.IgnoreCollision(((UnityEngine.Component)((UnityEngine.Component)this).transform.FindChild("proxy")).collider, tempArray[i].collider);
+                                UnityEngine.Physics.IgnoreCollision(transform.FindChild("proxy").collider, tempArray[i].collider);
                             }
                         }
                     }
@@ -524,7 +524,7 @@ public class Car : UnityEngine.MonoBehaviour
             TailLightL.enabled = false;
             TailLightR.enabled = false;
         }
-        if ((bool)(UnityEngine.Object)g && isPlayer && g.isPlayLevel)
+        if (g && isPlayer && g.isPlayLevel)
         {
             moveCamToCar();
         }
@@ -595,44 +595,44 @@ public class Car : UnityEngine.MonoBehaviour
         {
             return;
         }
-        if ((bool)(UnityEngine.Object)obj.renderer)
+        if (obj.renderer)
         {
             obj.renderer.enabled = @bool;
         }
         for (int dbg = 0; dbg < obj.transform.GetChildCount(); dbg++)
         {
             UnityEngine.Transform kid = obj.transform.GetChild(dbg);
-            if ((bool)(UnityEngine.Object)((UnityEngine.Component)kid).renderer)
+            if (kid.renderer)
             {
-                ((UnityEngine.Component)kid).renderer.enabled = @bool;
+                kid.renderer.enabled = @bool;
             }
-            for (int j = 0; j < ((UnityEngine.Component)kid).transform.GetChildCount(); j++)
+            for (int j = 0; j < kid.transform.GetChildCount(); j++)
             {
-                UnityEngine.Transform kid2 = ((UnityEngine.Component)kid).transform.GetChild(j);
-                if ((bool)(UnityEngine.Object)((UnityEngine.Component)kid2).renderer)
+                UnityEngine.Transform kid2 = kid.transform.GetChild(j);
+                if (kid2.renderer)
                 {
-                    ((UnityEngine.Component)kid2).renderer.enabled = @bool;
+                    kid2.renderer.enabled = @bool;
                 }
-                for (int k = 0; k < ((UnityEngine.Component)kid2).transform.GetChildCount(); k++)
+                for (int k = 0; k < kid2.transform.GetChildCount(); k++)
                 {
-                    UnityEngine.Transform kid3 = ((UnityEngine.Component)kid2).transform.GetChild(k);
-                    if ((bool)(UnityEngine.Object)((UnityEngine.Component)kid3).renderer)
+                    UnityEngine.Transform kid3 = kid2.transform.GetChild(k);
+                    if (kid3.renderer)
                     {
-                        ((UnityEngine.Component)kid3).renderer.enabled = @bool;
+                        kid3.renderer.enabled = @bool;
                     }
-                    for (int l = 0; l < ((UnityEngine.Component)kid3).transform.GetChildCount(); l++)
+                    for (int l = 0; l < kid3.transform.GetChildCount(); l++)
                     {
-                        UnityEngine.Transform kid4 = ((UnityEngine.Component)kid3).transform.GetChild(l);
-                        if ((bool)(UnityEngine.Object)((UnityEngine.Component)kid4).renderer)
+                        UnityEngine.Transform kid4 = kid3.transform.GetChild(l);
+                        if (kid4.renderer)
                         {
-                            ((UnityEngine.Component)kid4).renderer.enabled = @bool;
+                            kid4.renderer.enabled = @bool;
                         }
-                        for (int m = 0; m < ((UnityEngine.Component)kid4).transform.GetChildCount(); m++)
+                        for (int m = 0; m < kid4.transform.GetChildCount(); m++)
                         {
-                            UnityEngine.Transform kid5 = ((UnityEngine.Component)kid4).transform.GetChild(m);
-                            if ((bool)(UnityEngine.Object)((UnityEngine.Component)kid5).renderer)
+                            UnityEngine.Transform kid5 = kid4.transform.GetChild(m);
+                            if (kid5.renderer)
                             {
-                                ((UnityEngine.Component)kid5).renderer.enabled = @bool;
+                                kid5.renderer.enabled = @bool;
                             }
                         }
                     }
@@ -647,30 +647,30 @@ public class Car : UnityEngine.MonoBehaviour
         {
             return;
         }
-        if ((bool)(UnityEngine.Object)((UnityEngine.Component)obj).renderer)
+        if (obj.renderer)
         {
-            ((UnityEngine.Component)obj).renderer.enabled = @bool;
+            obj.renderer.enabled = @bool;
         }
-        for (int dbg = 0; dbg < ((UnityEngine.Component)obj).transform.GetChildCount(); dbg++)
+        for (int dbg = 0; dbg < obj.transform.GetChildCount(); dbg++)
         {
-            UnityEngine.Transform kid = ((UnityEngine.Component)obj).transform.GetChild(dbg);
-            if ((bool)(UnityEngine.Object)((UnityEngine.Component)kid).renderer)
+            UnityEngine.Transform kid = obj.transform.GetChild(dbg);
+            if (kid.renderer)
             {
-                ((UnityEngine.Component)kid).renderer.enabled = @bool;
+                kid.renderer.enabled = @bool;
             }
-            for (int j = 0; j < ((UnityEngine.Component)kid).transform.GetChildCount(); j++)
+            for (int j = 0; j < kid.transform.GetChildCount(); j++)
             {
-                UnityEngine.Transform kid2 = ((UnityEngine.Component)kid).transform.GetChild(j);
-                if ((bool)(UnityEngine.Object)((UnityEngine.Component)kid2).renderer)
+                UnityEngine.Transform kid2 = kid.transform.GetChild(j);
+                if (kid2.renderer)
                 {
-                    ((UnityEngine.Component)kid2).renderer.enabled = @bool;
+                    kid2.renderer.enabled = @bool;
                 }
-                for (int k = 0; k < ((UnityEngine.Component)kid2).transform.GetChildCount(); k++)
+                for (int k = 0; k < kid2.transform.GetChildCount(); k++)
                 {
-                    UnityEngine.Transform kid3 = ((UnityEngine.Component)kid2).transform.GetChild(k);
-                    if ((bool)(UnityEngine.Object)((UnityEngine.Component)kid3).renderer)
+                    UnityEngine.Transform kid3 = kid2.transform.GetChild(k);
+                    if (kid3.renderer)
                     {
-                        ((UnityEngine.Component)kid3).renderer.enabled = @bool;
+                        kid3.renderer.enabled = @bool;
                     }
                 }
             }
@@ -681,7 +681,7 @@ public class Car : UnityEngine.MonoBehaviour
     {
         int wheelCount = 0;
         UnityEngine.Transform[] tempArray = frontWheels;
-        int num = ((System.Array)tempArray).Length;
+        int num = tempArray.Length;
         int i;
         for (i = 0; i < num; i++)
         {
@@ -690,7 +690,7 @@ public class Car : UnityEngine.MonoBehaviour
             wheelCount++;
         }
         UnityEngine.Transform[] tempArray2 = rearWheels;
-        int rearCount = ((System.Array)tempArray2).Length;
+        int rearCount = tempArray2.Length;
         for (i = 0; i < rearCount; i++)
         {
             UnityEngine.Transform t2 = tempArray2[i];
@@ -711,19 +711,19 @@ public class Car : UnityEngine.MonoBehaviour
             enemyTeamName = "blue";
         }
         UnityEngine.MeshRenderer[] tempArray = colorRenderers;
-        int rendererCount = ((System.Array)tempArray).Length;
+        int rendererCount = tempArray.Length;
         int i;
         for (i = 0; i < rendererCount; i++)
         {
             UnityEngine.MeshRenderer renderer = tempArray[i];
             System.Boolean found = false;
-            UnityEngine.Material[] tempArray2 = ((UnityEngine.Renderer)renderer).materials;
-            int materialCount = ((System.Array)tempArray2).Length;
+            UnityEngine.Material[] tempArray2 = renderer.materials;
+            int materialCount = tempArray2.Length;
             int j;
             for (j = 0; j < materialCount; j++)
             {
                 UnityEngine.Material mat = tempArray2[j];
-                if (((UnityEngine.Object)mat).name.Substring(0, 7) == "ColorMe")
+                if (mat.name.Substring(0, 7) == "ColorMe")
                 {
                     found = true;
                     if (teamName == "blue")
@@ -746,7 +746,7 @@ public class Car : UnityEngine.MonoBehaviour
             }
             if (!found)
             {
-                ((UnityEngine.Renderer)renderer).material = (UnityEngine.Material)UnityEngine.Resources.Load("car" + carTypeNum + newTeamName);
+                renderer.material = (UnityEngine.Material)UnityEngine.Resources.Load("car" + carTypeNum + newTeamName);
             }
         }
         nametag.assignTeam(teamName);
@@ -767,17 +767,17 @@ public class Car : UnityEngine.MonoBehaviour
         UnityEngine.Transform spawnTF = new UnityEngine.GameObject().transform;
         // If a dbcarpos object exists, it overrides the spawn and sets dbMode, which fixes path
         // progress at 0.
-        if ((bool)(UnityEngine.Object)UnityEngine.GameObject.Find("dbcarpos"))
+        if (UnityEngine.GameObject.Find("dbcarpos"))
         {
             dbMode = true;
-            ((UnityEngine.Component)spawnTF).transform.position = UnityEngine.GameObject.Find("dbcarpos").transform.position;
-            ((UnityEngine.Component)spawnTF).transform.rotation = UnityEngine.GameObject.Find("dbcarpos").transform.rotation;
+            spawnTF.transform.position = UnityEngine.GameObject.Find("dbcarpos").transform.position;
+            spawnTF.transform.rotation = UnityEngine.GameObject.Find("dbcarpos").transform.rotation;
         }
         else
         {
             if (Game.multiplayerMode == "arena")
             {
-                if (!(bool)(UnityEngine.Object)UnityEngine.GameObject.Find("spawnPos_" + teamName))
+                if (!UnityEngine.GameObject.Find("spawnPos_" + teamName))
                 {
                     UnityEngine.MonoBehaviour.print("initPos:WARNING:  no spawnPos_" + teamName + " found!  (ABORT)");
                     return;
@@ -800,18 +800,18 @@ public class Car : UnityEngine.MonoBehaviour
                 spawnTF.rotation = p.rotation;
             }
         }
-        if ((bool)(UnityEngine.Object)spawnTF)
+        if (spawnTF)
         {
             tf.position = spawnTF.position;
             tf.rotation = spawnTF.rotation;
             startTrans = dupTrans(tf);
         }
-        if (type == "jet" && (bool)(UnityEngine.Object)UnityEngine.GameObject.Find("BaseTeamAir-" + teamName))
+        if (type == "jet" && UnityEngine.GameObject.Find("BaseTeamAir-" + teamName))
         {
             // Jets launch from the team air base, randomly 0 to 50 units up, so several jets do
             // not overlap.
-            tf.position = ((UnityEngine.Component)UnityEngine.GameObject.Find("BaseTeamAir-" + teamName).transform.FindChild("launchPos")).transform.position + UnityEngine.Vector3.up * UnityEngine.Random.Range(0f, 50f);
-            tf.rotation = ((UnityEngine.Component)UnityEngine.GameObject.Find("BaseTeamAir-" + teamName).transform.FindChild("launchPos")).transform.rotation;
+            tf.position = UnityEngine.GameObject.Find("BaseTeamAir-" + teamName).transform.FindChild("launchPos").transform.position + UnityEngine.Vector3.up * UnityEngine.Random.Range(0f, 50f);
+            tf.rotation = UnityEngine.GameObject.Find("BaseTeamAir-" + teamName).transform.FindChild("launchPos").transform.rotation;
         }
     }
 
@@ -820,10 +820,10 @@ public class Car : UnityEngine.MonoBehaviour
         CarWheel carWheel = new CarWheel();
         UnityEngine.GameObject wheelColliderObj = null;
         UnityEngine.WheelCollider wc = null;
-        if ((bool)(UnityEngine.Object)wheelCollider)
+        if (wheelCollider)
         {
-            wheelColliderObj = new UnityEngine.GameObject(((UnityEngine.Object)wheelTransform).name + " Collider");
-            wheelColliderObj.transform.parent = ((UnityEngine.Component)rb).transform;
+            wheelColliderObj = new UnityEngine.GameObject(wheelTransform.name + " Collider");
+            wheelColliderObj.transform.parent = rb.transform;
             wheelColliderObj.transform.position = wheelTransform.position;
             wheelColliderObj.transform.rotation = wheelTransform.rotation;
             wc = wheelColliderObj.AddComponent(typeof(UnityEngine.WheelCollider)) as UnityEngine.WheelCollider;
@@ -840,19 +840,19 @@ public class Car : UnityEngine.MonoBehaviour
         carWheel.wheelGraphic = wheelTransform;
         // Index 0 of GetComponentsInChildren is the transform itself, so index 1 is its first
         // descendant.
-        if (((UnityEngine.Component)wheelTransform).GetComponentsInChildren(typeof(UnityEngine.Transform)).Length > 1)
+        if (wheelTransform.GetComponentsInChildren(typeof(UnityEngine.Transform)).Length > 1)
         {
-            carWheel.tireGraphic = ((UnityEngine.Component)wheelTransform).GetComponentsInChildren(typeof(UnityEngine.Transform))[1].transform;
+            carWheel.tireGraphic = wheelTransform.GetComponentsInChildren(typeof(UnityEngine.Transform))[1].transform;
         }
         // Front wheels are reparented under a steer column, so steering rotates the column and the
         // tire spins inside it.
         if (isFrontWheel)
         {
             carWheel.steerWheel = true;
-            wheelColliderObj = new UnityEngine.GameObject(((UnityEngine.Object)wheelTransform).name + " Steer Column");
+            wheelColliderObj = new UnityEngine.GameObject(wheelTransform.name + " Steer Column");
             wheelColliderObj.transform.position = wheelTransform.position;
             wheelColliderObj.transform.rotation = wheelTransform.rotation;
-            wheelColliderObj.transform.parent = ((UnityEngine.Component)this).transform;
+            wheelColliderObj.transform.parent = transform;
             wheelTransform.parent = wheelColliderObj.transform;
         }
         else
@@ -888,7 +888,7 @@ public class Car : UnityEngine.MonoBehaviour
         }
         // This scales the forces so the last band matches topSpeed. Example: 120 / 91.5 ≈ 1.31, so
         // gear 0 gets 30² × 1.31 ≈ 1180.
-        float relativeTopMph = topSpeed / gearSpeeds[((System.Array)gearSpeeds).Length - 1];
+        float relativeTopMph = topSpeed / gearSpeeds[gearSpeeds.Length - 1];
         for (i = 0; i < numberOfGears; ++i)
         {
             float mph = gearSpeeds[i] * gearSpeeds[i];
@@ -904,14 +904,14 @@ public class Car : UnityEngine.MonoBehaviour
         }
         else
         {
-            if ((bool)(UnityEngine.Object)skidmarks)
+            if (skidmarks)
             {
                 skidmarks = (Skidmarks)UnityEngine.Object.Instantiate(skidmarks, new UnityEngine.Vector3(0, 0, 0), UnityEngine.Quaternion.identity);
-                skidSmoke = (UnityEngine.Object)((UnityEngine.Component)skidmarks).GetComponentInChildren(typeof(UnityEngine.ParticleEmitter)) as UnityEngine.ParticleEmitter;
+                skidSmoke = skidmarks.GetComponentInChildren(typeof(UnityEngine.ParticleEmitter)) as UnityEngine.ParticleEmitter;
                 skidmarkTime = new float[4];
                 int i = 0;
                 float[] tempArray = skidmarkTime;
-                for (int count = ((System.Array)tempArray).Length; i < count; i++)
+                for (int count = tempArray.Length; i < count; i++)
                 {
                     tempArray[i] = 0;
                 }
@@ -991,13 +991,13 @@ public class Car : UnityEngine.MonoBehaviour
         cCommitingSuicide = 0;
         if (carTypeNum == 0)
         {
-            ((UnityEngine.Component)this).SendMessage("totalDamage", 100);
+            SendMessage("totalDamage", 100);
         }
         if (isPlayer)
         {
-            ((UnityEngine.Component)this).SendMessage("explodePlayer");
+            SendMessage("explodePlayer");
         }
-        if ((bool)(UnityEngine.Object)snd)
+        if (snd)
         {
             snd.PlayOneShot(snd_Explode, 1f);
         }
@@ -1011,7 +1011,7 @@ public class Car : UnityEngine.MonoBehaviour
         {
             int i = 0;
             CarWheel[] tempArray = wheels;
-            int num = ((System.Array)tempArray).Length;
+            int num = tempArray.Length;
             for (i = 0; i < num; i++)
             {
                 CarWheel wc = tempArray[i];
@@ -1025,16 +1025,16 @@ public class Car : UnityEngine.MonoBehaviour
         {
             rb.useGravity = true;
         }
-        if (headlightsEnabled && (bool)(UnityEngine.Object)tf.FindChild("HeadlightL"))
+        if (headlightsEnabled && tf.FindChild("HeadlightL"))
         {
-            ((UnityEngine.Component)tf.FindChild("HeadlightL")).light.enabled = isActive;
-            if ((bool)(UnityEngine.Object)tf.FindChild("HeadlightR"))
+            tf.FindChild("HeadlightL").light.enabled = isActive;
+            if (tf.FindChild("HeadlightR"))
             {
-                ((UnityEngine.Component)tf.FindChild("HeadlightR")).light.enabled = isActive;
+                tf.FindChild("HeadlightR").light.enabled = isActive;
             }
             if (!isPlayer)
             {
-                ((UnityEngine.Component)tf.FindChild("HeadlightL")).light.enabled = isActive;
+                tf.FindChild("HeadlightL").light.enabled = isActive;
             }
         }
         // Networked non-player cars respawn on the next frame but stay hidden for 120 frames.
@@ -1044,14 +1044,14 @@ public class Car : UnityEngine.MonoBehaviour
             cGotoCheckpoint = 1;
             cHideMe = 120;
         }
-        if ((UnityEngine.Object)fx_explode != null)
+        if (fx_explode != null)
         {
             UnityEngine.Object.Instantiate(fx_explode, tf.position, UnityEngine.Quaternion.identity);
         }
-        if (blastObjs != null && ((System.Array)blastObjs).Length > 0 && carTypeNum > 0)
+        if (blastObjs != null && blastObjs.Length > 0 && carTypeNum > 0)
         {
             UnityEngine.GameObject[] tempArray2 = blastObjs;
-            int blastCount = ((System.Array)tempArray2).Length;
+            int blastCount = tempArray2.Length;
             for (int i = 0; i < blastCount; i++)
             {
                 UnityEngine.GameObject go = tempArray2[i];
@@ -1060,7 +1060,7 @@ public class Car : UnityEngine.MonoBehaviour
                 {
                     // Pushes debris outward from the car's center, adds random scatter and
                     // inherits the car's velocity.
-                    newObj.rigidbody.AddForce((newObj.transform.position - ((UnityEngine.Component)this).transform.position) * 900);
+                    newObj.rigidbody.AddForce((newObj.transform.position - transform.position) * 900);
                     newObj.rigidbody.AddForce(UnityEngine.Random.onUnitSphere * blastObjRndForce);
                     newObj.rigidbody.velocity += rb.velocity;
                 }
@@ -1068,15 +1068,15 @@ public class Car : UnityEngine.MonoBehaviour
         }
         // Tires are thrown only above water. isUnderWater is nonzero while the car is below the
         // water line.
-        if ((UnityEngine.Object)BlastTire != null && Wheels != null && ((System.Array)Wheels).Length > 0 && carTypeNum > 0 && isUnderWater == 0)
+        if (BlastTire != null && Wheels != null && Wheels.Length > 0 && carTypeNum > 0 && isUnderWater == 0)
         {
             UnityEngine.GameObject[] tempArray3 = Wheels as UnityEngine.GameObject[];
-            int tireCount = ((System.Array)tempArray3).Length;
+            int tireCount = tempArray3.Length;
             for (int i = 0; i < tireCount; i++)
             {
                 UnityEngine.GameObject wheel = tempArray3[i];
                 UnityEngine.Rigidbody newTire = (UnityEngine.Rigidbody)UnityEngine.Object.Instantiate(this.BlastTire, wheel.transform.position + new UnityEngine.Vector3(0, 1, 0), UnityEngine.Quaternion.identity);
-                newTire.AddForce((((UnityEngine.Component)newTire).transform.position - ((UnityEngine.Component)this).transform.position) * 900);
+                newTire.AddForce((newTire.transform.position - transform.position) * 900);
                 newTire.AddForce(UnityEngine.Random.onUnitSphere * 1000);
                 newTire.velocity += rb.velocity;
             }
@@ -1084,7 +1084,7 @@ public class Car : UnityEngine.MonoBehaviour
         setVisible(false);
         // In arena mode a dying flag carrier drops the flag. killedHoldingFlag stays set until
         // revive.
-        if (Game.multiplayerMode == "arena" && (bool)(UnityEngine.Object)flagAttached)
+        if (Game.multiplayerMode == "arena" && flagAttached)
         {
             flagAttached.drop();
             flagAttached = null;
@@ -1100,27 +1100,27 @@ public class Car : UnityEngine.MonoBehaviour
         }
         if (carTypeNum > 0)
         {
-            if ((UnityEngine.Object)TurboDust != null && !@bool)
+            if (TurboDust != null && !@bool)
             {
                 showChildren(TurboDust, false);
             }
-            if (wheels != null && ((System.Array)wheels).Length > 0)
+            if (wheels != null && wheels.Length > 0)
             {
                 CarWheel[] tempArray = wheels;
-                int wheelTotal = ((System.Array)tempArray).Length;
+                int wheelTotal = tempArray.Length;
                 for (int i = 0; i < wheelTotal; i++)
                 {
                     CarWheel wheel = tempArray[i];
-                    ((UnityEngine.Component)wheel.tireGraphic).gameObject.active = @bool;
+                    wheel.tireGraphic.gameObject.active = @bool;
                 }
             }
             showChildren(carVis, @bool);
-            if ((bool)(UnityEngine.Object)gunVis)
+            if (gunVis)
             {
                 showChildren(gunVis, @bool);
             }
             UnityEngine.GameObject[] tempArray2 = hideOnDeathObjs;
-            int hideCount = ((System.Array)tempArray2).Length;
+            int hideCount = tempArray2.Length;
             for (int i = 0; i < hideCount; i++)
             {
                 UnityEngine.GameObject hideOnDeathObj = tempArray2[i];
@@ -1135,7 +1135,7 @@ public class Car : UnityEngine.MonoBehaviour
         isActive = true;
         int i = 0;
         CarWheel[] tempArray = wheels;
-        int wheelTotal = ((System.Array)tempArray).Length;
+        int wheelTotal = tempArray.Length;
         for (i = 0; i < wheelTotal; i++)
         {
             CarWheel wc = tempArray[i];
@@ -1143,16 +1143,16 @@ public class Car : UnityEngine.MonoBehaviour
         }
         rb.useGravity = true;
         rb.drag = originalDrag;
-        if (headlightsEnabled && (bool)(UnityEngine.Object)tf.FindChild("HeadlightL"))
+        if (headlightsEnabled && tf.FindChild("HeadlightL"))
         {
-            ((UnityEngine.Component)tf.FindChild("HeadlightL")).light.enabled = isActive;
-            if ((bool)(UnityEngine.Object)tf.FindChild("HeadlightR"))
+            tf.FindChild("HeadlightL").light.enabled = isActive;
+            if (tf.FindChild("HeadlightR"))
             {
-                ((UnityEngine.Component)tf.FindChild("HeadlightR")).light.enabled = isActive;
+                tf.FindChild("HeadlightR").light.enabled = isActive;
             }
             if (!isPlayer)
             {
-                ((UnityEngine.Component)tf.FindChild("HeadlightL")).light.enabled = isActive;
+                tf.FindChild("HeadlightL").light.enabled = isActive;
             }
         }
         killedHoldingFlag = false;
@@ -1164,14 +1164,14 @@ public class Car : UnityEngine.MonoBehaviour
         }
         if (carTypeNum == 0)
         {
-            ((UnityEngine.Component)this).SendMessage("revivePlayer");
+            SendMessage("revivePlayer");
         }
     }
 
     public virtual void gotoCheckpointNum(int num)
     {
         UnityEngine.GameObject checkGo = null;
-        if ((bool)(UnityEngine.Object)UnityEngine.GameObject.Find("respawn" + num))
+        if (UnityEngine.GameObject.Find("respawn" + num))
         {
             checkGo = UnityEngine.GameObject.Find("respawn" + num);
             cStuckframes = 0;
@@ -1193,15 +1193,15 @@ public class Car : UnityEngine.MonoBehaviour
         }
         rb.velocity = UnityEngine.Vector3.zero;
         rb.angularVelocity = UnityEngine.Vector3.zero;
-        if (type == "jet" && (bool)(UnityEngine.Object)UnityEngine.GameObject.Find("BaseTeamAir-" + teamName))
+        if (type == "jet" && UnityEngine.GameObject.Find("BaseTeamAir-" + teamName))
         {
-            tf.position = ((UnityEngine.Component)UnityEngine.GameObject.Find("BaseTeamAir-" + teamName).transform.FindChild("launchPos")).transform.position + UnityEngine.Vector3.up * UnityEngine.Random.Range(0f, 50f);
-            tf.rotation = ((UnityEngine.Component)UnityEngine.GameObject.Find("BaseTeamAir-" + teamName).transform.FindChild("launchPos")).transform.rotation;
+            tf.position = UnityEngine.GameObject.Find("BaseTeamAir-" + teamName).transform.FindChild("launchPos").transform.position + UnityEngine.Vector3.up * UnityEngine.Random.Range(0f, 50f);
+            tf.rotation = UnityEngine.GameObject.Find("BaseTeamAir-" + teamName).transform.FindChild("launchPos").transform.rotation;
         }
         else
         {
             UnityEngine.GameObject checkGo = null;
-            if ((bool)(UnityEngine.Object)UnityEngine.GameObject.Find("respawn1"))
+            if (UnityEngine.GameObject.Find("respawn1"))
             {
                 // Looks for respawnN objects in order until one is missing. It picks the first
                 // checkpoint, other than the previous one, between 100 and 2000 away, and places
@@ -1209,7 +1209,7 @@ public class Car : UnityEngine.MonoBehaviour
                 for (int i = 1; i < 999; i++)
                 {
                     checkGo = UnityEngine.GameObject.Find("respawn" + i);
-                    if (!(bool)(UnityEngine.Object)checkGo)
+                    if (!checkGo)
                     {
                         break;
                     }
@@ -1240,13 +1240,13 @@ public class Car : UnityEngine.MonoBehaviour
 
     public virtual void moveCamToCar()
     {
-        ((UnityEngine.Component)UnityEngine.Camera.main).transform.position = tf.position - tf.forward * 10 + new UnityEngine.Vector3(0, 5, 0);
-        ((UnityEngine.Component)UnityEngine.Camera.main).transform.LookAt(tf.position + UnityEngine.Vector3.up * 2);
+        UnityEngine.Camera.main.transform.position = tf.position - tf.forward * 10 + new UnityEngine.Vector3(0, 5, 0);
+        UnityEngine.Camera.main.transform.LookAt(tf.position + UnityEngine.Vector3.up * 2);
     }
 
     public virtual void resetToTrack()
     {
-        if ((bool)(UnityEngine.Object)rb)
+        if (rb)
         {
             rb.velocity = UnityEngine.Vector3.zero;
             rb.angularVelocity = UnityEngine.Vector3.zero;
@@ -1260,7 +1260,7 @@ public class Car : UnityEngine.MonoBehaviour
             {
                 pCurPathNum = 0;
             }
-            if (type == "car" && (UnityEngine.Object)g.water != null)
+            if (type == "car" && g.water != null)
             {
                 UnityEngine.MonoBehaviour.print("resetToTrack():Car");
                 int numWaterHits = 0;
@@ -1277,7 +1277,7 @@ public class Car : UnityEngine.MonoBehaviour
                     UnityEngine.RaycastHit tempHit = new UnityEngine.RaycastHit();
                     if (UnityEngine.Physics.Raycast((Game.paths.points[pCurPathNum] as Point).position + new UnityEngine.Vector3(0, 10, 0), -UnityEngine.Vector3.up, out tempHit, UnityEngine.Mathf.Infinity))
                     {
-                        if (((UnityEngine.Object)tempHit.transform).name == "Collider_Road")
+                        if (tempHit.transform.name == "Collider_Road")
                         {
                             if (tempHit.point.y > g.water.transform.position.y + 1)
                             {
@@ -1306,7 +1306,7 @@ public class Car : UnityEngine.MonoBehaviour
         }
         if (isPlayer)
         {
-            ((UnityEngine.Component)UnityEngine.Camera.main).transform.position = tf.position - tf.forward * 10 + new UnityEngine.Vector3(0, 5, 0);
+            UnityEngine.Camera.main.transform.position = tf.position - tf.forward * 10 + new UnityEngine.Vector3(0, 5, 0);
         }
         if (type == "jet")
         {
@@ -1319,7 +1319,7 @@ public class Car : UnityEngine.MonoBehaviour
 
     public virtual void collideFX(UnityEngine.Vector3 pos, UnityEngine.Vector3 norm, float mag)
     {
-        if ((UnityEngine.Object)fx_collide1 == null)
+        if (fx_collide1 == null)
         {
             return;
         }
@@ -1340,35 +1340,35 @@ public class Car : UnityEngine.MonoBehaviour
         // player and race bots take it.
         float dmg = col.relativeVelocity.magnitude * 0.1f;
         addHealth(-dmg);
-        if ((((System.Array)col.contacts)).Length > 0){
+        if (col.contacts.Length > 0){
             collideFX(col.contacts[0].point, col.contacts[0].normal, dmg);
         }
     }
 
     public virtual void CalculateAerodynamicEffect()
     {
-        UnityEngine.Vector3 vector = ((UnityEngine.Component)this).transform.InverseTransformDirection(((UnityEngine.Component)this).rigidbody.velocity);
+        UnityEngine.Vector3 vector = transform.InverseTransformDirection(rigidbody.velocity);
         float forwardVel = UnityEngine.Mathf.Max(0, vector.z);
         // Skips normalizing a zero velocity.
-        if (((UnityEngine.Component)this).rigidbody.velocity.magnitude <= 0)
+        if (rigidbody.velocity.magnitude <= 0)
         {
             return;
         }
-        aeroFactor = UnityEngine.Vector3.Dot(((UnityEngine.Component)this).transform.forward, ((UnityEngine.Component)this).rigidbody.velocity.normalized);
+        aeroFactor = UnityEngine.Vector3.Dot(transform.forward, rigidbody.velocity.normalized);
         aeroFactor *= aeroFactor;
-        UnityEngine.Vector3 velocity = UnityEngine.Vector3.Lerp(((UnityEngine.Component)this).rigidbody.velocity, ((UnityEngine.Component)this).transform.forward * forwardVel, aeroFactor * forwardVel * aerodynamicEffect * UnityEngine.Time.deltaTime);
+        UnityEngine.Vector3 velocity = UnityEngine.Vector3.Lerp(rigidbody.velocity, transform.forward * forwardVel, aeroFactor * forwardVel * aerodynamicEffect * UnityEngine.Time.deltaTime);
         rb.velocity = velocity;
     }
 
     public virtual void CalculateJetForces()
     {
         CalculateAerodynamicEffect();
-        UnityEngine.Vector3 vector = ((UnityEngine.Component)this).transform.InverseTransformDirection(((UnityEngine.Component)this).rigidbody.velocity);
+        UnityEngine.Vector3 vector = transform.InverseTransformDirection(rigidbody.velocity);
         float forwardVel = UnityEngine.Mathf.Max(0, vector.z);
         UnityEngine.Vector3 moveForces = UnityEngine.Vector3.zero;
-        moveForces += (jetThrottle * ((UnityEngine.Component)this).transform.forward);
+        moveForces += (jetThrottle * transform.forward);
         // The lift direction is perpendicular to both velocity and the wing axis.
-        UnityEngine.Vector3 upVel = UnityEngine.Vector3.Cross(((UnityEngine.Component)this).rigidbody.velocity, ((UnityEngine.Component)this).transform.right).normalized;
+        UnityEngine.Vector3 upVel = UnityEngine.Vector3.Cross(rigidbody.velocity, transform.right).normalized;
         // InverseLerp(1, 0, v) gives 1 at forward speed 0 and 0 at forward speed 1 or more, so
         // this lift term acts only below zeroLiftSpeed.
         float dragFactor = UnityEngine.Mathf.InverseLerp(zeroLiftSpeed, 0, forwardVel);
@@ -1385,7 +1385,7 @@ public class Car : UnityEngine.MonoBehaviour
             UpdateWheelGraphics(UnityEngine.Vector3.zero);
             return;
         }
-        if ((UnityEngine.Object)g == null || (UnityEngine.Object)g.player == null)
+        if (g == null || g.player == null)
         {
             return;
         }
@@ -1759,7 +1759,7 @@ public class Car : UnityEngine.MonoBehaviour
             {
                 throttle = 1f;
             }
-            if ((UnityEngine.Object)TurboDust != null)
+            if (TurboDust != null)
             {
                 if (turboActive)
                 {
@@ -1889,24 +1889,24 @@ public class Car : UnityEngine.MonoBehaviour
         addHealth(-100);
         if (!isActive && isPlayer && !string.IsNullOrEmpty(Game.multiplayerMode) && carTypeNum > 0)
         {
-            if ((bool)(UnityEngine.Object)((UnityEngine.Component)this).GetComponent("NetCar"))
+            if (GetComponent("NetCar"))
             {
-                ((UnityEngine.Component)this).gameObject.SendMessage("netSelfDestruct", msg);
+                gameObject.SendMessage("netSelfDestruct", msg);
             }
         }
     }
 
     public virtual void FixedUpdate()
     {
-        if ((UnityEngine.Object)g == null)
+        if (g == null)
         {
             return;
         }
-        if ((UnityEngine.Object)g.player == null)
+        if (g.player == null)
         {
             return;
         }
-        if (!(bool)(UnityEngine.Object)UnityEngine.Camera.main)
+        if (!UnityEngine.Camera.main)
         {
             return;
         }
@@ -1914,7 +1914,7 @@ public class Car : UnityEngine.MonoBehaviour
         {
             return;
         }
-        if ((UnityEngine.Object)rb == null)
+        if (rb == null)
         {
             return;
         }
@@ -1923,7 +1923,7 @@ public class Car : UnityEngine.MonoBehaviour
             return;
         }
         // A positive z in camera space means the car is in front of the camera.
-        if (((UnityEngine.Component)UnityEngine.Camera.main).transform.InverseTransformPoint(tf.position).z > 0)
+        if (UnityEngine.Camera.main.transform.InverseTransformPoint(tf.position).z > 0)
         {
             isInFront = true;
         }
@@ -1931,7 +1931,7 @@ public class Car : UnityEngine.MonoBehaviour
         {
             isInFront = false;
         }
-        distToCam = UnityEngine.Vector3.Distance(tf.position, ((UnityEngine.Component)UnityEngine.Camera.main).transform.position);
+        distToCam = UnityEngine.Vector3.Distance(tf.position, UnityEngine.Camera.main.transform.position);
         if (carTypeNum == 0)
         {
             return;
@@ -2099,7 +2099,7 @@ public class Car : UnityEngine.MonoBehaviour
                 wheelsOnGround = 0;
                 int i = 0;
                 CarWheel[] tempArray = wheels;
-                int num3 = ((System.Array)tempArray).Length;
+                int num3 = tempArray.Length;
                 for (i = 0; i < num3; i++)
                 {
                     CarWheel wc = tempArray[i];
@@ -2163,7 +2163,7 @@ public class Car : UnityEngine.MonoBehaviour
                                 wheelsOnGround = 0;
                                 int i = 0;
                                 CarWheel[] tempArray = wheels;
-                                int num4 = ((System.Array)tempArray).Length;
+                                int num4 = tempArray.Length;
                                 for (i = 0; i < num4; i++)
                                 {
                                     CarWheel wc = tempArray[i];
@@ -2283,7 +2283,7 @@ public class Car : UnityEngine.MonoBehaviour
                     TailLightL.enabled = true;
                     TailLightR.enabled = true;
                 }
-                if ((bool)(UnityEngine.Object)rb)
+                if (rb)
                 {
                     rb.velocity = rb.velocity * 0.98f;
                 }
@@ -2324,7 +2324,7 @@ public class Car : UnityEngine.MonoBehaviour
         // into skidmarkTime.
         wheelCount = -1;
         CarWheel[] tempArray = wheels;
-        int num = ((System.Array)tempArray).Length;
+        int num = tempArray.Length;
         for (int i = 0; i < num; i++)
         {
             CarWheel wheel = tempArray[i];
@@ -2345,11 +2345,11 @@ public class Car : UnityEngine.MonoBehaviour
             {
                 if (type != "tank")
                 {
-                    wheel.wheelGraphic.localPosition = tempArray[i].wheelGraphic.localPosition = new UnityEngine.Vector3(0, ((UnityEngine.Component)wc).transform.InverseTransformPoint(hit.point).y + wc.radius, 0);
+                    wheel.wheelGraphic.localPosition = tempArray[i].wheelGraphic.localPosition = new UnityEngine.Vector3(0, wc.transform.InverseTransformPoint(hit.point).y + wc.radius, 0);
                 }
                 wheel.wheelVelo = tempArray[i].wheelVelo = rb.GetPointVelocity(hit.point);
                 wheel.groundSpeed = tempArray[i].groundSpeed = wheel.wheelGraphic.InverseTransformDirection(wheel.wheelVelo);
-                if ((bool)(UnityEngine.Object)skidmarks && distToCam < 300)
+                if (skidmarks && distToCam < 300)
                 {
                     // Skidmarks are batched about every 0.02 s per wheel. skidDt keeps the time
                     // gathered to place the mark ahead by that much travel.
@@ -2428,7 +2428,7 @@ public class Car : UnityEngine.MonoBehaviour
             {
                 if (type != "tank")
                 {
-                    lastPos = ((UnityEngine.Component)wc).transform.position + -tf.up * wc.suspensionDistance * 0.5f;
+                    lastPos = wc.transform.position + -tf.up * wc.suspensionDistance * 0.5f;
                     wheel.wheelGraphic.position = tempArray[i].wheelGraphic.position = UnityEngine.Vector3.Lerp(wheel.wheelGraphic.position, lastPos, UnityEngine.Time.deltaTime * wheelGraphicPosLerpCoef);
                 }
                 if (wheel.steerWheel)
@@ -2439,7 +2439,7 @@ public class Car : UnityEngine.MonoBehaviour
                 {
                     wheel.wheelVelo = tempArray[i].wheelVelo = wheel.wheelVelo * (0.9f * (1 - throttle));
                 }
-                if ((bool)(UnityEngine.Object)skidmarks)
+                if (skidmarks)
                 {
                     tempArray[i].lastSkidmark = wheel.lastSkidmark = -1;
                 }
@@ -2481,15 +2481,15 @@ public class Car : UnityEngine.MonoBehaviour
         {
             WakeSeg segInst = (WakeSeg)UnityEngine.Object.Instantiate(wakeSeg, tf.position, tf.rotation);
             segInst.setParent(this);
-            UnityEngine.Vector3 position = ((UnityEngine.Component)segInst).transform.position;
+            UnityEngine.Vector3 position = segInst.transform.position;
             position.y = this.g.water.transform.position.y + 0.2f;
-            ((UnityEngine.Component)segInst).transform.position = position;
-            UnityEngine.Quaternion localRotation = ((UnityEngine.Component)segInst).transform.localRotation;
+            segInst.transform.position = position;
+            UnityEngine.Quaternion localRotation = segInst.transform.localRotation;
             localRotation.x = 0;
-            ((UnityEngine.Component)segInst).transform.localRotation = localRotation;
-            localRotation = ((UnityEngine.Component)segInst).transform.localRotation;
+            segInst.transform.localRotation = localRotation;
+            localRotation = segInst.transform.localRotation;
             localRotation.z = 0;
-            ((UnityEngine.Component)segInst).transform.localRotation = localRotation;
+            segInst.transform.localRotation = localRotation;
             prevWakeSegPos = tf.position;
         }
         UnityEngine.Vector3 normVelo = tf.InverseTransformDirection(rb.velocity) * 0.9f;
@@ -2524,7 +2524,7 @@ public class Car : UnityEngine.MonoBehaviour
         {
             wakeSprayR.transform.localPosition = new UnityEngine.Vector3(wakeSprayR.transform.localPosition.x + 3, wakeSprayR.transform.localPosition.y, wakeSprayR.transform.localPosition.z);
         }
-        if ((bool)(UnityEngine.Object)wakeSprayRB)
+        if (wakeSprayRB)
         {
             wakeSprayRB.particleEmitter.localVelocity = wakeSprayR.particleEmitter.localVelocity;
             UnityEngine.Vector3 worldVelocity3 = wakeSprayRB.particleEmitter.worldVelocity;
@@ -2563,7 +2563,7 @@ public class Car : UnityEngine.MonoBehaviour
         {
             wakeSprayL.transform.localPosition = new UnityEngine.Vector3(wakeSprayL.transform.localPosition.x - 3, wakeSprayL.transform.localPosition.y, wakeSprayL.transform.localPosition.z);
         }
-        if ((bool)(UnityEngine.Object)wakeSprayLB)
+        if (wakeSprayLB)
         {
             wakeSprayLB.particleEmitter.localVelocity = wakeSprayL.particleEmitter.localVelocity;
             wakeSprayLB.particleEmitter.worldVelocity = new UnityEngine.Vector3(wakeSprayLB.particleEmitter.worldVelocity.x, wakeSprayL.particleEmitter.worldVelocity.y, wakeSprayLB.particleEmitter.worldVelocity.z);
@@ -2797,7 +2797,7 @@ public class Car : UnityEngine.MonoBehaviour
                 sndBoost.Stop();
                 sndBoost.PlayOneShot(snd_ThrustPowerdown);
             }
-            if ((UnityEngine.Object)TurboDust != null)
+            if (TurboDust != null)
             {
                 showChildren(TurboDust, false);
             }
@@ -2823,7 +2823,7 @@ public class Car : UnityEngine.MonoBehaviour
 
     public virtual void OnTriggerExit(UnityEngine.Collider col)
     {
-        if (isPlayer && ((UnityEngine.Object)col).name == "AllowCutting")
+        if (isPlayer && col.name == "AllowCutting")
         {
             insideAllowCutting = false;
         }
@@ -2834,32 +2834,32 @@ public class Car : UnityEngine.MonoBehaviour
         if (isPlayer)
         {
             if(countdownFreeroamActive){ return; }
-            if (((UnityEngine.Object)col).name == "ResetCube")
+            if (col.name == "ResetCube")
             {
                 wrongWay();
             }
             else
             {
-                if (((UnityEngine.Object)col).name == "AllowCutting")
+                if (col.name == "AllowCutting")
                 {
                     insideAllowCutting = true;
                 }
             }
         }
-        if (((UnityEngine.Object)col).name == "Collider_Road_Bot")
+        if (col.name == "Collider_Road_Bot")
         {
             UnityEngine.MonoBehaviour.print("HIT Collider_Road_Bot !!!");
             addHealth(-100);
         }
         else
         {
-            if (((UnityEngine.Object)col).name == "Decal_Speed")
+            if (col.name == "Decal_Speed")
             {
                 superTurboActive = true;
                 turboJuice = 100;
             }
         }
-        if (((UnityEngine.Object)col).name == "FinishBox")
+        if (col.name == "FinishBox")
         {
             if (g.totalLaps > 1)
             {
@@ -2891,7 +2891,7 @@ public class Car : UnityEngine.MonoBehaviour
                         if (isRaceBot && !enemyIsFinished)
                         {
                             UnityEngine.MonoBehaviour.print("nameID=" + nameID);
-                            ((UnityEngine.Component)this).gameObject.SendMessage("rankWonBot", nameID);
+                            gameObject.SendMessage("rankWonBot", nameID);
                         }
                         enemyIsFinished = true;
                     }
@@ -2900,13 +2900,13 @@ public class Car : UnityEngine.MonoBehaviour
         }
         else
         {
-            if (((UnityEngine.Object)col).name == "CubeLoop_enter")
+            if (col.name == "CubeLoop_enter")
             {
                 insideLoop = true;
             }
             else
             {
-                if (((UnityEngine.Object)col).name == "CubeLoop_exit")
+                if (col.name == "CubeLoop_exit")
                 {
                     insideLoop = false;
                 }
@@ -2918,15 +2918,15 @@ public class Car : UnityEngine.MonoBehaviour
         {
             if (isPlayer && isActive && canGrabFlag)
             {
-                if (((UnityEngine.Object)col).name == "flag-" + enemyTeamName)
+                if (col.name == "flag-" + enemyTeamName)
                 {
-                    grabFlag((Flag)(UnityEngine.Object)((UnityEngine.Component)col).gameObject.GetComponent(typeof(Flag)) as Flag);
+                    grabFlag(col.gameObject.GetComponent(typeof(Flag)) as Flag);
                 }
                 else
                 {
-                    if (((UnityEngine.Object)col).name == "baseTrig-" + teamName)
+                    if (col.name == "baseTrig-" + teamName)
                     {
-                        StartCoroutine_Auto(captureFlag(((UnityEngine.Component)((UnityEngine.Component)col).gameObject.transform.parent).gameObject));
+                        StartCoroutine_Auto(captureFlag(col.gameObject.transform.parent.gameObject));
                     }
                 }
             }
@@ -2942,12 +2942,12 @@ public class Car : UnityEngine.MonoBehaviour
         }
         else
         {
-            if (!(bool)(UnityEngine.Object)flagAttached)
+            if (!flagAttached)
             {
                 UnityEngine.MonoBehaviour.print("i have no flag attached, therefore i am grabbing " + enemyTeamName);
                 flag.attachTo(g.player);
                 flagAttached = flag;
-                ((UnityEngine.Component)this).gameObject.SendMessage("flagGrab");
+                gameObject.SendMessage("flagGrab");
             }
         }
     }
@@ -2961,12 +2961,12 @@ public class Car : UnityEngine.MonoBehaviour
         {
             yield return new UnityEngine.WaitForSeconds(0.2f);
         }
-        if ((bool)(UnityEngine.Object)flagAttached)
+        if (flagAttached)
         {
             UnityEngine.MonoBehaviour.print(teamName + " i do have a flag attached, therefore i am claiming " + enemyTeamName);
             flagAttached.attachTo(@base);
             flagAttached = null;
-            ((UnityEngine.Component)this).gameObject.SendMessage("flagWon");
+            gameObject.SendMessage("flagWon");
         }
     }
 
@@ -2975,7 +2975,7 @@ public class Car : UnityEngine.MonoBehaviour
         pCurLap++;
         pcPathsMetCurLap = 0;
         pCurPathNum = 0;
-        UnityEngine.MonoBehaviour.print(((UnityEngine.Component)this).gameObject + ": newLap: " + pCurLap);
+        UnityEngine.MonoBehaviour.print(gameObject + ": newLap: " + pCurLap);
         if (isPlayer)
         {
             if (pCurLap > g.totalLaps)
@@ -2989,7 +2989,7 @@ public class Car : UnityEngine.MonoBehaviour
             {
                 if (isRaceBot && !enemyIsFinished)
                 {
-                    ((UnityEngine.Component)this).gameObject.SendMessage("rankWonBot", nameID);
+                    gameObject.SendMessage("rankWonBot", nameID);
                 }
                 enemyIsFinished = true;
             }
@@ -3214,7 +3214,7 @@ public class Car : UnityEngine.MonoBehaviour
         }
         else
         {
-            ((UnityEngine.Component)this).SendMessage("GunQueueTarget", target);
+            SendMessage("GunQueueTarget", target);
         }
     }
 
@@ -3223,7 +3223,7 @@ public class Car : UnityEngine.MonoBehaviour
         timeOfLastShowFire = UnityEngine.Time.time;
         System.Collections.ArrayList tempList = new System.Collections.ArrayList();
         tempList.Add(target);
-        ((UnityEngine.Component)this).SendMessage("GunShowFire", tempList);
+        SendMessage("GunShowFire", tempList);
     }
 
     public virtual void Main()
@@ -3231,6 +3231,6 @@ public class Car : UnityEngine.MonoBehaviour
         // Sizes the wheel array before Awake and Start run. SetupWheelColliders fills it front
         // wheels first, then rear wheels. The tank branch in Start writes indices 0 to 3, so
         // frontWheels plus rearWheels must hold at least four entries.
-        wheels = new CarWheel[((System.Array)frontWheels).Length + ((System.Array)rearWheels).Length];
+        wheels = new CarWheel[frontWheels.Length + rearWheels.Length];
     }
 }
