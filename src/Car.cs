@@ -92,7 +92,7 @@ public class Car : UnityEngine.MonoBehaviour
     public UnityEngine.Rigidbody BlastTire;
     public UnityEngine.GameObject[] blastObjs;
     public float blastObjRndForce = 1000;
-    object[] Wheels = new object[0];
+    object[] wheelObjs = new object[0];
     public UnityEngine.GameObject fx_splash;
     public UnityEngine.GameObject fx_spark;
     public UnityEngine.GameObject fx_collide1;
@@ -316,20 +316,19 @@ public class Car : UnityEngine.MonoBehaviour
         }
         if (isPlayer && g)
         {
-            string dbg = g.groundType;
-            if (dbg == "street")
+            if (g.groundType == "street")
             {
                 skidmarks = skidmarks_Street;
             }
             else
             {
-                if (dbg == "dirt")
+                if (g.groundType == "dirt")
                 {
                     skidmarks = skidmarks_Dirt;
                 }
                 else
                 {
-                    if (dbg == "snow")
+                    if (g.groundType == "snow")
                     {
                         skidmarks = skidmarks_Snow;
                     }
@@ -402,7 +401,7 @@ public class Car : UnityEngine.MonoBehaviour
             }
         }
         // These four graphics are where tires are thrown when the car explodes.
-        Wheels = new UnityEngine.GameObject[] { WheelFL, WheelFR, WheelBL, WheelBR };
+        wheelObjs = new UnityEngine.GameObject[] { WheelFL, WheelFR, WheelBL, WheelBR };
         if (TurboDust != null)
         {
             showChildren(TurboDust, false);
@@ -420,9 +419,8 @@ public class Car : UnityEngine.MonoBehaviour
                 {
                     tf.FindChild("HeadlightR").light.enabled = false;
                 }
-                int num = 0;
                 UnityEngine.Vector3 localPosition = tf.FindChild("HeadlightL").light.transform.localPosition;
-                localPosition.x = num;
+                localPosition.x = 0;
                 tf.FindChild("HeadlightL").light.transform.localPosition = localPosition;
             }
         }
@@ -437,8 +435,7 @@ public class Car : UnityEngine.MonoBehaviour
                 }
             }
         }
-        string dbg = type;
-        if (dbg == "car")
+        if (type == "car")
         {
             if (carTypeNum == 4)
             {
@@ -449,7 +446,7 @@ public class Car : UnityEngine.MonoBehaviour
         }
         else
         {
-            if (dbg == "tank")
+            if (type == "tank")
             {
                 maxAngVel = 1.2f;
                 // Tanks reuse wheel 0's graphic as every wheel's tire graphic.
@@ -473,27 +470,25 @@ public class Car : UnityEngine.MonoBehaviour
             }
             else
             {
-                if (dbg == "jet")
+                if (type == "jet")
                 {
                     SetupWheelColliders();
                     SetUpSkidmarks();
                 }
                 else
                 {
-                    if (dbg == "boat")
+                    if (type == "boat")
                     {
                         wheels = new CarWheel[0];
                         skidmarks = null;
                         UnityEngine.GameObject[] objs = UnityEngine.GameObject.FindGameObjectsWithTag("water");
-                        int i = 0;
-                        UnityEngine.GameObject[] tempArray = objs;
-                        for (int count = tempArray.Length; i < count; i++)
+                        foreach (UnityEngine.GameObject obj in objs)
                         {
-                            if (tempArray[i].collider)
+                            if (obj.collider)
                             {
                                 // Boat proxies ignore water colliders so buoyancy forces can act
                                 // instead.
-                                UnityEngine.Physics.IgnoreCollision(transform.FindChild("proxy").collider, tempArray[i].collider);
+                                UnityEngine.Physics.IgnoreCollision(transform.FindChild("proxy").collider, obj.collider);
                             }
                         }
                     }
@@ -599,9 +594,9 @@ public class Car : UnityEngine.MonoBehaviour
         {
             obj.renderer.enabled = @bool;
         }
-        for (int dbg = 0; dbg < obj.transform.GetChildCount(); dbg++)
+        for (int i = 0; i < obj.transform.GetChildCount(); i++)
         {
-            UnityEngine.Transform kid = obj.transform.GetChild(dbg);
+            UnityEngine.Transform kid = obj.transform.GetChild(i);
             if (kid.renderer)
             {
                 kid.renderer.enabled = @bool;
@@ -651,9 +646,9 @@ public class Car : UnityEngine.MonoBehaviour
         {
             obj.renderer.enabled = @bool;
         }
-        for (int dbg = 0; dbg < obj.transform.GetChildCount(); dbg++)
+        for (int i = 0; i < obj.transform.GetChildCount(); i++)
         {
-            UnityEngine.Transform kid = obj.transform.GetChild(dbg);
+            UnityEngine.Transform kid = obj.transform.GetChild(i);
             if (kid.renderer)
             {
                 kid.renderer.enabled = @bool;
@@ -680,21 +675,14 @@ public class Car : UnityEngine.MonoBehaviour
     public virtual void SetupWheelColliders()
     {
         int wheelCount = 0;
-        UnityEngine.Transform[] tempArray = frontWheels;
-        int num = tempArray.Length;
-        int i;
-        for (i = 0; i < num; i++)
+        foreach (UnityEngine.Transform t in frontWheels)
         {
-            UnityEngine.Transform t = tempArray[i];
             wheels[wheelCount] = SetupWheel(t, true);
             wheelCount++;
         }
-        UnityEngine.Transform[] tempArray2 = rearWheels;
-        int rearCount = tempArray2.Length;
-        for (i = 0; i < rearCount; i++)
+        foreach (UnityEngine.Transform t in rearWheels)
         {
-            UnityEngine.Transform t2 = tempArray2[i];
-            wheels[wheelCount] = SetupWheel(t2, false);
+            wheels[wheelCount] = SetupWheel(t, false);
             wheelCount++;
         }
     }
@@ -710,36 +698,28 @@ public class Car : UnityEngine.MonoBehaviour
         {
             enemyTeamName = "blue";
         }
-        UnityEngine.MeshRenderer[] tempArray = colorRenderers;
-        int rendererCount = tempArray.Length;
-        int i;
-        for (i = 0; i < rendererCount; i++)
+        foreach (UnityEngine.MeshRenderer renderer in colorRenderers)
         {
-            UnityEngine.MeshRenderer renderer = tempArray[i];
             System.Boolean found = false;
-            UnityEngine.Material[] tempArray2 = renderer.materials;
-            int materialCount = tempArray2.Length;
-            int j;
-            for (j = 0; j < materialCount; j++)
+            foreach (UnityEngine.Material mat in renderer.materials)
             {
-                UnityEngine.Material mat = tempArray2[j];
                 if (mat.name.Substring(0, 7) == "ColorMe")
                 {
                     found = true;
                     if (teamName == "blue")
                     {
-                        tempArray2[j].color = UnityEngine.Color.blue;
+                        mat.color = UnityEngine.Color.blue;
                         if (type == "boat")
                         {
-                            tempArray2[j].color = new UnityEngine.Color(0.4f, 0.4f, 0.7f);
+                            mat.color = new UnityEngine.Color(0.4f, 0.4f, 0.7f);
                         }
                     }
                     else
                     {
-                        tempArray2[j].color = UnityEngine.Color.red;
+                        mat.color = UnityEngine.Color.red;
                         if (type == "boat")
                         {
-                            tempArray2[j].color = new UnityEngine.Color(0.7f, 0.4f, 0.4f);
+                            mat.color = new UnityEngine.Color(0.7f, 0.4f, 0.4f);
                         }
                     }
                 }
@@ -909,11 +889,9 @@ public class Car : UnityEngine.MonoBehaviour
                 skidmarks = (Skidmarks)UnityEngine.Object.Instantiate(skidmarks, new UnityEngine.Vector3(0, 0, 0), UnityEngine.Quaternion.identity);
                 skidSmoke = skidmarks.GetComponentInChildren(typeof(UnityEngine.ParticleEmitter)) as UnityEngine.ParticleEmitter;
                 skidmarkTime = new float[4];
-                int i = 0;
-                float[] tempArray = skidmarkTime;
-                for (int count = tempArray.Length; i < count; i++)
+                for (int i = 0; i < skidmarkTime.Length; i++)
                 {
-                    tempArray[i] = 0;
+                    skidmarkTime[i] = 0;
                 }
             }
         }
@@ -953,9 +931,8 @@ public class Car : UnityEngine.MonoBehaviour
                     cShowHealth = 40;
                 }
                 showChildren(healthBar, true);
-                float num = health * 0.01f;
                 UnityEngine.Vector3 localScale = healthBarGreenTF.localScale;
-                localScale.y = num;
+                localScale.y = health * 0.01f;
                 healthBarGreenTF.localScale = localScale;
             }
             // Reaching zero or below explodes the car once. addHealth returns early afterwards
@@ -1009,12 +986,8 @@ public class Car : UnityEngine.MonoBehaviour
         isActive = false;
         if (wheels != null)
         {
-            int i = 0;
-            CarWheel[] tempArray = wheels;
-            int num = tempArray.Length;
-            for (i = 0; i < num; i++)
+            foreach (CarWheel wc in wheels)
             {
-                CarWheel wc = tempArray[i];
                 if (wc != null)
                 {
                     wc.collider.suspensionDistance = 0;
@@ -1050,11 +1023,8 @@ public class Car : UnityEngine.MonoBehaviour
         }
         if (blastObjs != null && blastObjs.Length > 0 && carTypeNum > 0)
         {
-            UnityEngine.GameObject[] tempArray2 = blastObjs;
-            int blastCount = tempArray2.Length;
-            for (int i = 0; i < blastCount; i++)
+            foreach (UnityEngine.GameObject go in blastObjs)
             {
-                UnityEngine.GameObject go = tempArray2[i];
                 UnityEngine.GameObject newObj = (UnityEngine.GameObject)UnityEngine.Object.Instantiate(go, tf.position + new UnityEngine.Vector3(0, 1, 0) + UnityEngine.Random.onUnitSphere * 2, UnityEngine.Quaternion.identity);
                 if (blastObjRndForce != 0)
                 {
@@ -1068,13 +1038,10 @@ public class Car : UnityEngine.MonoBehaviour
         }
         // Tires are thrown only above water. isUnderWater is nonzero while the car is below the
         // water line.
-        if (BlastTire != null && Wheels != null && Wheels.Length > 0 && carTypeNum > 0 && isUnderWater == 0)
+        if (BlastTire != null && wheelObjs != null && wheelObjs.Length > 0 && carTypeNum > 0 && isUnderWater == 0)
         {
-            UnityEngine.GameObject[] tempArray3 = Wheels as UnityEngine.GameObject[];
-            int tireCount = tempArray3.Length;
-            for (int i = 0; i < tireCount; i++)
+            foreach (UnityEngine.GameObject wheel in wheelObjs)
             {
-                UnityEngine.GameObject wheel = tempArray3[i];
                 UnityEngine.Rigidbody newTire = (UnityEngine.Rigidbody)UnityEngine.Object.Instantiate(this.BlastTire, wheel.transform.position + new UnityEngine.Vector3(0, 1, 0), UnityEngine.Quaternion.identity);
                 newTire.AddForce((newTire.transform.position - transform.position) * 900);
                 newTire.AddForce(UnityEngine.Random.onUnitSphere * 1000);
@@ -1106,11 +1073,8 @@ public class Car : UnityEngine.MonoBehaviour
             }
             if (wheels != null && wheels.Length > 0)
             {
-                CarWheel[] tempArray = wheels;
-                int wheelTotal = tempArray.Length;
-                for (int i = 0; i < wheelTotal; i++)
+                foreach (CarWheel wheel in wheels)
                 {
-                    CarWheel wheel = tempArray[i];
                     wheel.tireGraphic.gameObject.active = @bool;
                 }
             }
@@ -1119,11 +1083,8 @@ public class Car : UnityEngine.MonoBehaviour
             {
                 showChildren(gunVis, @bool);
             }
-            UnityEngine.GameObject[] tempArray2 = hideOnDeathObjs;
-            int hideCount = tempArray2.Length;
-            for (int i = 0; i < hideCount; i++)
+            foreach (UnityEngine.GameObject hideOnDeathObj in hideOnDeathObjs)
             {
-                UnityEngine.GameObject hideOnDeathObj = tempArray2[i];
                 showChildren(hideOnDeathObj, @bool);
             }
         }
@@ -1133,12 +1094,8 @@ public class Car : UnityEngine.MonoBehaviour
     {
         setVisible(true);
         isActive = true;
-        int i = 0;
-        CarWheel[] tempArray = wheels;
-        int wheelTotal = tempArray.Length;
-        for (i = 0; i < wheelTotal; i++)
+        foreach (CarWheel wc in wheels)
         {
-            CarWheel wc = tempArray[i];
             wc.collider.suspensionDistance = suspensionRange;
         }
         rb.useGravity = true;
@@ -1423,9 +1380,8 @@ public class Car : UnityEngine.MonoBehaviour
             else
             {
                 // While hidden, the car is parked far above the map and skips the rest of Update.
-                int num = 999999;
                 UnityEngine.Vector3 position = tf.position;
-                position.y = num;
+                position.y = 999999;
                 tf.position = position;
                 return;
             }
@@ -1574,14 +1530,14 @@ public class Car : UnityEngine.MonoBehaviour
                     steer = turn * enemySteerCoef;
                     // AI cars slow down in sharp turns. The result is later clamped to 0.8 to 1.2.
                     throttleCoef = enemySpeedCoef - UnityEngine.Mathf.Abs(turn * enemySlowTurnsCoef);
-                    int dbg = 0;
+                    int pathsAheadOfPlayer = 0;
                     if (pCurLap == g.player.pCurLap)
                     {
                         // An AI on the same lap that is more than 15 points behind the player is
                         // moved to 10 points behind the player. This is skipped while the player
                         // is frozen.
-                        dbg = pCurPathNum + 1 - g.player.pCurPathNum;
-                        if (g.player.cFreezeMode == 0 && dbg < -15)
+                        pathsAheadOfPlayer = pCurPathNum + 1 - g.player.pCurPathNum;
+                        if (g.player.cFreezeMode == 0 && pathsAheadOfPlayer < -15)
                         {
                             pCurPathNum = g.player.pCurPathNum - 10;
                             if (pCurPathNum > 0)
@@ -1868,9 +1824,8 @@ public class Car : UnityEngine.MonoBehaviour
     {
         if (cShowHealth != 0)
         {
-            float num = health * 0.01f;
             UnityEngine.Vector3 localScale = healthBarGreenTF.localScale;
-            localScale.y = num;
+            localScale.y = health * 0.01f;
             healthBarGreenTF.localScale = localScale;
             UnityEngine.Vector3 barScale = healthBar.transform.localScale;
             barScale.z = 1 / armorCoef * 1.5f;
@@ -2026,7 +1981,7 @@ public class Car : UnityEngine.MonoBehaviour
                 angularVelocity.y = steer * handlingCoef;
                 rb.angularVelocity = angularVelocity;
                 lerp = 0.8f;
-                float num2 = waterY - tf.position.y;
+                float depth = waterY - tf.position.y;
                 if (isOnWater != 0)
                 {
                     if (type == "boat")
@@ -2037,14 +1992,14 @@ public class Car : UnityEngine.MonoBehaviour
                     {
                         rb.velocity = rb.velocity * 0.98f;
                     }
-                    if (num2 > 0)
+                    if (depth > 0)
                     {
                         // Buoyancy grows with depth. At depth 1, the upward force is 70 × mass.
-                        rb.AddForce(new UnityEngine.Vector3(0, num2 * rb.mass * 70, 0));
+                        rb.AddForce(new UnityEngine.Vector3(0, depth * rb.mass * 70, 0));
                         rb.velocity = new UnityEngine.Vector3(rb.velocity.x, rb.velocity.y * 0.93f, rb.velocity.z);
                         // These torques level pitch and roll in proportion to depth + 1.
-                        rb.AddRelativeTorque(new UnityEngine.Vector3(tf.forward.y * rb.mass * 100 * (num2 + 1), 0, 0));
-                        rb.AddRelativeTorque(new UnityEngine.Vector3(0, 0, (-tf.right.y) * rb.mass * 100 * (num2 + 1)));
+                        rb.AddRelativeTorque(new UnityEngine.Vector3(tf.forward.y * rb.mass * 100 * (depth + 1), 0, 0));
+                        rb.AddRelativeTorque(new UnityEngine.Vector3(0, 0, (-tf.right.y) * rb.mass * 100 * (depth + 1)));
                         if (relativeVelocity.z > 0)
                         {
                             if (rb.angularVelocity.x > -0.2f)
@@ -2072,8 +2027,7 @@ public class Car : UnityEngine.MonoBehaviour
                     }
                 }
             }
-            string dbg7 = type;
-            if (dbg7 == "car")
+            if (type == "car")
             {
                 // Coasting brake: speed 5 is scaled by 0.9 each step. Below 2 the car stops and
                 // its spin halves.
@@ -2097,12 +2051,8 @@ public class Car : UnityEngine.MonoBehaviour
                 canSteer = true;
                 isFloating = false;
                 wheelsOnGround = 0;
-                int i = 0;
-                CarWheel[] tempArray = wheels;
-                int num3 = tempArray.Length;
-                for (i = 0; i < num3; i++)
+                foreach (CarWheel wc in wheels)
                 {
-                    CarWheel wc = tempArray[i];
                     if (wc.collider.isGrounded)
                     {
                         canDrive = true;
@@ -2118,7 +2068,7 @@ public class Car : UnityEngine.MonoBehaviour
             }
             else
             {
-                if (dbg7 == "boat")
+                if (type == "boat")
                 {
                     if (isOnWater > 0)
                     {
@@ -2137,7 +2087,7 @@ public class Car : UnityEngine.MonoBehaviour
                 }
                 else
                 {
-                    if (dbg7 == "jet")
+                    if (type == "jet")
                     {
                         if (Game.optionsMenuVisible)
                         {
@@ -2155,18 +2105,13 @@ public class Car : UnityEngine.MonoBehaviour
                                 mp.x = UnityEngine.Mathf.Clamp(mp.x, 0, UnityEngine.Screen.width);
                                 mp.y = UnityEngine.Mathf.Clamp(mp.y, 0, UnityEngine.Screen.height);
                                 float lerpSpeed = 2f;
-                                UnityEngine.Vector3 lookPos = new UnityEngine.Vector3();
-                                lookPos = UnityEngine.Camera.main.ScreenPointToRay(mp).GetPoint(1000);
+                                UnityEngine.Vector3 lookPos = UnityEngine.Camera.main.ScreenPointToRay(mp).GetPoint(1000);
                                 UnityEngine.Quaternion lookRotation = UnityEngine.Quaternion.LookRotation(lookPos - tf.position);
                                 // The jet counts its own grounded wheels here because the car
                                 // branch above does not run for jets.
                                 wheelsOnGround = 0;
-                                int i = 0;
-                                CarWheel[] tempArray = wheels;
-                                int num4 = tempArray.Length;
-                                for (i = 0; i < num4; i++)
+                                foreach (CarWheel wc in wheels)
                                 {
-                                    CarWheel wc = tempArray[i];
                                     if (wc.collider.isGrounded)
                                     {
                                         wheelsOnGround++;
@@ -2262,9 +2207,9 @@ public class Car : UnityEngine.MonoBehaviour
             // A boat's upward speed after a jump is capped at pJumpForce, so jumping again in
             // midair cannot stack.
             if(rb.velocity.y > pJumpForce){
-                UnityEngine.Vector3 velocity2 = rb.velocity;
-                velocity2.y = pJumpForce;
-                rb.velocity = velocity2;
+                velocity = rb.velocity;
+                velocity.y = pJumpForce;
+                rb.velocity = velocity;
             }
         }
     }
@@ -2323,11 +2268,8 @@ public class Car : UnityEngine.MonoBehaviour
         // wheelCount starts at −1 and increments at the top of the loop, so it matches the index
         // into skidmarkTime.
         wheelCount = -1;
-        CarWheel[] tempArray = wheels;
-        int num = tempArray.Length;
-        for (int i = 0; i < num; i++)
+        foreach (CarWheel wheel in wheels)
         {
-            CarWheel wheel = tempArray[i];
             wheelCount += 1;
             // Only the first two tank wheels are drawn, and the return ends the whole pass.
             if (type == "tank" && wheelCount > 1)
@@ -2345,10 +2287,10 @@ public class Car : UnityEngine.MonoBehaviour
             {
                 if (type != "tank")
                 {
-                    wheel.wheelGraphic.localPosition = tempArray[i].wheelGraphic.localPosition = new UnityEngine.Vector3(0, wc.transform.InverseTransformPoint(hit.point).y + wc.radius, 0);
+                    wheel.wheelGraphic.localPosition = new UnityEngine.Vector3(0, wc.transform.InverseTransformPoint(hit.point).y + wc.radius, 0);
                 }
-                wheel.wheelVelo = tempArray[i].wheelVelo = rb.GetPointVelocity(hit.point);
-                wheel.groundSpeed = tempArray[i].groundSpeed = wheel.wheelGraphic.InverseTransformDirection(wheel.wheelVelo);
+                wheel.wheelVelo = rb.GetPointVelocity(hit.point);
+                wheel.groundSpeed = wheel.wheelGraphic.InverseTransformDirection(wheel.wheelVelo);
                 if (skidmarks && distToCam < 300)
                 {
                     // Skidmarks are batched about every 0.02 s per wheel. skidDt keeps the time
@@ -2407,19 +2349,19 @@ public class Car : UnityEngine.MonoBehaviour
                                 {
                                     if (UnityEngine.Vector3.Distance(hit.point, wheel.lastEmitPosition) > skidmarks.minDistance)
                                     {
-                                        wheel.lastEmitPosition = tempArray[i].lastEmitPosition = hit.point;
-                                        wheel.lastEmitTime = tempArray[i].lastEmitTime = UnityEngine.Time.time;
+                                        wheel.lastEmitPosition = hit.point;
+                                        wheel.lastEmitTime = UnityEngine.Time.time;
                                         // Mark intensity follows the load on the wheel relative to
                                         // the spring, times the slip.
                                         float intensity = UnityEngine.Mathf.Clamp01(hit.force / wc.suspensionSpring.spring) * skidMag;
-                                        wheel.lastSkidmark = tempArray[i].lastSkidmark = skidmarks.AddSkidMark(hit.point + rb.velocity * skidDt, hit.normal, intensity * 0.1f, wheel.lastSkidmark, skidmarkWidth);
+                                        wheel.lastSkidmark = skidmarks.AddSkidMark(hit.point + rb.velocity * skidDt, hit.normal, intensity * 0.1f, wheel.lastSkidmark, skidmarkWidth);
                                     }
                                 }
                             }
                         }
                         else
                         {
-                            tempArray[i].lastSkidmark = wheel.lastSkidmark = -1;
+                            wheel.lastSkidmark = -1;
                         }
                     }
                 }
@@ -2429,26 +2371,24 @@ public class Car : UnityEngine.MonoBehaviour
                 if (type != "tank")
                 {
                     lastPos = wc.transform.position + -tf.up * wc.suspensionDistance * 0.5f;
-                    wheel.wheelGraphic.position = tempArray[i].wheelGraphic.position = UnityEngine.Vector3.Lerp(wheel.wheelGraphic.position, lastPos, UnityEngine.Time.deltaTime * wheelGraphicPosLerpCoef);
+                    wheel.wheelGraphic.position = UnityEngine.Vector3.Lerp(wheel.wheelGraphic.position, lastPos, UnityEngine.Time.deltaTime * wheelGraphicPosLerpCoef);
                 }
                 if (wheel.steerWheel)
                 {
-                    wheel.wheelVelo = tempArray[i].wheelVelo = wheel.wheelVelo * 0.9f;
+                    wheel.wheelVelo = wheel.wheelVelo * 0.9f;
                 }
                 else
                 {
-                    wheel.wheelVelo = tempArray[i].wheelVelo = wheel.wheelVelo * (0.9f * (1 - throttle));
+                    wheel.wheelVelo = wheel.wheelVelo * (0.9f * (1 - throttle));
                 }
                 if (skidmarks)
                 {
-                    tempArray[i].lastSkidmark = wheel.lastSkidmark = -1;
+                    wheel.lastSkidmark = -1;
                 }
             }
             if (isFloating)
             {
-                float groundSpeedZ;
-                wheel.groundSpeed.z = groundSpeedZ = relativeVelocity.magnitude;
-                tempArray[i].groundSpeed.z = groundSpeedZ;
+                wheel.groundSpeed.z = relativeVelocity.magnitude;
             }
             if (wheel.steerWheel)
             {
@@ -2527,25 +2467,25 @@ public class Car : UnityEngine.MonoBehaviour
         if (wakeSprayRB)
         {
             wakeSprayRB.particleEmitter.localVelocity = wakeSprayR.particleEmitter.localVelocity;
-            UnityEngine.Vector3 worldVelocity3 = wakeSprayRB.particleEmitter.worldVelocity;
-            worldVelocity3.y = wakeSprayR.particleEmitter.worldVelocity.y;
-            wakeSprayRB.particleEmitter.worldVelocity = worldVelocity3;
+            worldVelocity = wakeSprayRB.particleEmitter.worldVelocity;
+            worldVelocity.y = wakeSprayR.particleEmitter.worldVelocity.y;
+            wakeSprayRB.particleEmitter.worldVelocity = worldVelocity;
             wakeSprayRB.particleEmitter.minSize = wakeSprayR.particleEmitter.minSize;
             wakeSprayRB.particleEmitter.maxSize = wakeSprayR.particleEmitter.maxSize;
-            UnityEngine.Vector3 localPosition2 = wakeSprayRB.transform.localPosition;
-            localPosition2.x = wakeSprayR.transform.localPosition.x;
-            wakeSprayRB.transform.localPosition = localPosition2;
+            localPosition = wakeSprayRB.transform.localPosition;
+            localPosition.x = wakeSprayR.transform.localPosition.x;
+            wakeSprayRB.transform.localPosition = localPosition;
         }
         sideSpeed = -(UnityEngine.Mathf.Abs(normVelo.z) * 0.1f) + normVelo.x * 1.2f;
-        UnityEngine.Vector3 localVelocity3 = wakeSprayL.particleEmitter.localVelocity;
-        localVelocity3.x = UnityEngine.Mathf.Clamp(sideSpeed, -100, 0);
-        wakeSprayL.particleEmitter.localVelocity = localVelocity3;
-        UnityEngine.Vector3 worldVelocity4 = wakeSprayL.particleEmitter.worldVelocity;
-        worldVelocity4.y = -UnityEngine.Mathf.Abs(normVelo.x) * 0.2f;
-        wakeSprayL.particleEmitter.worldVelocity = worldVelocity4;
-        UnityEngine.Vector3 localVelocity4 = wakeSprayL.particleEmitter.localVelocity;
-        localVelocity4.z = normVelo.z * 0.5f;
-        wakeSprayL.particleEmitter.localVelocity = localVelocity4;
+        localVelocity = wakeSprayL.particleEmitter.localVelocity;
+        localVelocity.x = UnityEngine.Mathf.Clamp(sideSpeed, -100, 0);
+        wakeSprayL.particleEmitter.localVelocity = localVelocity;
+        worldVelocity = wakeSprayL.particleEmitter.worldVelocity;
+        worldVelocity.y = -UnityEngine.Mathf.Abs(normVelo.x) * 0.2f;
+        wakeSprayL.particleEmitter.worldVelocity = worldVelocity;
+        localVelocity = wakeSprayL.particleEmitter.localVelocity;
+        localVelocity.z = normVelo.z * 0.5f;
+        wakeSprayL.particleEmitter.localVelocity = localVelocity;
         if (isOnWater == 0)
         {
             wakeSprayL.particleEmitter.minSize = wakeSprayL.particleEmitter.minSize * 0.98f;
@@ -2556,9 +2496,9 @@ public class Car : UnityEngine.MonoBehaviour
             wakeSprayL.particleEmitter.minSize = rb.velocity.magnitude * 0.025f;
             wakeSprayL.particleEmitter.maxSize = wakeSprayL.particleEmitter.minSize * 2;
         }
-        UnityEngine.Vector3 localPosition3 = wakeSprayL.transform.localPosition;
-        localPosition3.x = -wakeSprayL.particleEmitter.maxSize * 0.3f;
-        wakeSprayL.transform.localPosition = localPosition3;
+        localPosition = wakeSprayL.transform.localPosition;
+        localPosition.x = -wakeSprayL.particleEmitter.maxSize * 0.3f;
+        wakeSprayL.transform.localPosition = localPosition;
         if (hasFloatTires)
         {
             wakeSprayL.transform.localPosition = new UnityEngine.Vector3(wakeSprayL.transform.localPosition.x - 3, wakeSprayL.transform.localPosition.y, wakeSprayL.transform.localPosition.z);
@@ -2743,7 +2683,7 @@ public class Car : UnityEngine.MonoBehaviour
     /// </summary>
     public virtual System.Boolean HaveTheSameSign(float first, float second)
     {
-        return UnityEngine.Mathf.Sign(first) == UnityEngine.Mathf.Sign(second) ? true : false;
+        return UnityEngine.Mathf.Sign(first) == UnityEngine.Mathf.Sign(second);
     }
 
     /// <summary>
@@ -2752,17 +2692,17 @@ public class Car : UnityEngine.MonoBehaviour
     /// </summary>
     public virtual float EvaluateSpeedToTurn(float speed)
     {
-        float dbg;
+        float turn;
         if (speed > topSpeed / 2)
         {
-            dbg = minimumTurn;
+            turn = minimumTurn;
         }
         else
         {
             float normalSpeed = 1 - (speed / (topSpeed / 2));
-            dbg = minimumTurn + normalSpeed * (maximumTurn - minimumTurn);
+            turn = minimumTurn + normalSpeed * (maximumTurn - minimumTurn);
         }
-        return dbg;
+        return turn;
     }
 
     /// <summary>
@@ -3009,32 +2949,32 @@ public class Car : UnityEngine.MonoBehaviour
         {
             return;
         }
-        UnityScript.Lang.Array tempArray = Game.paths.points;
-        int num = getPathNum();
-        if (pCurPathNum != num)
+        UnityScript.Lang.Array points = Game.paths.points;
+        int pathNum = getPathNum();
+        if (pCurPathNum != pathNum)
         {
             // The goal point is 8 ahead. Multi-lap tracks wrap it. Single-lap tracks hold it on
             // the last point.
             pGoalPathNum = pCurPathNum + 8;
-            if (pGoalPathNum >= tempArray.length)
+            if (pGoalPathNum >= points.length)
             {
                 if (g.totalLaps > 1)
                 {
-                    pGoalPathNum -= tempArray.length;
+                    pGoalPathNum -= points.length;
                 }
                 else
                 {
-                    pGoalPathNum = tempArray.length - 1;
+                    pGoalPathNum = points.length - 1;
                 }
             }
             // Only forward progress counts toward pcPathsMetCurLap. The finish checks require more
             // than half the points on multi-lap tracks and more than 80% on single-lap tracks.
-            if (num > pCurPathNum)
+            if (pathNum > pCurPathNum)
             {
                 pcPathsMetCurLap++;
             }
         }
-        pCurPathNum = num;
+        pCurPathNum = pathNum;
     }
 
     public virtual void wrongWay()
