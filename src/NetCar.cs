@@ -3,7 +3,6 @@ using System.Collections;
 using System.Linq;
 using UnityEngine;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
-using Coroutine = System.Collections.IEnumerator;
 /*
 	This script handles network communications between cars.
 	This script is attached to each network player GameObject.
@@ -25,7 +24,7 @@ public class NetCar : Photon.MonoBehaviour {
 	private Quaternion  correctPlayerRot   = Quaternion.identity; //We lerp towards this
 	private Quaternion  prevCorrectPlayerRot = Quaternion.identity;
 	private Vector3     correctAimPos      = Vector3.zero;
-	private float       tlfw; // time last flag won
+	private float       timeOfLastFlagWon;
 	private float       correctThrottle;
 	private float       correctSteer;
 	private bool        correctTurboActive;
@@ -434,12 +433,12 @@ public class NetCar : Photon.MonoBehaviour {
 		print("flagWon");
 		
 		// time grace for enemies .. has to be done by host?
-		float diff  = Time.time - tlfw;
+		float diff  = Time.time - timeOfLastFlagWon;
 		if (diff < 4f) {
 			print("!!!!!!!!!!!!!!   CHEATER   !!!!!!!!!!!!!!!!!!!");
 			return;
 		}
-		tlfw = Time.time;
+		timeOfLastFlagWon = Time.time;
 		
 		
 		if (!string.Equals(g.mode, "battle")) {
@@ -486,13 +485,13 @@ public class NetCar : Photon.MonoBehaviour {
 		/* if capture limit is reached, this will be the last call .. since the host closes the room */ 
 		
 		// check timediff here::::
-		if (tlfw != 0f) {	// cadibility while iterating
-			float diff  = Time.time - tlfw;
+		if (timeOfLastFlagWon != 0f) {	// cadibility while iterating
+			float diff  = Time.time - timeOfLastFlagWon;
 			if (diff < 4f) {
 				print("This might be a CHEATER! If MasterClient, KICK THAT PLAYER!");
 				return;
 			}
-			tlfw = Time.time;
+			timeOfLastFlagWon = Time.time;
 		}
 		
 		
@@ -671,10 +670,10 @@ public class NetCar : Photon.MonoBehaviour {
 	}
 	
     public void doDamageParams(ArrayList p) {
-        Car b1Enemy  = (Car) p[1];
+        Car enemy    = (Car) p[1];
         float dmg    = (float)p[2];
 
-        doDamage(b1Enemy, dmg);
+        doDamage(enemy, dmg);
     }
 
 	public void doDamage(Car enemy, float dmg) {
@@ -691,15 +690,15 @@ public class NetCar : Photon.MonoBehaviour {
 		photonView.RPC("RPCdoDamage", PhotonTargets.All, g.player.nameID, enemy.nameID, dmg, enemy.health); 
 	}
 	[RPC] /** RECIEVED BY ALL **/
-    void RPCdoDamage(string carName1, string carName2, float dmg, float newCar2health, PhotonMessageInfo info) {
-		Car prevTarget = g.getCarNamed(carName1);
-		Car car        = g.getCarNamed(carName2); // could still be null on the other guy computer.. its not an error..
+    void RPCdoDamage(string attackerName, string targetName, float dmg, float targetHealth, PhotonMessageInfo info) {
+		Car attacker   = g.getCarNamed(attackerName);
+		Car car        = g.getCarNamed(targetName); // could still be null on the other guy computer.. its not an error..
 		
-		if (!prevTarget || !car) {
-			Debug.Log("Warning:  a car is missing! -> "+prevTarget+":"+car);
+		if (!attacker || !car) {
+			Debug.Log("Warning:  a car is missing! -> "+attacker+":"+car);
 			return;
 		}
-		prevTarget.queueTarget( car ); 
+		attacker.queueTarget( car ); 
 		
 		if (g.player != null && car == g.player && g.player.isActive) {
 		    g.player.addHealth( dmg ); 
@@ -709,7 +708,7 @@ public class NetCar : Photon.MonoBehaviour {
 			
 			// new for awards
 			if (g.player.health <= 0) {
-				photonView.RPC("RPCnewKill", PhotonTargets.All, prevTarget.nameID, car.nameID);
+				photonView.RPC("RPCnewKill", PhotonTargets.All, attacker.nameID, car.nameID);
 				
 				// update team battle:
 				if (g.player.teamName != string.Empty) {
@@ -726,7 +725,7 @@ public class NetCar : Photon.MonoBehaviour {
 				car.addHealth( dmg );
 				photonView.RPC("RPCnewHealth", PhotonTargets.All, car.nameID, car.health);
 				if (car.health <= 0) {
-					photonView.RPC("RPCnewKill", PhotonTargets.All, prevTarget.nameID, car.nameID);
+					photonView.RPC("RPCnewKill", PhotonTargets.All, attacker.nameID, car.nameID);
 				}
 			}
 		}
