@@ -2396,7 +2396,7 @@ public class Car : UnityEngine.MonoBehaviour
                 localEulerAngles.y = steer * maximumTurn;
                 wheel.wheelGraphic.parent.localEulerAngles = localEulerAngles;
                 // Spin in degrees per frame is ground speed over radius, converted from radians.
-                wheel.tireGraphic.Rotate(UnityEngine.Vector3.right * (wheel.groundSpeed.z / wc.radius) * UnityEngine.Time.deltaTime * 57.29578f);
+                wheel.tireGraphic.Rotate(UnityEngine.Vector3.right * (wheel.groundSpeed.z / wc.radius) * UnityEngine.Time.deltaTime * UnityEngine.Mathf.Rad2Deg);
             }
             else
             {
@@ -2407,7 +2407,7 @@ public class Car : UnityEngine.MonoBehaviour
                     {
                         continue;
                     }
-                    wheel.tireGraphic.Rotate(UnityEngine.Vector3.right * (wheel.groundSpeed.z / wc.radius) * UnityEngine.Time.deltaTime * 57.29578f);
+                    wheel.tireGraphic.Rotate(UnityEngine.Vector3.right * (wheel.groundSpeed.z / wc.radius) * UnityEngine.Time.deltaTime * UnityEngine.Mathf.Rad2Deg);
                 }
             }
         }
@@ -2646,7 +2646,7 @@ public class Car : UnityEngine.MonoBehaviour
         rb.AddRelativeTorque(new UnityEngine.Vector3(angleOfRoad * rb.mass * pUprightSpringCoef * dirCoef, 0, tiltDir * rb.mass * pUprightSpringCoef * dirCoef));
         // Turning radius from steer. steer 0 gives 3 / sin 90° = 3, and steer ±1 gives 3 / sin 60°
         // ≈ 3.46.
-        float radius = 3 / UnityEngine.Mathf.Sin((90 - steer * 30) * 0.017453292f);
+        float radius = 3 / UnityEngine.Mathf.Sin((90 - steer * 30) * UnityEngine.Mathf.Deg2Rad);
         float minRad = EvaluateSpeedToTurn(rb.velocity.magnitude);
         // Yaw rate is speed over radius, capped at a tenth of the speed-based limit. At 30 with
         // topSpeed 120 the limit is 12.5, so the cap is ±1.25.
@@ -2672,8 +2672,7 @@ public class Car : UnityEngine.MonoBehaviour
             {
                 velocitychange *= 0.4f;
             }
-            // 57.29578 converts radians to degrees for RotateAround.
-            tf.RotateAround(tf.position + tf.right * radius * steer, tf.up, velocitychange * 57.29578f * UnityEngine.Time.deltaTime * steer);
+            tf.RotateAround(tf.position + tf.right * radius * steer, tf.up, velocitychange * UnityEngine.Mathf.Rad2Deg * UnityEngine.Time.deltaTime * steer);
         }
     }
 

@@ -114,13 +114,11 @@ private Quaternion waterRotOrig;
 					{
 						// Flipping the water plane 180 degrees about z makes its surface visible
 						// from below; surfacing restores the rotation saved in Start.
-						int nrx = 180;
-
 						Quaternion rot = g.water.transform.rotation;
-						Vector3 eulerAngles3 = rot.eulerAngles;
+						Vector3 eulerAngles = rot.eulerAngles;
 				
-						eulerAngles3.z = nrx;
-						rot.eulerAngles = eulerAngles3;
+						eulerAngles.z = 180;
+						rot.eulerAngles = eulerAngles;
 
 						g.water.transform.rotation = rot;
 					}

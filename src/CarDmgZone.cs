@@ -15,7 +15,7 @@ public class CarDmgZone : MonoBehaviour
     public virtual void Start() {
         this.car = (Car)Game.getGrandparent(this.gameObject.transform).GetComponent(typeof(Car));
         // Only the player's car deals crush damage; rival cars disable their zone.
-        if (!(this.car == this.g.player)) {
+        if (this.car != this.g.player) {
             this.collider.enabled = false;
         }
     }
@@ -40,7 +40,7 @@ public class CarDmgZone : MonoBehaviour
                     // Damage is negative and grows with speed; closing faster than the enemy and
                     // landing on it from above add more. E.g. 20 vs 10 with equal height: (-2 - 2)
                     // * 0.3 = -1.2 at coefficient 1.
-                    float dmg = (0f - this.car.rb.velocity.magnitude) * 0.1f;
+                    float dmg = -this.car.rb.velocity.magnitude * 0.1f;
                     if (this.car.rb.velocity.magnitude > enemyCar.rb.velocity.magnitude) {
                         dmg -= (this.car.rb.velocity.magnitude - enemyCar.rb.velocity.magnitude) * 0.2f;
                     }
@@ -49,7 +49,7 @@ public class CarDmgZone : MonoBehaviour
                     }
                     dmg *= this.dmgCoef;
                     dmg *= 0.3f;
-                    dmgParams.Add((object)dmg);
+                    dmgParams.Add(dmg);
                     this.car.gameObject.SendMessage("doDamageParams", dmgParams);
                     // Displayed value scales by 10, e.g. -1.2 gives floor(-13) = -13, shown as
                     // "CRUSH  13 !".

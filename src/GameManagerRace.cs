@@ -75,8 +75,7 @@ public class GameManagerRace : GameManager {
 				"netVersion"
 			};	
 			
-			int curMaxPlayers = Game.maxPlayers;
-			PhotonNetwork.CreateRoom(MainMenu.pRoomName, true, true, curMaxPlayers, roomCustomProps, roomPropsInLobby);
+			PhotonNetwork.CreateRoom(MainMenu.pRoomName, true, true, Game.maxPlayers, roomCustomProps, roomPropsInLobby);
 
 		} else {
 			PhotonNetwork.JoinRoom(MainMenu.pRoomName);

@@ -18,17 +18,16 @@ public class PathRecord : MonoBehaviour
     public virtual void Start() {
         MonoBehaviour.print("START PATH RECORD");
         this.Obj = this.transform;
-        this.prevPoint = new Point(this.Obj.transform.position, this.Obj.transform.rotation);
+        this.prevPoint = new Point(this.Obj.position, this.Obj.rotation);
     }
     public virtual void Update() {
-        float magnitude = (this.Obj.transform.position - this.prevPoint.position).magnitude;
+        float magnitude = (this.Obj.position - this.prevPoint.position).magnitude;
         if (magnitude > this.SepDist) {
-            this.points.Add(new Point(this.Obj.transform.position, this.Obj.transform.rotation));
-            this.prevPoint = new Point(this.Obj.transform.position, this.Obj.transform.rotation);
+            this.points.Add(new Point(this.Obj.position, this.Obj.rotation));
+            this.prevPoint = new Point(this.Obj.position, this.Obj.rotation);
             GameObject marker = GameObject.CreatePrimitive(PrimitiveType.Sphere);
             marker.collider.enabled = false;
-            Transform obj = marker.transform;
-            obj.position = this.Obj.transform.position;
+            marker.transform.position = this.Obj.position;
         }
         // Pressing P logs every recorded point as source lines for building a path.
         if (Input.GetKeyUp("p")) {

@@ -38,7 +38,7 @@ public class Paths
 		points	= new UnityScript.Lang.Array();
 		// Searches the whole scene, which costs more than a stored reference. Building several
 		// Paths in one frame repeats the search each time.
-		g		= (Game) (Object.FindObjectOfType(typeof(Game)));
+		g		= (Game) Object.FindObjectOfType(typeof(Game));
 
 		
 		//ini level points specific to a certain track NOTE THESE HAVE TO BE ADDED IN ORDER
@@ -46,7 +46,7 @@ public class Paths
 		string level = Application.loadedLevelName;
 		// An exact, case-sensitive match on the scene name. Renaming the scene in the build
 		// settings silently leaves the track with zero waypoints and a finish-line count of 0.
-		if ((string) level == "SkyRace")
+		if (level == "SkyRace")
 		{	
 			// Start of the track, index 0. Each Point pairs a world position with an orientation.
 			// Quaternion components are written as (x, y, z, w) and rounded to one decimal place,

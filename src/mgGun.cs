@@ -155,8 +155,8 @@ public class mgGun : Photon.MonoBehaviour {
 		// The mask excludes the Ignore Raycast and Projectile layers so the aim ray doesn't stop
 		// on the gun's own shots.
 		int ignoreRaycastMask=1 << LayerMask.NameToLayer("Ignore Raycast");
-		int otherMask=1 << LayerMask.NameToLayer("Projectile");
-		int mask=~(ignoreRaycastMask|otherMask);
+		int projectileMask=1 << LayerMask.NameToLayer("Projectile");
+		int mask=~(ignoreRaycastMask|projectileMask);
 
 		if (car.isPlayer){
 			if (mouseAimEnabled){
