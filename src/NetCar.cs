@@ -91,7 +91,7 @@ public class NetCar : Photon.MonoBehaviour {
 		
 		/** nametag for enemies **/
 		if ( car.isNetEnemy ) {
-			nametag = (car.tf.Find("Nametag") as Transform).GetComponent<TextMesh>();
+			nametag = car.tf.Find("Nametag").GetComponent<TextMesh>();
             nametag.text = string.Empty;
 		}
 	}
@@ -117,8 +117,8 @@ public class NetCar : Photon.MonoBehaviour {
 		
 		
 		if (Game.multiplayerMode == "arena" && !photonView.isMine) { // not me, but enemy that is instantiated to me.
-			string tn = (string) photonView.owner.customProperties["teamName"];
-			car.assignTeam(tn);  
+			string teamName = (string) photonView.owner.customProperties["teamName"];
+			car.assignTeam(teamName);  
 			
 			if (g.player != null) { // if not null, then I have been instantiated already, so this is not my own object.
 				car.assignIsEnemy();
